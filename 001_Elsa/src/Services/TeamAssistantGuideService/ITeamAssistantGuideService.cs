@@ -1,0 +1,25 @@
+using System;
+using Elsa.Common;
+using Elsa.Common.Models.Settings;
+using Elsa.Forms.UserTab;
+using Elsa.Logger;
+using Elsa.Models.SharedData;
+using Sentry.Protocol;
+
+namespace Elsa.Services.TeamAssistantGuideService;
+
+/// <summary>
+/// インターフェイス
+/// </summary>
+public interface ITeamAssistantGuideService : IDisposable
+{
+    /// <summary>
+    /// 機能の起動時に表示する
+    /// </summary>
+    void ShowOnFeatureLaunch(Microsoft.Office.Interop.Word.Window? window);
+
+    /// <summary>
+    /// フォームが閉じられた
+    /// </summary>
+    void OnWindowDestroyed(int parentHwnd);
+}
