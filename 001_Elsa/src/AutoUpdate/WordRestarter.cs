@@ -6,10 +6,11 @@ using System.Windows;
 using Elsa.Configuration;
 using Elsa.Services.AppAdaptor;
 using Elsa.Windows;
-using Word = Microsoft.Office.Interop.Word;
 
 namespace Elsa.AutoUpdate
 {
+    using Word = Microsoft.Office.Interop.Word;
+
     /// <summary>
     /// Wordを再起動する
     /// </summary>

@@ -1,15 +1,8 @@
-using Elsa.AI;
 using Elsa.Authentication.Cognito;
-using Elsa.ECourtManagement.Mellatia2UserManager.Models.Mellatia;
-using Elsa.Mellatia2PortalManager;
-using Elsa.Mellatia2PortalManager.Models;
-using Elsa.Mellatia2UserManager;
 using Elsa.Logging;
 using Elsa.Models;
-using Elsa.Osk;
 using Elsa.Settings;
 using Elsa.Settings.Services;
-using Elsa.ViewerRequestsPool;
 using Microsoft.Extensions.Logging;
 using R3;
 using System;

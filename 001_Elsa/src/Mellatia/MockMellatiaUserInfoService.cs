@@ -1,5 +1,3 @@
-using Elsa.ECourtManagement.Mellatia2UserManager.Models.Mellatia;
-using Elsa.Mellatia2PortalManager.Models;
 using Elsa.Models;
 using R3;
 using System;

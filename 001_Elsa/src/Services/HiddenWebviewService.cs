@@ -22,7 +22,6 @@ using Elsa.Services.AppAdaptor;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.MellatiaSavedContextService;
 using Elsa.SessionManagement;
-using Elsa.Telemetry;
 using Elsa.Word;
 
 using Microsoft.Extensions.Logging;

@@ -3,14 +3,12 @@ using Elsa.Windows;
 using Microsoft.Office.Interop.Word;
 using Microsoft.Extensions.Logging;
 using Elsa.Popover;
-using Elsa.Services.ViewOperation;
 using System.Drawing;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
 using System.Windows;
 using System.Windows.Controls;
 using Elsa.Lib;
-using Elsa.Parameters.Hotkey;
 
 namespace Elsa.Services;
 

@@ -1,11 +1,7 @@
 using Elsa.Authentication.LicenseKey;
-using Elsa.Authentication.Links;
 using Elsa.Forms.LicenceKeyForm;
 using Elsa.Lib;
 using Elsa.Logging;
-using Elsa.OpenApi;
-using Elsa.Resource;
-using Elsa.Resource.Authentication;
 using Elsa.Windows;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,4 +1,3 @@
-using Elsa.AutoUpdate.Server.Protos;
 using Elsa.Lib;
 
 namespace Elsa.AutoUpdate.Client

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Elsa.Drawing.Services;
 using Elsa.Forms.VerticalMenu;
 using Elsa.Lib;
 using Elsa.Services.AddinServices;

@@ -1,5 +1,3 @@
-using Elsa.Forms.Overlay;
-
 namespace Elsa.Forms.Messages
 {
 	/// <summary>

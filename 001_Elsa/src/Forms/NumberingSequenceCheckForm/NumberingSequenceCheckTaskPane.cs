@@ -11,10 +11,11 @@ using Elsa.UserId;
 using Elsa.Windows;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
-using Word = Microsoft.Office.Interop.Word;
 
 namespace Elsa.Forms.NumberingSequenceCheckForm
 {
+    using Word = Microsoft.Office.Interop.Word;
+
     /// <summary>
     /// Некорректная нумерация — TaskPane-формат.
     /// </summary>

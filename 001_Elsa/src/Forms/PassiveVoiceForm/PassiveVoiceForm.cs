@@ -1,17 +1,11 @@
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
-using Elsa.Lib.Disposable;
-using Elsa.Lib.Docx;
 using Elsa.Services.DocumentOperationService;
-using Elsa.Services.DocumentOperationService.Requests;
 using Elsa.Services.VirtualDocumentService;
 
 using Newtonsoft.Json;
-using Elsa.Lib.Css;
-
 using Elsa.Models;
-using Elsa.Services.DocumentOperationService.Responses;
 using Elsa.Services.LintService;
 using Elsa.UserId;
 

@@ -4,7 +4,6 @@ using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.OOXmlParsedDocumentProvider;
-using Elsa.Lib.Css;
 using Elsa.Services.SelectionHistoryService;
 using Elsa.Services.StyleProofreading;
 using Elsa.Services.VirtualDocumentService;

@@ -23,10 +23,11 @@ using Elsa.UserId;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Word = Microsoft.Office.Interop.Word;
 
 namespace Elsa.Forms.StyleProofreadingForm
 {
+    using Word = Microsoft.Office.Interop.Word;
+
     public sealed class StyleProofreadingForm : TaskPaneWebViewForm
     {
         private static readonly ExceptionCatcher ExceptionCatcher = new ExceptionCatcher();

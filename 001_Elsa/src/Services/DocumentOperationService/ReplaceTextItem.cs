@@ -1,7 +1,4 @@
-using Elsa.Flags;
 using Elsa.Models;
-using Elsa.ProofRead;
-using Elsa.ProofRead.Logic;
 using System.Windows;
 using Document = Microsoft.Office.Interop.Word.Document;
 

@@ -11,7 +11,6 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Elsa.Lib;
 using Elsa.Plugins.Hlink;
-using Elsa.Protos.Hlink;
 using Elsa.Services.ElsaServer;
 
 namespace Elsa.Services.Hlink

@@ -2,7 +2,6 @@ using System;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Elsa.Logging;
-using Elsa.Protections.XmlTextHideProtection;
 using Elsa.Services.OOXmlParserService;
 
 namespace Elsa.Services.OOXmlParserRuntimeFallbackService

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elsa.Common;
 using Newtonsoft.Json;
-using Elsa.Logger;
-
 namespace Elsa.Services.SimilarArticleContextService;
 
 /// <summary>

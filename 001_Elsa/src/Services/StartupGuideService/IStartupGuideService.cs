@@ -1,9 +1,4 @@
 using System;
-using Elsa.Common;
-using Elsa.Common.Models.Settings;
-using Elsa.Forms.UserTab;
-using Elsa.Logger;
-
 namespace Elsa.Services.StartupGuideService;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Elsa.Logger;
-using Elsa.Models.SharedData;
 using Newtonsoft.Json;
 
 namespace Elsa.Services.StyleProofreading;

@@ -1,9 +1,4 @@
 using System;
-using Elsa.Common;
-using Elsa.Common.Models.Settings;
-using Elsa.Forms.UserTab;
-using Elsa.Logger;
-using Elsa.Models.SharedData;
 using Sentry.Protocol;
 
 namespace Elsa.Services.TeamAssistantGuideService;

@@ -1,18 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Elsa.Common;
-using Elsa.Common.Implements;
-using Elsa.Common.Interfaces;
 using R3;
 using Elsa.OpenTelemetry;
 using Elsa.Models;
-using Elsa.Logger;
-using Elsa.Pc.Models.Requests.Interface;
 using System.Threading;
-using Elsa.Pc.Implements;
-using Elsa.Services.PcProxyService;
-
 namespace Elsa.Services.VirtualDocumentService;
 
 /// <summary>

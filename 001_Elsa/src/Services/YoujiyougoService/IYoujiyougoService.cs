@@ -1,14 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Elsa.Common.Models.ArticleCheck;
-using Elsa.Common.Models.Youjiyougo;
-using Elsa.Logger;
-using Elsa.Services.ElsaCheckAssistService;
-using Elsa.Services.HttpClientHolderService;
-using Elsa.Services.RegularExpressionsService;
 using Elsa.Services.YoujiyougoService;
-using Elsa.Services.YoujiyougoServiceStorage;
 using Newtonsoft.Json;
 
 namespace Elsa.Services.YoujiyougoService;

@@ -49,35 +49,6 @@ public interface IZenlalioMacroService
 }
 
 /// <summary>
-/// These members match ZenlalioContractWesternFontKind, but the two are separate types and need an
-/// explicit cast between them.
-/// </summary>
-public enum ZenlalioFontKind
-{
-    TimesNewRoman,
-    MsMincho,
-    Century,
-}
-
-public enum ZenlalioContractWesternFontKind
-{
-    TimesNewRoman,
-    MsMincho,
-    Century,
-}
-
-/// <summary>
-/// KeepCurrent is declared first, so it is the default, value zero.
-/// </summary>
-public enum ZenlalioContractJapaneseFontKind
-{
-    KeepCurrent,
-    MsMincho,
-    MsGothic,
-    Custom,
-}
-
-/// <summary>
 /// Gregorian is declared first, so default(ZenlalioDateFormatKind) is Gregorian.
 /// </summary>
 public enum ZenlalioDateFormatKind
