@@ -11,6 +11,7 @@ namespace Elsa.Tests.Cleanup;
 /// <summary>
 /// The uninstall clean-up, called as the Windows Installer calls the [RunInstaller] installer.
 /// </summary>
+[Collection("User data folders")]
 public class CleanupActionTests
 {
     private static string AppData(Environment.SpecialFolder folder) =>
