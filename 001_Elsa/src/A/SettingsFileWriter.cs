@@ -31,7 +31,7 @@ internal sealed class SettingsFileWriter
         _getLogger = getLogger;
         // Each write gets a cancellation token; a cancelled write is dropped silently by
         // WriteAsync.
-        ObservableExtensions.SubscribeAwaitWithSwitch<SettingsStorage?>(_saveRequests, OnSaveRequestedAsync);
+        Elsa.Extensions.ObservableExtensions.SubscribeAwaitWithSwitch<SettingsStorage?>(_saveRequests, OnSaveRequestedAsync);
     }
 
     public void Save(SettingsStorage settings)

@@ -1,3 +1,5 @@
+using Elsa.Utils;
+
 namespace Elsa.Services.LintService;
 
 public class Span
