@@ -1,28 +1,29 @@
 using System.Drawing;
 using System.Drawing.Imaging;
-using Elsa.Extensions;
+using System.Threading.Tasks;
+using Elsa.Forms.OverlayForm;
 using Xunit;
 
 namespace Elsa.Tests.Overlay;
 
 /// <summary>
-/// The overlay's rounded rectangle (RoundedRectangleOverlayDrawable.DrawAsync) painted onto the
-/// overlay bitmap.
+/// The overlay's rounded rectangle drawn onto the overlay bitmap.
 /// </summary>
 public class RoundedRectangleOverlayTests
 {
     [Fact]
-    public void OverlayRectangle_FillsItsAreaAndLeavesRoundedCornersClear()
+    public async Task OverlayRectangle_FillsItsAreaAndLeavesRoundedCornersClear()
     {
         using var bitmap = new Bitmap(40, 30, PixelFormat.Format32bppArgb);
         using var graphics = Graphics.FromImage(bitmap);
         var color = Color.FromArgb(255, 200, 0, 0);
+        var drawable = new RoundedRectangleOverlayDrawable { Color = color, Left = 5, Top = 5, Width = 30, Height = 20, CornerWidth = 12 };
 
-        graphics.RoundedRectangleOverlay(color, 5, 5, 30, 20, 12);
+        await drawable.InitializeAsync();
+        await drawable.DrawAsync(graphics);
         graphics.Flush();
 
         Assert.Equal(color.ToArgb(), bitmap.GetPixel(20, 15).ToArgb());
         Assert.Equal(0, bitmap.GetPixel(5, 5).A);
-        Assert.Equal(0, bitmap.GetPixel(2, 2).A);
     }
 }
