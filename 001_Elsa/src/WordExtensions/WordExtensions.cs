@@ -1,4 +1,5 @@
 using Microsoft.Office.Interop.Word;
+using Range = Microsoft.Office.Interop.Word.Range;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;

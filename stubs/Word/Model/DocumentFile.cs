@@ -179,7 +179,8 @@ namespace Microsoft.Office.Interop.Word
                     var body = new BodyWriter(model).Build();
                     if (section != null) body.Append(section);
                     main.Document.Body = body;
-                    main.Document.AddNamespaceDeclaration("w14", "http://schemas.microsoft.com/office/word/2010/wordml");
+                    if (main.Document.LookupNamespace("w14") == null)
+                        main.Document.AddNamespaceDeclaration("w14", "http://schemas.microsoft.com/office/word/2010/wordml");
                     main.Document.Save();
 
                     main.DeleteParts(main.CustomXmlParts.ToList());

@@ -141,15 +141,18 @@ namespace Microsoft.Office.Interop.Word
             if (!region.EndsWith("\r", StringComparison.Ordinal)) region += "\r";
             string[] pieces = region.Substring(0, region.Length - 1).Split('\r');
 
-            var kept = Paragraphs[first];
-            var replacement = new List<ParagraphData> { kept };
-            kept.Text = pieces[0];
-            for (int i = 1; i < pieces.Length; i++)
+            // The last piece ends with the surviving mark, so it keeps that paragraph (its id and list);
+            // the paragraphs made before it take the list of the first touched paragraph.
+            var replacement = new List<ParagraphData>();
+            for (int i = 0; i < pieces.Length - 1; i++)
             {
-                var p = NewParagraph(kept);
+                var p = NewParagraph(Paragraphs[first]);
                 p.Text = pieces[i];
                 replacement.Add(p);
             }
+            var kept = Paragraphs[last];
+            kept.Text = pieces[pieces.Length - 1];
+            replacement.Add(kept);
             Paragraphs.RemoveRange(first, last - first + 1);
             Paragraphs.InsertRange(first, replacement);
 

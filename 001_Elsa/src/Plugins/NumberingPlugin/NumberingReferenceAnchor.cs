@@ -6,6 +6,7 @@ using asu;
 using Elsa.Models;
 using Elsa.Word;
 using Microsoft.Office.Interop.Word;
+using Range = Microsoft.Office.Interop.Word.Range;
 
 namespace Elsa.Plugins.NumberingPlugin
 {
