@@ -32,6 +32,8 @@ namespace Microsoft.Office.Interop.Word
     [ComImport, Guid("503D9ADF-D745-4853-AF92-59612B38EE9D"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface Documents
     {
+        int Count { get; }
+
         Document Open(ref object FileName, [Optional] ref object ConfirmConversions, [Optional] ref object ReadOnly,
             [Optional] ref object AddToRecentFiles, [Optional] ref object PasswordDocument, [Optional] ref object PasswordTemplate,
             [Optional] ref object Revert, [Optional] ref object WritePasswordDocument, [Optional] ref object WritePasswordTemplate,

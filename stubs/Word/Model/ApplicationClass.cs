@@ -43,6 +43,8 @@ namespace Microsoft.Office.Interop.Word
 
         public Documents Documents => this;
 
+        int Documents.Count => OpenDocuments.Count;
+
         public FontNames FontNames => new FontNamesClass();
 
         /// <summary>The folder Word runs from: here, the program's folder.</summary>
