@@ -13,5 +13,17 @@ namespace asu
         internal static readonly string[] ndt = new string[4669];
 
         internal static string ndu(int index, int offset, int length) => string.Empty;
+
+        // Accessors that callers use (WordText, VirtualParagraph, LocalFilePathValidator) and no
+        // cfx file holds; like the others they return an empty string.
+        public static string bz() => string.Empty;
+
+        public static string cd() => string.Empty;
+
+        public static string Cf() => string.Empty;
+
+        public static string JM() => string.Empty;
+
+        public static string Jm() => string.Empty;
     }
 }
