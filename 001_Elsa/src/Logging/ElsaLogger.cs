@@ -26,6 +26,11 @@ public sealed class ElsaLogger
     /// </summary>
     private const string OtelLogsPath = "/v1/logs";
 
+    /// <summary>
+    /// One line per event, with the logger's category (SourceContext).
+    /// </summary>
+    private const string FileOutputTemplate = "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {SourceContext}: {Message:lj}{NewLine}{Exception}";
+
     private static readonly Lazy<ElsaLogger> _instance = new(() => new ElsaLogger(), LazyThreadSafetyMode.ExecutionAndPublication);
 
     private readonly ILoggerFactory _factory;
@@ -57,6 +62,7 @@ public sealed class ElsaLogger
             .MinimumLevel.Is(FeatureConfiguration.IsDevMode ? LogEventLevel.Debug : LogEventLevel.Information)
             .WriteTo.File(
                 Path.Combine(LogDirectory, LogPrefix + ".log"),
+                outputTemplate: FileOutputTemplate,
                 rollingInterval: RollingInterval.Day,
                 retainedFileCountLimit: 7,
                 shared: true,
