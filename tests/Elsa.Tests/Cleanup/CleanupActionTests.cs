@@ -11,6 +11,7 @@ namespace Elsa.Tests.Cleanup;
 /// <summary>
 /// The uninstall clean-up, called as the Windows Installer calls the [RunInstaller] installer.
 /// </summary>
+[Collection(nameof(CleanupActionTests))]
 public class CleanupActionTests
 {
     private static string AppData(Environment.SpecialFolder folder) =>
@@ -64,4 +65,13 @@ public class CleanupActionTests
         Assert.NotNull(other);
         Assert.False(Directory.Exists(AppData(Environment.SpecialFolder.ApplicationData)));
     }
+}
+
+/// <summary>
+/// The clean-up deletes the Elsa folders that other tests write to (logs, settings), so it runs
+/// alone, after the tests that run in parallel.
+/// </summary>
+[CollectionDefinition(nameof(CleanupActionTests), DisableParallelization = true)]
+public class CleanupActionTestsCollection
+{
 }
