@@ -178,10 +178,7 @@ namespace Elsa.Forms.VerticalMenu
                 _organizationMenuViewModel = new OrganizationMenuViewModel(
                     mellatiaUserInfoService,
                     logout,
-                    showTeamFeature: true,
-                    showSettingMenu: true,
-                    openSettingForm: OpenSettingForm,
-                    showDocumentCompare: showDocumentCompareInOrgMenu);
+                    openSettings: OpenSettingForm);
                 _organizationMenuViewModel.OrganizationSelected += organization =>
                 {
                     // Only the id is passed to the service. The feature update comes from the
@@ -233,8 +230,7 @@ namespace Elsa.Forms.VerticalMenu
                     () => licenseKeyAuthenticationService.GetLicenseKeyProvider().GetLicenseKeyInfo()
                         ?.GetLicenseKeyClaimInfo()?.Expiration,
                     showLicenseKeyManagement,
-                    openSettingForm: OpenSettingForm,
-                    showDocumentCompare: showDocumentCompareInOrgMenu);
+                    openSettings: OpenSettingForm);
                 // ライセンス状態の変化時に表示も追従させる。
                 licenseKeyAuthenticationService.LicenseStatusSubject
                     .Subscribe(_ =>
