@@ -1,9 +1,9 @@
 using System.Runtime.InteropServices;
 using System.Text;
 using Elsa.Windows;
-using Word = Microsoft.Office.Interop.Word;
-
 namespace Elsa.Extensions;
+
+using Word = Microsoft.Office.Interop.Word;
 
 /// <summary>
 /// Safe reads on Word's application and windows.
