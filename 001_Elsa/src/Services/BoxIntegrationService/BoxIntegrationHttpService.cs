@@ -541,9 +541,9 @@ namespace Elsa.Services.BoxIntegrationService
 				yield return (HeaderRefreshToken, refreshToken);
 			if (ElsaPlugin.Instance.BoxTokenExpiresAt is { } exp)
 				yield return (HeaderExpiresAt, exp.ToUnixTimeSeconds().ToString());
-			if (m_Credentials.GetBoxClientId() is { Length: > 0 } clientId)
+			if (m_Credentials.GetClientId() is { Length: > 0 } clientId)
 				yield return (HeaderClientId, clientId);
-			if (m_Credentials.GetBoxClientSecret() is { Length: > 0 } clientSecret)
+			if (m_Credentials.GetClientSecret() is { Length: > 0 } clientSecret)
 				yield return (HeaderClientSecret, clientSecret);
 			var uid = m_ElsaServer.SelectedServer?.Uid;
 			if (uid is not null)
