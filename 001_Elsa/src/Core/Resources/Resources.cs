@@ -35,4 +35,17 @@ public static class Resources
     public const string FileOpenFailed = "The file could not be opened.";
 
     public const string box_task_pane_title = "Box";
+
+    /// <summary>
+    /// Log texts of the Box pane's lock and folder listing (BoxForm.8.cs).
+    /// </summary>
+    public const string successfully_locked_box_file = "Box file {FileId} locked for {UserName}";
+
+    public const string box_file_already_locked = "Box file {FileId} is already locked by {LockerName}";
+
+    public const string unknown_user = "unknown user";
+
+    public const string failed_to_lock_box_file = "Box file {FileId} could not be locked";
+
+    public const string box_shared_folder_not_found_or_access_denied = "Box folder {FolderId} was not found or access was denied";
 }

@@ -5,12 +5,9 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Elsa.Configuration;
 using Elsa.Forms.BaseWebViewForm;
-using Elsa.Messaging;
 using Elsa.Services;
 using Elsa.Services.BoxIntegrationService;
 using Elsa.Utilities;
-using Elsa.Utilities.Logging;
-using Elsa.Utilities.Web;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
@@ -125,7 +122,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
 
         if (string.IsNullOrEmpty(clientId) || string.IsNullOrEmpty(clientSecret))
         {
-            await SendJsonEventToWebView(new { title = BoxTexts.ErrorTitle, message = BoxTexts.BoxCredentialsDialogEmpty });
+            await ExecuteScript(new { title = BoxTexts.ErrorTitle, message = BoxTexts.BoxCredentialsDialogEmpty });
             return;
         }
 
@@ -146,7 +143,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
         if (!_boxCredentials.HasCredentials())
         {
             _logger?.LogWarning(BoxErrors.LoginToBox);
-            await SendJsonEventToWebView(new { message = BoxTexts.BoxCredentialsMissing });
+            await ExecuteScript(new { message = BoxTexts.BoxCredentialsMissing });
             return;
         }
 
@@ -182,7 +179,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
                 tokenResult?.Message);
 
             // A null result has no message, so the generic error text is shown.
-            await SendJsonEventToWebView(new
+            await ExecuteScript(new
             {
                 title = BoxTexts.ErrorTitle,
                 message = tokenResult?.Message ?? BoxTexts.Error
@@ -205,7 +202,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
         if (string.IsNullOrEmpty(accessToken))
         {
             _logger?.LogWarning(BoxErrors.ChangeFolderNotLoggedIn);
-            await SendJsonEventToWebView(new { message = BoxTexts.BoxCredentialsMissingOrExpired });
+            await ExecuteScript(new { message = BoxTexts.BoxCredentialsMissingOrExpired });
             return;
         }
 
@@ -218,12 +215,12 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
         {
             _logger?.LogWarning(BoxErrors.ChangeFolderItemsNull, folderId);
             _tokenStore.ClearTokens();
-            await SendJsonEventToWebView(new { message = BoxTexts.BoxCredentialsMissingOrExpired });
+            await ExecuteScript(new { message = BoxTexts.BoxCredentialsMissingOrExpired });
             return;
         }
 
         // Only type, id and name of each item are sent to the web page.
-        await SendJsonEventToWebView(new
+        await ExecuteScript(new
         {
             type = EventIds.LoadBoxItems,
             items = items.Select(i => new { type = i.Type, id = i.Id, name = i.Name }).ToList()
@@ -242,8 +239,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
             _logger?.LogWarning(BoxErrors.LoginToBox);
             // The store is cleared so it is left in a consistent logged-out state.
             _tokenStore.ClearTokens();
-            await SendErrorMessageBox(
-                BoxTexts.ErrorTitle,
+            await ShowMessageAsync(
                 BoxTexts.BoxCredentialsMissingOrExpired);
 
             return false;
@@ -253,7 +249,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
 
         if (downloadResult == null)
         {
-            await SendErrorMessageBox(BoxTexts.FailedToInitiateDownload, BoxTexts.FailedToInitiateDownload);
+            await ShowMessageAsync(BoxTexts.FailedToInitiateDownload);
             return false;
         }
         _tabCancellationTokenSource = new();

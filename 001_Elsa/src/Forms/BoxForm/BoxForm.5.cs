@@ -6,6 +6,7 @@ namespace Elsa.Forms.BoxForm
     using Elsa.Services;
     using System.Windows.Forms;
     using System.Runtime.InteropServices;
+    using BoxIntegrationService = Elsa.Services.BoxIntegrationService;
 
     public sealed partial class BoxForm : Elsa.Forms.BaseWebViewForm.TaskPaneWebViewForm
     {
@@ -73,7 +74,7 @@ namespace Elsa.Forms.BoxForm
 
                 // Only a local document is saved here, so the bytes read include unsaved edits. A
                 // non-local one is read through a copy instead.
-                needsCopy = !IsLocalFile(fullName);
+                needsCopy = !IsLocalFilePath(fullName);
 
                 if (!needsCopy)
                 {
@@ -93,7 +94,7 @@ namespace Elsa.Forms.BoxForm
             {
                 // COM and IO failures while reading give the user the same message and differ only
                 // in the log.
-                content = ReadDocumentBytes(document, fullName, needsCopy);
+                content = GetDocumentBytes(document, fullName, needsCopy);
             }
             catch (COMException exception)
             {
@@ -181,7 +182,7 @@ namespace Elsa.Forms.BoxForm
                 // the uploaded file shows up.
                 if (folderId == asu.cfx.IA())
                 {
-                    await LoadRootFolderAsync();
+                    await NavigateToFolderAsync("0");
                 }
                 else
                 {
@@ -221,7 +222,7 @@ namespace Elsa.Forms.BoxForm
 
             await SendMessageAsync(message: new TypedMessage<string, string>(asu.cfx.asb(), asu.cfx.asE() + folder.Name + asu.cfx.ase()));
 
-            await LoadFolderContentsAsync(folderId: parentId);
+            await NavigateToFolderAsync(parentId);
         }
     }
 }

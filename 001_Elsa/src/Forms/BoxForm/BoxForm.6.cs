@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Services.BoxIntegrationService;
-using Elsa.Services.LoggerService;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -22,7 +21,7 @@ namespace Elsa.Forms.BoxForm
             // the service message, or a fallback text. A missing token posts an error key instead
             // of title and message, and no request is made. The listing is reloaded only after the
             // success message.
-            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.PostMessageAsync(new { error = "アクセストークンを取得できませんでした" }); return; } var deleteResult = await this._boxIntegrationService.DeleteFolderAsync(accessToken, folderId, true, this._cancellationTokenSource.Token); if (deleteResult?.Status != "success") { await this.PostMessageAsync(new { title = "エラー", message = deleteResult?.Message ?? "フォルダの再帰削除に失敗しました" }); return; } await this.PostMessageAsync(new { title = "完了", message = $"フォルダ '{folderName}' を削除しました" }); await this.ReloadItemsAsync();
+            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.ExecuteScript(new { error = "アクセストークンを取得できませんでした" }); return; } var deleteResult = await this._boxIntegrationService.DeleteFolderAsync(accessToken, folderId, true, this._cancellationTokenSource.Token); if (deleteResult?.Status != "success") { await this.ExecuteScript(new { title = "エラー", message = deleteResult?.Message ?? "フォルダの再帰削除に失敗しました" }); return; } await this.ExecuteScript(new { title = "完了", message = $"フォルダ '{folderName}' を削除しました" }); await this.LoadBoxItemsAsync();
         }
 
         /// <summary>
@@ -33,7 +32,7 @@ namespace Elsa.Forms.BoxForm
             this.GetLogger()?.LogInformation("BoxForm.OnDeleteFile: fileId=, fileName=", fileId, fileName);
 
             // Same flow as the folder delete, but without the true argument.
-            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.PostMessageAsync(new { error = "アクセストークンを取得できませんでした" }); return; } var deleteResult = await this._boxIntegrationService.DeleteFileAsync(accessToken, fileId, this._cancellationTokenSource.Token); if (deleteResult?.Status != "success") { await this.PostMessageAsync(new { title = "エラー", message = deleteResult?.Message ?? "ファイルの削除に失敗しました" }); return; } await this.PostMessageAsync(new { title = "完了", message = $"ファイル '{fileName}' を削除しました" }); await this.ReloadItemsAsync();
+            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.ExecuteScript(new { error = "アクセストークンを取得できませんでした" }); return; } var deleteResult = await this._boxIntegrationService.DeleteFileAsync(accessToken, fileId, this._cancellationTokenSource.Token); if (deleteResult?.Status != "success") { await this.ExecuteScript(new { title = "エラー", message = deleteResult?.Message ?? "ファイルの削除に失敗しました" }); return; } await this.ExecuteScript(new { title = "完了", message = $"ファイル '{fileName}' を削除しました" }); await this.LoadBoxItemsAsync();
         }
 
         /// <summary>
@@ -45,7 +44,7 @@ namespace Elsa.Forms.BoxForm
 
             // Here success means a non-null result, not a status. The message shows the name the
             // service returned rather than newName.
-            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.PostMessageAsync(new { error = "アクセストークンを取得できませんでした" }); return; } var updateResult = await this._boxIntegrationService.UpdateFolderAsync(accessToken, folderId, newName, null, this._cancellationTokenSource.Token); if (updateResult == null) { await this.PostMessageAsync(new { title = "エラー", message = "ファイル名の更新に失敗しました" }); return; } await this.PostMessageAsync(new { title = "完了", message = $"ファイル '{updateResult.Name}' を更新しました" }); await this.ReloadItemsAsync();
+            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.ExecuteScript(new { error = "アクセストークンを取得できませんでした" }); return; } var updateResult = await this._boxIntegrationService.UpdateFolderAsync(accessToken, folderId, newName, null, this._cancellationTokenSource.Token); if (updateResult == null) { await this.ExecuteScript(new { title = "エラー", message = "ファイル名の更新に失敗しました" }); return; } await this.ExecuteScript(new { title = "完了", message = $"ファイル '{updateResult.Name}' を更新しました" }); await this.LoadBoxItemsAsync();
         }
 
         /// <summary>
@@ -57,7 +56,7 @@ namespace Elsa.Forms.BoxForm
 
             // Same rule as the folder rename: a null result is a failure, and the returned Name is
             // shown.
-            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.PostMessageAsync(new { error = "アクセストークンを取得できませんでした" }); return; } var updateResult = await this._boxIntegrationService.UpdateFileAsync(accessToken, fileId, newName, null, this._cancellationTokenSource.Token); if (updateResult == null) { await this.PostMessageAsync(new { title = "エラー", message = "ファイル名の更新に失敗しました" }); return; } await this.PostMessageAsync(new { title = "完了", message = $"ファイル '{updateResult.Name}' を更新しました" }); await this.ReloadItemsAsync();
+            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.ExecuteScript(new { error = "アクセストークンを取得できませんでした" }); return; } var updateResult = await this._boxIntegrationService.UpdateFileAsync(accessToken, fileId, newName, null, this._cancellationTokenSource.Token); if (updateResult == null) { await this.ExecuteScript(new { title = "エラー", message = "ファイル名の更新に失敗しました" }); return; } await this.ExecuteScript(new { title = "完了", message = $"ファイル '{updateResult.Name}' を更新しました" }); await this.LoadBoxItemsAsync();
         }
 
         /// <summary>
@@ -70,7 +69,7 @@ namespace Elsa.Forms.BoxForm
             // An empty or unparseable unsharedAtRaw is dropped without notice and null is passed
             // on. A value with no offset is read as UTC, not local time. On success this handler
             // posts the link URL instead of a message and does not reload the listing.
-            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.PostMessageAsync(new { error = "アクセストークンを取得できませんでした" }); return; } DateTimeOffset? unsharedAt = null; if (!string.IsNullOrEmpty(unsharedAtRaw) && DateTimeOffset.TryParse(unsharedAtRaw, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var parsed)) unsharedAt = parsed; var result = await this._boxIntegrationService.SetSharedLinkAsync(accessToken, fileId, access, unsharedAt, null, null, this._cancellationTokenSource.Token); if (result?.SharedLink == null) { await this.PostMessageAsync(new { title = "エラー", message = "共有リンクの設定に失敗しました" }); return; } await this.PostMessageAsync(new { title = "成功", url = result.SharedLink.Url });
+            var accessToken = this._boxAuthService.GetAccessToken(); if (string.IsNullOrEmpty(accessToken)) { await this.ExecuteScript(new { error = "アクセストークンを取得できませんでした" }); return; } DateTimeOffset? unsharedAt = null; if (!string.IsNullOrEmpty(unsharedAtRaw) && DateTimeOffset.TryParse(unsharedAtRaw, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var parsed)) unsharedAt = parsed; var result = await this._boxIntegrationService.SetSharedLinkAsync(accessToken, fileId, access, unsharedAt, null, null, this._cancellationTokenSource.Token); if (result?.SharedLink == null) { await this.ExecuteScript(new { title = "エラー", message = "共有リンクの設定に失敗しました" }); return; } await this.ExecuteScript(new { title = "成功", url = result.SharedLink.Url });
         }
     }
 }

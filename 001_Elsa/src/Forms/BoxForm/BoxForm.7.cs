@@ -27,7 +27,7 @@ namespace Elsa.Forms.BoxForm
             {
                 // Nicht eingeloggt -> Login-Button anzeigen
                 _oauthService.ClearTokens(); // Abgelaufene Tokens bereinigen
-                await this.SendToHtmlAppAsync(new { action = "H.BoxShowLogin" });
+                await this.ExecuteScript(new { action = "H.BoxShowLogin" });
                 return;
             }
 
@@ -36,7 +36,7 @@ namespace Elsa.Forms.BoxForm
             // the failed root load below.
             if (string.IsNullOrEmpty(accessToken))
             {
-                await this.SendToHtmlAppAsync(new { action = "H.BoxShowLogin" });
+                await this.ExecuteScript(new { action = "H.BoxShowLogin" });
                 return;
             }
 
@@ -49,7 +49,7 @@ namespace Elsa.Forms.BoxForm
                 // Token hat nicht gereicht -> Login anzeigen
                 Logger?.LogWarning("[BoxForm-LoadForm] Root-Ordner konnte nicht geladen werden -> Token ungueltig.");
                 _oauthService.ClearTokens();
-                await this.SendToHtmlAppAsync(new { action = "H.BoxShowLogin" });
+                await this.ExecuteScript(new { action = "H.BoxShowLogin" });
                 return;
             }
 
@@ -63,13 +63,13 @@ namespace Elsa.Forms.BoxForm
 
             // The folder is sent before the user lookup, so a slow or null user result still
             // leaves the folder view shown, just without an account name.
-            await this.SendToHtmlAppAsync(new { action = "H.BoxShowFolder", items = folderData });
+            await this.ExecuteScript(new { action = "H.BoxShowFolder", items = folderData });
 
             // Benutzerinfo abrufen und anzeigen
             var userInfo = await _boxService.GetCurrentUserAsync(accessToken, _cts.Token);
             if (userInfo != null)
             {
-                await this.SendToHtmlAppAsync(new { action = "H.BoxShowUserInfo", name = userInfo.Name });
+                await this.ExecuteScript(new { action = "H.BoxShowUserInfo", name = userInfo.Name });
             }
         }
 
@@ -88,18 +88,18 @@ namespace Elsa.Forms.BoxForm
             {
                 try
                 {
-                    var tokens = await _oauthService.AuthenticateUserAsync(OAuthScope.All, _cts.Token);
+                    await LoginToBox(); var tokens = _oauthService.GetAccessToken();
 
                     // A null result or a token set that is not logged in counts as failed or
                     // cancelled; nothing is sent, so the login view stays visible.
-                    if (tokens == null || !tokens.IsLoggedIn)
+                    if (string.IsNullOrEmpty(tokens))
                     {
                         Logger?.LogWarning("[BoxForm-OnBoxLoginClicked] Login fehlgeschlagen oder abgebrochen.");
                         return;
                     }
 
                     // Token cachen und Formular neu laden
-                    _cachedAccessToken = tokens.AccessToken;
+                    _cachedAccessToken = tokens;
                     await LoadFormAsync();
                 }
                 catch (System.Exception ex)
@@ -128,7 +128,7 @@ namespace Elsa.Forms.BoxForm
                 // The folder id is recorded before loading, so it stays set even if loading the
                 // content fails.
                 _lastKnownFolderId = folderId;
-                await LoadFolderContentAsync(folderId);
+                await NavigateToFolderAsync(folderId);
             }, true, false);
         }
 
@@ -139,7 +139,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(OpenDocument), async () =>
             {
-                await DownloadDocToWordAsync(fileId, fileName);
+                await HandleBoxOpenRequested(this, (fileId, fileName));
             }, true, false);
         }
 
@@ -161,7 +161,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(OpenDocumentVersion), async () =>
             {
-                await OpenDocumentVersionAsync(fileId, versionId, fileName);
+                await HandleBoxOpenVersionRequested(this, (fileId, versionId, fileName));
             }, true, false);
         }
 
@@ -172,7 +172,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(CreateFolder), async () =>
             {
-                await CreateFolderAsync(parentId, name);
+                await CreateBoxFolderAsync(parentId, name);
             }, true, false);
         }
 
@@ -183,7 +183,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(DeleteDocument), async () =>
             {
-                await DeleteDocumentAsync(fileId, fileName);
+                await OnDeleteFileAsync(fileId, fileName);
             }, true, false);
         }
 
@@ -194,7 +194,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(DeleteFolder), async () =>
             {
-                await DeleteFolderAsync(folderId, folderName);
+                await OnDeleteFolderRecursiveAsync(folderId, folderName);
             }, true, false);
         }
 
@@ -205,7 +205,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(RenameDocument), async () =>
             {
-                await RenameDocumentAsync(fileId, newName);
+                await OnUpdateFileNameAsync(fileId, newName);
             }, true, false);
         }
 
@@ -216,7 +216,7 @@ namespace Elsa.Forms.BoxForm
         {
             await this.DispatcherQueue.RunAsync(nameof(RenameFolder), async () =>
             {
-                await RenameFolderAsync(folderId, newName);
+                await OnUpdateFolderAsync(folderId, newName);
             }, true, false);
         }
     }

@@ -1,7 +1,7 @@
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Services.BoxIntegrationService;
 using Elsa.Settings;
-using Elsa.Utils;
+using Elsa.Core.Resources;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Linq;
@@ -24,14 +24,14 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
 
     public async void Refresh()
     {
-        await _uiDispatcher.RunAsync(nameof(Refresh), RefreshAsync, true, false);
+        await _uiDispatcher.RunAsync(nameof(Refresh), LoadBoxItemsAsync, true, false);
     }
 
     public async void SetParameters(string clientId, string clientSecret)
     {
         await _uiDispatcher.RunAsync(nameof(SetParameters), async () =>
         {
-            await InitializeWebViewAsync(clientId, clientSecret);
+            await SetBoxApiCredentials(clientId, clientSecret);
         }, true, false);
     }
 
@@ -55,7 +55,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
     {
         await _uiDispatcher.RunAsync(nameof(SetDocumentSaved), async () =>
         {
-            await CreateSharedLinkAndCopyAsync(fileId, access, unsharedAtRaw);
+            await OnSetSharedLinkAsync(fileId, access, unsharedAtRaw);
         }, true, false);
     }
 
@@ -69,7 +69,7 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
             accessToken,
             fileId,
             DateTimeOffset.UtcNow.Add(BoxFileLockDuration),
-            preventDownload: false,
+            isDownloadPrevented: false,
             _httpRequestTimeoutCancellationTokenSource.Token);
 
         if (lockedFile != null)

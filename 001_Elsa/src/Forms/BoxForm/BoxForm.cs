@@ -21,14 +21,11 @@ using Elsa.Lib;
 using Elsa.Logging;
 using Elsa.Services.BoxIntegrationService;
 using Elsa.Services;
-using Elsa.Services.ApiPartner;
-using Elsa.VSTO.Runtime.Services;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using Document = Microsoft.Office.Interop.Word.Document;
-using ElsaHttpClient;
-using Elsa.Lib.Extensions;
+using Elsa.Core.Resources;
 
 namespace Elsa.Forms.BoxForm
 {
@@ -229,7 +226,7 @@ namespace Elsa.Forms.BoxForm
             };
             // The serialized object is embedded directly as a script literal, so the message text
             // reaches the page JSON-escaped.
-            await ExecuteScriptAsync($"window.postMessage({System.Text.Json.JsonSerializer.Serialize(remoteObject)});");
+            await baseWebView.ExecuteScriptAsync($"window.postMessage({System.Text.Json.JsonSerializer.Serialize(remoteObject)});");
         }
 
         private async void TaskPaneWebViewForm_FormClosing()
@@ -408,12 +405,12 @@ namespace Elsa.Forms.BoxForm
                 return;
             }
             if (message?.Type == MessageTypes.LockItem) {
-                SendRequestToLockFile();
+                _ = LockBoxFile();
                 return;
             }
             if (message?.Type == MessageTypes.SaveToBox) {
                 var saveToBox = Newtonsoft.Json.JsonConvert.DeserializeObject<SaveToBoxMessage>(jsonString, settings);
-                if (saveToBox?.Uid != null && saveToBox?.FileName != null) SaveFileToBox(saveToBox.Uid, saveToBox.FileName);
+                if (saveToBox?.Uid != null && saveToBox?.FileName != null) _ = UploadActiveDocumentAsync(saveToBox.Uid);
                 return;
             }
             if (message?.Type == MessageTypes.UnlockFileAndHome) {
@@ -428,7 +425,7 @@ namespace Elsa.Forms.BoxForm
             }
             if (message?.Type == MessageTypes.OpenedBoxFileChange) {
                 var openedBoxFileChange = Newtonsoft.Json.JsonConvert.DeserializeObject<OpenedBoxFileChange>(jsonString, settings);
-                if (openedBoxFileChange?.Uid != null && openedBoxFileChange?.Filename != null) ChangeNameOfOpenedFile(openedBoxFileChange.Uid, openedBoxFileChange.Filename);
+                if (openedBoxFileChange?.Uid != null && openedBoxFileChange?.Filename != null) _ = OnUpdateFileNameAsync(openedBoxFileChange.Uid, openedBoxFileChange.Filename);
                 return;
             }
             if (message?.Type == MessageTypes.GotoCorWhiteboardView) {
@@ -438,7 +435,7 @@ namespace Elsa.Forms.BoxForm
             }
             if (message?.Type == MessageTypes.OpenWordFile) {
                 var openWordFile = Newtonsoft.Json.JsonConvert.DeserializeObject<OpenWordFileMessage>(jsonString, settings);
-                if (openWordFile?.FileName != null && openWordFile?.Uid != null) OpenWordFile(openWordFile.FileName, openWordFile.Uid);
+                if (openWordFile?.FileName != null && openWordFile?.Uid != null) _ = HandleBoxOpenRequested(this, (openWordFile.Uid, openWordFile.FileName));
                 return;
             }
             if (message?.Type == MessageTypes.GarratiaNewSession) {
@@ -451,23 +448,23 @@ namespace Elsa.Forms.BoxForm
             }
             if (message?.Type == MessageTypes.OpenBoxFile) {
                 var openBoxFile = Newtonsoft.Json.JsonConvert.DeserializeObject<OpenBoxFileMessage>(jsonString, settings);
-                if (openBoxFile?.Uid != null && openBoxFile?.FileName != null) OpenFileFromBox(openBoxFile.Uid, openBoxFile.FileName);
+                if (openBoxFile?.Uid != null && openBoxFile?.FileName != null) _ = HandleBoxOpenRequested(this, (openBoxFile.Uid, openBoxFile.FileName));
                 return;
             }
             if (message?.Type == MessageTypes.SaveAsBoxFile) {
                 var saveAsBoxFile = Newtonsoft.Json.JsonConvert.DeserializeObject<SaveAsBoxFileMessage>(jsonString, settings);
-                if (saveAsBoxFile?.Uid != null && saveAsBoxFile?.FileName != null) SaveFileAsToBox(saveAsBoxFile.Uid, saveAsBoxFile.FileName);
+                if (saveAsBoxFile?.Uid != null && saveAsBoxFile?.FileName != null) _ = UploadActiveDocumentAsync(saveAsBoxFile.Uid);
                 return;
             }
             if (message?.Type == MessageTypes.ReloadBoxFile) {
                 var reloadBoxFile = Newtonsoft.Json.JsonConvert.DeserializeObject<ReloadBoxFileMessage>(jsonString, settings);
-                if (reloadBoxFile?.Uid != null && reloadBoxFile?.FileName != null) ReloadFileFromBox(reloadBoxFile.Uid, reloadBoxFile.FileName);
+                if (reloadBoxFile?.Uid != null && reloadBoxFile?.FileName != null) _ = HandleBoxOpenRequested(this, (reloadBoxFile.Uid, reloadBoxFile.FileName));
                 return;
             }
             if (message?.Type == MessageTypes.UpdateReviewFile) {
                 var updateReviewFile = Newtonsoft.Json.JsonConvert.DeserializeObject<UpdateReviewFileMessage>(jsonString, settings);
                 // Only uid is required here; the file name and extension may be passed on as null.
-                if (updateReviewFile?.Uid != null) UpdateReviewFile(updateReviewFile.Uid, updateReviewFile.Filename, updateReviewFile.FileExtension);
+                if (updateReviewFile?.Uid != null) _ = UploadActiveDocumentAsync(updateReviewFile.Uid);
                 return;
             }
         }

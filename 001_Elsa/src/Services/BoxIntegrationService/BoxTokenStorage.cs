@@ -8,8 +8,9 @@ using System.Text;
 namespace Elsa.Services.BoxIntegrationService;
 
 /// <summary>
-/// Stores the Box access token, refresh token and expiry as one binary value under HKCU (the key
-/// BoxCredentialsStorage uses), encrypted for the current Windows user.
+/// Stores the Box access token, refresh token and expiry, and the Box pane's RFC id and file id,
+/// as one binary value under HKCU (the key BoxCredentialsStorage uses), encrypted for the current
+/// Windows user.
 /// </summary>
 public class BoxTokenStorage {
 	const string TOKENS_VALUE_NAME = "Tokens";
@@ -30,6 +31,8 @@ public class BoxTokenStorage {
 		public string? AccessToken { get; set; }
 		public string? RefreshToken { get; set; }
 		public DateTimeOffset? ExpiresAt { get; set; }
+		public string? RfcId { get; set; }
+		public string? FileId { get; set; }
 	}
 
 	/// <summary>
@@ -42,6 +45,10 @@ public class BoxTokenStorage {
 		if(!string.IsNullOrEmpty(refreshToken))
 			tokens.RefreshToken = refreshToken;
 		tokens.ExpiresAt = expiresAt;
+		Write(tokens);
+	}
+
+	private void Write(StoredTokens tokens) {
 		try {
 			var bytes = ProtectedData.Protect(
 				Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(tokens)),
@@ -80,6 +87,24 @@ public class BoxTokenStorage {
 	public string? GetRefreshToken() => GetStoredTokens().RefreshToken;
 
 	public DateTimeOffset? GetExpiresAt() => GetStoredTokens().ExpiresAt;
+
+	/// <summary>
+	/// The RFC id and the Box file id of the document the Box pane works on (from the Box
+	/// sign-in state); null when none was given.
+	/// </summary>
+	public string? GetRfcId() => GetStoredTokens().RfcId;
+
+	public string? GetFileId() => GetStoredTokens().FileId;
+
+	/// <summary>
+	/// Stores the RFC id and the file id next to the tokens; a null value keeps the stored one.
+	/// </summary>
+	public void SaveChannel(string? rfcId, string? fileId) {
+		var tokens = GetStoredTokens();
+		tokens.RfcId = rfcId ?? tokens.RfcId;
+		tokens.FileId = fileId ?? tokens.FileId;
+		Write(tokens);
+	}
 
 	/// <summary>
 	/// Removes the stored tokens, so the next sign-in starts from nothing.
