@@ -1,5 +1,6 @@
 using Elsa.Forms.BaseTaskPane;
 using Elsa.Forms.BaseWebViewForm;
+using Elsa.Core.Resources;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Services.BoxIntegrationService;
