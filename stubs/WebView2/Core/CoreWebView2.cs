@@ -20,6 +20,8 @@ namespace Microsoft.Web.WebView2.Core
         private readonly List<string> _postedWebMessages = new();
         private readonly List<string> _executedScripts = new();
         private readonly Dictionary<string, object> _hostObjects = new();
+        private readonly List<string> _documentCreatedScripts = new();
+        private readonly Dictionary<string, string> _virtualHostMappings = new(StringComparer.OrdinalIgnoreCase);
 
         internal CoreWebView2(WinForms.WebView2 owner)
         {
@@ -43,6 +45,12 @@ namespace Microsoft.Web.WebView2.Core
 
         /// <summary>Stand-in only: the objects the host gave to the page's script, by name.</summary>
         public IReadOnlyDictionary<string, object> HostObjects => _hostObjects;
+
+        /// <summary>Stand-in only: the scripts to run at the start of every document, in order.</summary>
+        public IReadOnlyList<string> DocumentCreatedScripts => _documentCreatedScripts;
+
+        /// <summary>Stand-in only: the folder each virtual host name serves.</summary>
+        public IReadOnlyDictionary<string, string> VirtualHostMappings => _virtualHostMappings;
 
         /// <summary>The page posted a message (window.chrome.webview.postMessage).</summary>
         public event EventHandler<CoreWebView2WebMessageReceivedEventArgs>? WebMessageReceived;
@@ -83,6 +91,31 @@ namespace Microsoft.Web.WebView2.Core
         {
             _executedScripts.Add(javaScript);
             return Task.FromResult("null");
+        }
+
+        /// <summary>
+        /// Adds a script that runs at the start of every document loaded from now on, before the
+        /// page's own scripts; the result is the script's id.
+        /// </summary>
+        public Task<string> AddScriptToExecuteOnDocumentCreatedAsync(string javaScript)
+        {
+            if (javaScript is null)
+                throw new ArgumentNullException(nameof(javaScript));
+            _documentCreatedScripts.Add(javaScript);
+            return Task.FromResult(_documentCreatedScripts.Count.ToString());
+        }
+
+        /// <summary>
+        /// Serves <paramref name="folderPath"/> under https://<paramref name="hostName"/>/; a later
+        /// mapping of the same host replaces the earlier one.
+        /// </summary>
+        public void SetVirtualHostNameToFolderMapping(string hostName, string folderPath, CoreWebView2HostResourceAccessKind accessKind)
+        {
+            if (string.IsNullOrEmpty(hostName))
+                throw new ArgumentException("The host name is empty.", nameof(hostName));
+            if (!Directory.Exists(folderPath))
+                throw new DirectoryNotFoundException(folderPath);
+            _virtualHostMappings[hostName] = folderPath;
         }
 
         /// <summary>Makes <paramref name="rawObject"/> reachable from the page's script under <paramref name="name"/>.</summary>

@@ -37,7 +37,7 @@ namespace Elsa.Forms.BaseWebViewForm
         public Action DpiChangedCallback { get; set; }
 
         protected TaskPaneWebViewForm(ExceptionCatcher exceptionCatcher)
-            : base(exceptionCatcher, minimumSize: 0)
+            : base(exceptionCatcher, cornerRadius: 0)
         {
             // With no border, no taskbar entry and manual placement, the host controls where the
             // form sits through UpdateBoundsFromPhysicalRect.

@@ -9,10 +9,8 @@ using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.BaseTaskPane;
 using Elsa.Forms.Constants;
 using Elsa.Forms.Messages;
-using Elsa.Forms.UiAutomation.Messages;
 using Elsa.Mellatia;
 using Elsa.Lib;
-using Elsa.Presentation.DocumentOperation.Forms.Constants;
 using Elsa.Services.DocumentOperationService;
 using Elsa.UserId;
 
@@ -237,7 +235,7 @@ namespace Elsa.Forms.MellatiaSaveForm
                 !_messageDispatcher.Dispatch(baseForm, jsonString, SendMessage, _inputDocumentService))
             {
                 // Not awaited, so MessageReceived returns before these handlers run or finish.
-                _ = _uiExceptionCatcher.RunAsyncInBackground(
+                _uiExceptionCatcher.RunAsyncInBackground(
                     TraceEventNumber.MessageReceived,
                     async () =>
                     {

@@ -30,7 +30,7 @@ namespace Elsa.Forms.MellatiaSaveForm
             var width = 480;
             _settings = new TaskPaneSettings(
                 dockPosition: MsoCTPDockPosition.msoCTPDockPositionRight,
-                preferredWidth: width
+                width: width
             );
             _tokenProvider = tokenProvider;
             _mellatiaUserInfoService = mellatiaUserInfoService;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
-using Elsa.Application.Shared;
 using Elsa.Configuration;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;

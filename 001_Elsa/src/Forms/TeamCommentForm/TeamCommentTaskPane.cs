@@ -25,7 +25,7 @@ namespace Elsa.Forms.TeamCommentForm
             : base(userId, exceptionCatcher, messageDispatcher)
         {
             this.teamCommentTaskPaneTaskPaneSettings = new TaskPaneSettings(
-                defaultWidthPixel: 380);
+                width: 380);
 
             // CreateForm reads these fields, so they are set before the overlay is initialized
             // with CreateForm as its factory.

@@ -30,7 +30,7 @@ namespace Elsa.Forms.WelcomeForm
         protected override Size DesignMinSize96 => DesignMinSize;
 
         public WelcomeForm(FormSettings settings, ExceptionCatcher exceptionCatcher)
-            : base(exceptionCatcher, minimumSize: 8)
+            : base(exceptionCatcher, cornerRadius: 8)
         {
             this.settings = settings;
             // The method is async void and is not awaited, so the constructor returns before
