@@ -386,8 +386,8 @@ namespace Elsa.Forms.BaseWebViewForm
         }
 
         /// <summary>
-        /// A path with a drive or a share. On Windows "/index.html" is rooted in the current drive
-        /// only, and means a page in the add-in's folder.
+        /// A path of the file system. "/index.html" is rooted in the current drive only (Windows)
+        /// or in the root folder (Unix), and means a page in the add-in's folder.
         /// </summary>
         private static bool IsAbsolutePath(string path)
         {
@@ -396,7 +396,13 @@ namespace Elsa.Forms.BaseWebViewForm
                 return false;
             }
 
-            return Path.DirectorySeparatorChar == '/' || (Path.GetPathRoot(path)?.Length ?? 0) > 1;
+            if (Path.DirectorySeparatorChar == '\\')
+            {
+                return (Path.GetPathRoot(path)?.Length ?? 0) > 1;
+            }
+
+            var folder = Path.GetDirectoryName(path);
+            return !string.IsNullOrEmpty(folder) && folder != "/" && Directory.Exists(folder);
         }
 
         /// <summary>
