@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Web.WebView2.Core.CoreWebView2 (WebView2 SDK). There is no browser engine
-// behind it: it records what the host asks of the page (navigation, posted messages, scripts, host
-// objects), lets the caller raise WebMessageReceived as the page would, and completes each
-// navigation through NavigationCompleted.
+// behind it: it records what the host asks of the page (navigation, posted messages, scripts, document
+// start scripts, virtual host folders, host objects), lets the caller raise WebMessageReceived as the
+// page would, and completes each navigation through NavigationCompleted.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

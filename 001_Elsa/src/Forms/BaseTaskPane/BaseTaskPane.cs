@@ -149,7 +149,7 @@ namespace Elsa.Forms.BaseTaskPane
         private void CreateOverlayForm()
         {
             var form = _overlayFactory!.Invoke();
-            form.DpiChangedCallback = UpdateOverlayBounds;
+            form.DpiChangedCallback = OnOverlayDpiChanged;
             form.Activated += OnOverlayActivated;
             form.FormClosed += OnOverlayClosed;
             _overlayForm = form;
@@ -187,6 +187,16 @@ namespace Elsa.Forms.BaseTaskPane
         }
 
         private void OnPaneLayoutChanged(object? sender, EventArgs e) => UpdateOverlayBounds();
+
+        /// <summary>
+        /// The overlay moved to a monitor of another scale: its bounds are set again even when the
+        /// pane's did not change.
+        /// </summary>
+        private void OnOverlayDpiChanged()
+        {
+            _lastOverlayBounds = Rectangle.Empty;
+            UpdateOverlayBounds();
+        }
 
         private void OnFollowTimerTick(object? sender, EventArgs e) => UpdateOverlayBounds();
 

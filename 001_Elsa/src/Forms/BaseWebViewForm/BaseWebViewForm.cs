@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -175,11 +176,10 @@ namespace Elsa.Forms.BaseWebViewForm
         protected static string _injectInitScript(UserId.UserId userId, string html, FormSettings settings)
         {
             var scriptTag = "<script>" + BuildInitScript(userId, settings) + "</script>";
-            var headStart = html.IndexOf("<head", StringComparison.OrdinalIgnoreCase);
-            var headEnd = headStart < 0 ? -1 : html.IndexOf('>', headStart);
-            return headEnd < 0
-                ? scriptTag + html
-                : html.Insert(headEnd + 1, scriptTag);
+            var head = Regex.Match(html, @"<head(\s[^>]*)?>", RegexOptions.IgnoreCase);
+            return head.Success
+                ? html.Insert(head.Index + head.Length, scriptTag)
+                : scriptTag + html;
         }
 
         /// <summary>
