@@ -3,6 +3,10 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
+// Mono's WinForms is not thread-safe across message loops, and several tests share the temporary
+// application-data folders: the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Elsa.Tests;
 
 /// <summary>
