@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Elsa.Models;
 using Elsa.Services.BoxIntegrationService;
 using Elsa.Services.ElsaServer;
+using Elsa.Tests.Integrations;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -39,6 +40,21 @@ public class BoxIntegrationHttpServiceTests
         Assert.Equal("77", (string?)body["folder_id"]);
         Assert.Equal("Report.docx", (string?)body["file_name"]);
         Assert.Equal(document, Convert.FromBase64String((string)body["content"]!));
+    }
+
+    [Fact]
+    public async Task UploadedDocument_LandsInTheBoxFolder_AndIsListedThere()
+    {
+        var document = Encoding.UTF8.GetBytes("民法第709条");
+        using var server = new LocalServer();
+        using var service = new BoxIntegrationHttpService(server);
+
+        var upload = await service.UploadFileAsync("token-1", "0", "Report.docx", document);
+        var items = await service.GetFolderItemsAsync("token-1", "0");
+
+        var listed = Assert.Single(items);
+        Assert.Equal(("file", upload!.FileId, "Report.docx"), (listed.Type, listed.Id, listed.Name));
+        Assert.Equal(document, File.ReadAllBytes(Path.Combine(server.DataFolder, "box", "Report.docx")));
     }
 
     [Fact]
