@@ -1,8 +1,11 @@
 // Stands in for the text analyses of the local Elsa server: Hlink parse (/api/hlink/parse, client
 // Services/Hlink/HlinkHttpService), numbering match (/numbering/*, client
-// Services/NumberingMatcherService) and lint. Each answer is computed from the request by a plain
-// rule, not by the maker's analysers: statute name + 第N条 found by a regular expression, article /
-// paragraph / item numbers read from the text and matched by equality, and word lists.
+// Services/NumberingMatcherService) and lint (/api/lint/*, for Services/LintService's
+// INorsadexLintService, which has no client yet: its answers have the shapes of the linter wire
+// messages in Protos/NorsadexLinter and of PassiveVoiceLint / LawNameLintSuggestion). Each answer
+// is computed from the request by a plain rule, not by the maker's analysers: statute name + 第N条
+// found by a regular expression, article / paragraph / item numbers read from the text and matched
+// by equality, and word lists.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -48,6 +51,9 @@ internal sealed class TextRules
         server.Map("POST", "/numbering/match", NumberingMatch);
         server.Map("POST", "/numbering/resolve-references", ResolveReferences);
         server.Map("POST", "/numbering/plan-renumber", PlanRenumber);
+        server.Map("POST", "/api/lint/check", LintCheck);
+        server.Map("POST", "/api/lint/check-passive-voice", CheckPassiveVoice);
+        server.Map("POST", "/api/lint/check-law-name", CheckLawName);
     }
 
     /// <summary>
@@ -221,6 +227,170 @@ internal sealed class TextRules
         }
         return Reply.Json(new JObject { ["status"] = "ok", ["body"] = new JObject { ["renumberReferences"] = results } });
     }
+
+    /// <summary>
+    /// Words a document should not use, with why.
+    /// </summary>
+    private static readonly (string Word, string Message)[] NgWords =
+    {
+        ("すいません", "話し言葉です。「すみません」とします。"),
+        ("ちゃんと", "話し言葉です。「適切に」などとします。"),
+        ("やっぱり", "話し言葉です。「やはり」とします。"),
+        ("とか", "話し言葉です。「や」「など」とします。"),
+        ("全然", "話し言葉です。"),
+    };
+
+    /// <summary>
+    /// Spellings of one word; a document using more than one of them is inconsistent.
+    /// </summary>
+    private static readonly string[][] Variants =
+    {
+        new[] { "子供", "子ども" },
+        new[] { "出来る", "できる" },
+        new[] { "下さい", "ください" },
+        new[] { "及び", "および" },
+        new[] { "又は", "または" },
+        new[] { "並びに", "ならびに" },
+        new[] { "全て", "すべて" },
+    };
+
+    /// <summary>
+    /// Statute names no longer in force and what replaced them.
+    /// </summary>
+    private static readonly (string Old, string New)[] RenamedStatutes =
+    {
+        ("有限会社法", "会社法"),
+        ("証券取引法", "金融商品取引法"),
+        ("老人保健法", "高齢者の医療の確保に関する法律"),
+        ("商法特例法", "会社法"),
+    };
+
+    /// <summary>
+    /// Party names that must be defined before use (……（以下「甲」という。）).
+    /// </summary>
+    private static readonly string[] PartyNames = { "甲", "乙", "丙", "丁" };
+
+    private static readonly Regex Definition = new("(?<referee>[^\\s、。「」（）()と]+?)[（(]以下「(?<referrer>[^」]+)」という。?[）)]", RegexOptions.CultureInvariant);
+
+    private static readonly Regex Passive = new("[\\p{IsCJKUnifiedIdeographs}]+[\\p{IsHiragana}]?(?:さ|ら)れ(?:る|た|て|ます|ない)", RegexOptions.CultureInvariant);
+
+    /// <summary>
+    /// NG words (ngWord), spellings of one word used side by side (unamiously), and the
+    /// definitions 「以下「X」という。」 with where the defined name and what it stands for occur,
+    /// plus party names used without a definition (referenceResolver). Spans: paragraph index and
+    /// offsets in Unicode scalar values.
+    /// </summary>
+    private Reply LintCheck(Call call)
+    {
+        var paragraphs = Paragraphs(call);
+        if (paragraphs == null)
+            return Reply.Error(400, "paragraphs is required");
+
+        var ngWords = new JArray();
+        foreach (var (word, message) in NgWords)
+            foreach (var span in Occurrences(paragraphs, word))
+                ngWords.Add(new JObject { ["name"] = "ng-word", ["span"] = span, ["level"] = "Warning", ["message"] = "「" + word + "」: " + message });
+
+        var inconsistencies = new JArray();
+        foreach (var spellings in Variants)
+        {
+            var items = spellings.Select(text => new JObject { ["text"] = text, ["spans"] = new JArray(Occurrences(paragraphs, text)) })
+                .Where(item => ((JArray)item["spans"]!).Count > 0).ToList();
+            if (items.Count > 1)
+                inconsistencies.Add(new JObject { ["items"] = new JArray(items), ["key"] = spellings[0] });
+        }
+
+        var definitions = new JArray();
+        var defined = new HashSet<string>(StringComparer.Ordinal);
+        for (var block = 0; block < paragraphs.Count; block++)
+        {
+            foreach (Match match in Definition.Matches(paragraphs[block]))
+            {
+                var referrer = match.Groups["referrer"];
+                var referee = match.Groups["referee"];
+                defined.Add(referrer.Value);
+                definitions.Add(new JObject
+                {
+                    ["referrer"] = new JObject { ["text"] = referrer.Value, ["span"] = Span(paragraphs[block], block, referrer.Index, referrer.Length) },
+                    ["referee"] = new JObject { ["text"] = referee.Value, ["span"] = Span(paragraphs[block], block, referee.Index, referee.Length) },
+                    ["referrerOccurrence"] = new JArray(Occurrences(paragraphs, referrer.Value).Where(s => !Same(s, block, paragraphs[block], referrer))),
+                    ["refereeOccurrence"] = new JArray(Occurrences(paragraphs, referee.Value).Where(s => !Same(s, block, paragraphs[block], referee))),
+                });
+            }
+        }
+
+        var undefined = new JArray(PartyNames.Where(name => !defined.Contains(name))
+            .SelectMany(name => Occurrences(paragraphs, name).Select(span => new JObject { ["text"] = name, ["span"] = span })));
+
+        return Reply.Json(new JObject
+        {
+            ["ngWord"] = new JObject { ["lints"] = ngWords },
+            ["unamiously"] = new JObject { ["inconsistencies"] = inconsistencies },
+            ["oversight"] = new JObject { ["inconsistencies"] = new JArray() },
+            ["referenceResolver"] = new JObject { ["definitions"] = definitions, ["undefinedReferrers"] = undefined },
+        });
+    }
+
+    /// <summary>
+    /// Each passive form (……される, ……られた, ……されて, ……されます, ……されない).
+    /// </summary>
+    private Reply CheckPassiveVoice(Call call)
+    {
+        var paragraphs = Paragraphs(call);
+        if (paragraphs == null)
+            return Reply.Error(400, "paragraphs is required");
+        var lints = new JArray();
+        for (var block = 0; block < paragraphs.Count; block++)
+            foreach (Match match in Passive.Matches(paragraphs[block]))
+                lints.Add(new JObject
+                {
+                    ["word"] = match.Value,
+                    ["message"] = "受動態です。能動態で書けるか確かめてください。",
+                    ["span"] = Span(paragraphs[block], block, match.Index, match.Length),
+                });
+        return Reply.Json(new JObject { ["lints"] = lints });
+    }
+
+    /// <summary>
+    /// Each statute name no longer in force, with the name that replaced it.
+    /// </summary>
+    private Reply CheckLawName(Call call)
+    {
+        var paragraphs = Paragraphs(call);
+        if (paragraphs == null)
+            return Reply.Error(400, "paragraphs is required");
+        var suggestions = new JArray();
+        foreach (var (old, current) in RenamedStatutes)
+            foreach (var span in Occurrences(paragraphs, old))
+                suggestions.Add(new JObject
+                {
+                    ["original"] = old,
+                    ["suggestion"] = current,
+                    ["message"] = "「" + old + "」は現在「" + current + "」です。",
+                    ["span"] = span,
+                });
+        return Reply.Json(new JObject { ["suggestions"] = suggestions });
+    }
+
+    private static List<string>? Paragraphs(Call call)
+        => (call.Json["paragraphs"] as JArray)?.Select(p => p.Type == JTokenType.String ? (string)p! : string.Empty).ToList();
+
+    private static IEnumerable<JObject> Occurrences(IReadOnlyList<string> paragraphs, string word)
+    {
+        for (var block = 0; block < paragraphs.Count; block++)
+            for (var at = paragraphs[block].IndexOf(word, StringComparison.Ordinal); at >= 0; at = paragraphs[block].IndexOf(word, at + word.Length, StringComparison.Ordinal))
+                yield return Span(paragraphs[block], block, at, word.Length);
+    }
+
+    private static bool Same(JObject span, int block, string paragraph, Group group)
+        => span.Value<int>("block") == block && span.Value<int>("start") == ScalarCount(paragraph, group.Index);
+
+    private static JObject Span(string paragraph, int block, int index, int length) => new()
+    {
+        ["block"] = block,
+        ["start"] = ScalarCount(paragraph, index),
+        ["end"] = ScalarCount(paragraph, index + length),
+    };
 
     private static JObject? OwnBranch(string text, JObject paragraph)
     {
