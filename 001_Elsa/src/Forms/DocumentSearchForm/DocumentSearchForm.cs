@@ -46,7 +46,7 @@ public class DocumentSearchForm : TaskPaneWebViewForm
     private readonly TaskCompletionSource<bool> _windowReadyTcs = new();
     private readonly RgoService _rgoService;
     private readonly IMessageDispatcher _messageDispatcher;
-    private readonly UserId _userId;
+    private readonly UserId.UserId _userId;
     private CancellationTokenSource _kwicCts;
     /// <summary>
     /// Holds every path returned by any search so far; nothing in this class removes entries, and
@@ -60,7 +60,7 @@ public class DocumentSearchForm : TaskPaneWebViewForm
     private ILogger _logger;
     #region 初期化
 
-    public DocumentSearchForm(UserId userId, IDocumentOperationService documentOperationService, FormSettings settings, ExceptionCatcher exceptionCatcher, IMessageDispatcher messageDispatcher, RgoService rgoService, ISettings appSettings)
+    public DocumentSearchForm(UserId.UserId userId, IDocumentOperationService documentOperationService, FormSettings settings, ExceptionCatcher exceptionCatcher, IMessageDispatcher messageDispatcher, RgoService rgoService, ISettings appSettings)
         : base(exceptionCatcher)
     {
         _userId = userId;
@@ -314,13 +314,13 @@ public class DocumentSearchForm : TaskPaneWebViewForm
             
             // At most 10 results are requested per search.
             var options = new RgoSearchOptions(
-                CaseSensitive: false,
-                MaxResults: 10,
-                Extensions: fileTypes,
-                LastUpdatedAfter: lastUpdatedAfter,
-                ExcludeKeywords: excludeKeywords,
-                ExcludedFolders: excludedFolders,
-                SkipHidden: (condition.SkipHidden ?? true)
+                caseSensitive: false,
+                maxDepth: 10,
+                extensions: fileTypes,
+                modifiedAfter: lastUpdatedAfter,
+                excludeKeywords: excludeKeywords,
+                excludeFolders: excludedFolders,
+                skipHidden: (condition.SkipHidden ?? true)
             );
 
             var args = new RgoSearchArgs(searchQuery, targetFolders, options);

@@ -14,6 +14,7 @@ using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Logging;
+using Elsa.Services.AppAdaptor;
 using Elsa.Services.SharePointIntegrationService;
 using Microsoft.Extensions.Logging;
 using Microsoft.Office.Interop.Word;

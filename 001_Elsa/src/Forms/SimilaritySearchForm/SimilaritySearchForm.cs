@@ -19,6 +19,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using System.Net.Http;
+using Resources = Elsa.Core.Resources;
 
 namespace Elsa.Forms.SimilaritySearchForm
 {
@@ -138,7 +139,7 @@ namespace Elsa.Forms.SimilaritySearchForm
 
         private async void Initialize()
         {
-            await _exceptionCatcher.RunAsync("Initialize", OpenDefaultPage, resultIsSuccess: true);
+            await _exceptionCatcher.RunAsync("Initialize", OpenDefaultPage, true);
         }
 
         private async Task OpenDefaultPage()

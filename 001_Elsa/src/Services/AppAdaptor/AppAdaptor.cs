@@ -10,6 +10,11 @@ namespace Elsa.Services.AppAdaptor;
 
 public class AppAdaptor : IAppAdaptor
 {
+    /// <summary>
+    /// The add-in's name, e.g. as the folder of its downloads under %TEMP%.
+    /// </summary>
+    public const string AppName = "Elsa";
+
     private readonly Application _application;
     private readonly ILogger _logger = ElsaLogger.Instance.CreateLogger<AppAdaptor>();
     public AppAdaptor(Application application)
