@@ -509,7 +509,7 @@ namespace Elsa.Models
         public static VirtualParagraph FromParsedParagraph(
             IDocument doc,
             IUlidFactory ulidFactory,
-            OOXmlParagraph parsed,
+            Services.OOXmlParserService.OOXmlParagraph parsed,
             int version,
             Ulid? id = null,
             List<OffsetRange>? tocRanges = null)
@@ -658,7 +658,7 @@ namespace Elsa.Models
         /// <param name="parsed">生成元の OOXmlParagraph</param>
         /// <param name="version">更新後の文書バージョン</param>
         /// <returns>適用済みの新しい VirtualParagraph</returns>
-        public VirtualParagraph MergedWith(OOXmlParagraph parsed, int version)
+        public VirtualParagraph MergedWith(Services.OOXmlParserService.OOXmlParagraph parsed, int version)
         {
             if (parsed.ParaId.HasValue)
             {
@@ -713,7 +713,7 @@ namespace Elsa.Models
             return updated;
         }
 
-        private bool ParaIdEquals(OOXmlParagraph p)
+        private bool ParaIdEquals(Services.OOXmlParserService.OOXmlParagraph p)
         {
             // Unlike MergedWith, a parsed paragraph without a ParaId never matches.
             if (!p.ParaId.HasValue) return false;

@@ -85,10 +85,20 @@ namespace Microsoft.Office.Interop.Word
             private readonly StringBuilder _all = new StringBuilder();
             private readonly Dictionary<string, (string name, int start)> _openBookmarks = new Dictionary<string, (string, int)>();
             private StringBuilder _paragraph;
+            private bool _deleted;
 
             public BodyReader(DocumentModel model) => _model = model;
 
             private int Offset => _all.Length + (_paragraph?.Length ?? 0);
+
+            /// <summary>Adds text to the paragraph, as deleted text inside a deleted run.</summary>
+            private void Append(string text)
+            {
+                if (_paragraph == null || string.IsNullOrEmpty(text)) return;
+                int start = Offset;
+                _paragraph.Append(text);
+                if (_deleted) _model.Deleted.Add(_model.Track(start, Offset));
+            }
 
             public void Walk(OpenXmlElement element)
             {
@@ -112,14 +122,23 @@ namespace Microsoft.Office.Interop.Word
                         _model.Paragraphs.Add(data);
                         return;
                     case W.Text t:
-                        _paragraph?.Append(t.Text);
+                        Append(t.Text);
+                        return;
+                    case W.DeletedText t:
+                        Append(t.Text);
+                        return;
+                    case DeletedRun deletedRun:
+                        bool outer = _deleted;
+                        _deleted = true;
+                        foreach (var child in deletedRun.ChildElements) Walk(child);
+                        _deleted = outer;
                         return;
                     case TabChar _:
-                        _paragraph?.Append('\t');
+                        Append("\t");
                         return;
                     case Break _:
                     case CarriageReturn _:
-                        _paragraph?.Append('\v');
+                        Append("\v");
                         return;
                     case BookmarkStart start when start.Id?.Value != null:
                         _openBookmarks[start.Id.Value] = (start.Name?.Value ?? string.Empty, Offset);
@@ -131,15 +150,14 @@ namespace Microsoft.Office.Interop.Word
                         return;
                     case SdtElement sdt:
                         string title = sdt.SdtProperties?.GetFirstChild<SdtAlias>()?.Val?.Value ?? string.Empty;
+                        string gallery = sdt.SdtProperties?.GetFirstChild<SdtContentDocPartObject>()?.GetFirstChild<DocPartGallery>()?.Val?.Value;
                         int from = Offset;
                         foreach (var child in sdt.ChildElements) Walk(child);
                         int to = Offset;
                         // A block control ends before the mark of its last paragraph.
                         if (_paragraph == null && to > from) to--;
-                        _model.Controls.Add(new ControlData { Title = title, Span = _model.Track(from, to) });
+                        _model.Controls.Add(new ControlData { Title = title, Gallery = gallery, Span = _model.Track(from, to) });
                         return;
-                    case DeletedRun _:
-                    case W.DeletedText _:
                     case FieldCode _:
                     case Drawing _:
                     case W.Picture _:
@@ -213,6 +231,7 @@ namespace Microsoft.Office.Interop.Word
         {
             private readonly DocumentModel _model;
             private readonly List<int> _starts = new List<int>();
+            private int _revisionId;
 
             public BodyWriter(DocumentModel model)
             {
@@ -251,7 +270,7 @@ namespace Microsoft.Office.Interop.Word
                         blockControl = blocks.FirstOrDefault(c => ParagraphOf(c.Span.Start) == i);
                         if (blockControl != null)
                         {
-                            block = new SdtBlock(new SdtProperties(new SdtAlias { Val = blockControl.Title }), new SdtContentBlock());
+                            block = new SdtBlock(Properties(blockControl), new SdtContentBlock());
                             blockLast = ParagraphOf(blockControl.Span.End);
                             body.Append(block);
                         }
@@ -262,6 +281,14 @@ namespace Microsoft.Office.Interop.Word
                     if (block != null && i >= blockLast) block = null;
                 }
                 return body;
+            }
+
+            private static SdtProperties Properties(ControlData control)
+            {
+                var properties = new SdtProperties(new SdtAlias { Val = control.Title });
+                if (control.Gallery != null)
+                    properties.Append(new SdtContentDocPartObject(new DocPartGallery { Val = control.Gallery }, new DocPartUnique()));
+                return properties;
             }
 
             private W.Paragraph BuildParagraph(int index, List<ControlData> inline, Dictionary<BookmarkData, string> ids)
@@ -282,6 +309,12 @@ namespace Microsoft.Office.Interop.Word
                 {
                     if (Here(b.Span.Start)) cuts.Add(Math.Min(b.Span.Start, end));
                     if (Here(b.Span.End)) cuts.Add(Math.Min(b.Span.End, end));
+                }
+                var deleted = _model.Deleted.Where(d => d.End > d.Start && d.End > start && d.Start < end).ToList();
+                foreach (var d in deleted)
+                {
+                    cuts.Add(Math.Max(d.Start, start));
+                    cuts.Add(Math.Min(d.End, end));
                 }
                 var controls = inline.Where(c => Here(c.Span.Start)).OrderBy(c => c.Span.Start).ToList();
                 foreach (var c in controls)
@@ -315,7 +348,7 @@ namespace Microsoft.Office.Interop.Word
                         {
                             controls.Remove(next);
                             var content = new SdtContentRun();
-                            paragraph.Append(new SdtRun(new SdtProperties(new SdtAlias { Val = next.Title }), content));
+                            paragraph.Append(new SdtRun(Properties(next), content));
                             target = content;
                             open = next;
                             if (Math.Min(next.Span.End, end) == pos)
@@ -325,12 +358,14 @@ namespace Microsoft.Office.Interop.Word
                             }
                         }
                     }
-                    if (k + 1 < points.Count) AppendRuns(target, data.Text.Substring(pos - start, points[k + 1] - pos));
+                    if (k + 1 < points.Count)
+                        AppendRuns(target, data.Text.Substring(pos - start, points[k + 1] - pos), deleted.Any(d => d.Start <= pos && pos < d.End) ? (++_revisionId).ToString() : null);
                 }
                 return paragraph;
             }
 
-            private static void AppendRuns(OpenXmlCompositeElement target, string text)
+            /// <summary>Appends the text as a run; with a revision id, as a deleted run (w:del).</summary>
+            private static void AppendRuns(OpenXmlCompositeElement target, string text, string revisionId)
             {
                 if (text.Length == 0) return;
                 var run = new Run();
@@ -338,7 +373,8 @@ namespace Microsoft.Office.Interop.Word
                 void Flush()
                 {
                     if (piece.Length == 0) return;
-                    run.Append(new W.Text(piece.ToString()) { Space = SpaceProcessingModeValues.Preserve });
+                    if (revisionId != null) run.Append(new W.DeletedText(piece.ToString()) { Space = SpaceProcessingModeValues.Preserve });
+                    else run.Append(new W.Text(piece.ToString()) { Space = SpaceProcessingModeValues.Preserve });
                     piece.Clear();
                 }
                 foreach (char c in text)
@@ -348,7 +384,8 @@ namespace Microsoft.Office.Interop.Word
                     else piece.Append(c);
                 }
                 Flush();
-                target.Append(run);
+                if (revisionId != null) target.Append(new DeletedRun(run) { Id = revisionId, Author = "Word" });
+                else target.Append(run);
             }
         }
     }

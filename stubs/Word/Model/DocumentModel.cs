@@ -41,6 +41,8 @@ namespace Microsoft.Office.Interop.Word
     {
         public string Title;
         public Span Span;
+        /// <summary>The building-block gallery of the control ("Table of Contents" around a table of contents), or null.</summary>
+        public string Gallery;
     }
 
     internal sealed class DocumentModel
@@ -51,6 +53,8 @@ namespace Microsoft.Office.Interop.Word
         public readonly List<ParagraphData> Paragraphs = new List<ParagraphData>();
         public readonly List<BookmarkData> Bookmarks = new List<BookmarkData>();
         public readonly List<ControlData> Controls = new List<ControlData>();
+        /// <summary>The text deleted with change tracking on: still in the text, as Word shows it, until accepted.</summary>
+        public readonly List<Span> Deleted = new List<Span>();
         public readonly List<string> CustomXml = new List<string>();
 
         /// <summary>The .docx this document was read from, kept so that saving keeps its styles and settings.</summary>

@@ -4,9 +4,10 @@ using System.Windows.Forms;
 using Elsa.Forms.BaseTaskPane;
 using Microsoft.Office.Tools;
 using Xunit;
-using Word = Microsoft.Office.Interop.Word;
 
 namespace Elsa.Tests.Host;
+
+using Word = Microsoft.Office.Interop.Word;
 
 /// <summary>
 /// A task pane opened in a Word window gets its settings applied as the add-in's panes do, through the

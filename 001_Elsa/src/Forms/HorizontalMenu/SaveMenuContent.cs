@@ -67,7 +67,7 @@ public sealed class SaveMenuContent : UserControl
     /// </summary>
     public float RowCount => (float)_rows.Count + ((_orgProjectPanel != null) ? 1.5f : 0f);
 
-    public SaveMenuContent(Action onSaveAs, Action onOpenInMellatia, bool isUpdate = false, IMellatiaUserInfoService? userInfoService = null, MellatiaSavedContextService.MellatiaSavedContext? mellatiaSavedContext = null)
+    public SaveMenuContent(Action onSaveAs, Action onOpenInMellatia, bool isUpdate = false, IMellatiaUserInfoService? userInfoService = null, Services.MellatiaSavedContextService.MellatiaSavedContext? mellatiaSavedContext = null)
     {
         DoubleBuffered = true;
         BackColor = Color.White;

@@ -26,7 +26,7 @@ public sealed class SaveMenuDropdown : ToolStripDropDown
         Action onOpenInMellatia,
         bool isUpdate = false,
         IMellatiaUserInfoService? userInfoService = null,
-        MellatiaSavedContextService.MellatiaSavedContext? mellatiaSavedContext = null)
+        Services.MellatiaSavedContextService.MellatiaSavedContext? mellatiaSavedContext = null)
     {
         logger = ElsaLogger.Instance.CreateLogger<SaveMenuContent>();
 

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using OOXmlParagraph = Elsa.Services.OOXmlParserService.OOXmlParagraph;
 
 namespace Elsa.Services.OOXmlParsedDocumentProvider
 {

@@ -18,6 +18,8 @@ using Microsoft.Extensions.Logging;
 
 using R3;
 
+using OOXmlParagraph = Elsa.Models.OOXmlParagraph;
+
 namespace Elsa.Services.OOXmlService;
 
 public class OOXmlService : IOOXmlService, IDisposable
@@ -127,7 +129,7 @@ public class OOXmlService : IOOXmlService, IDisposable
   /// <summary>
   /// 合併相鄰的 deletedTexts, 使得在與段落重複的問題能被解決
   /// </summary>
-  private List<OOXmlDeletedText> MergeAdjacentDeletions(List<OOXmlDeletedText> deletions)
+  private static List<OOXmlDeletedText> MergeAdjacentDeletions(List<OOXmlDeletedText> deletions)
   {
     // Empty and single-item lists come back as the same instance. Longer lists give a new list and
     // leave the input untouched.
@@ -182,7 +184,7 @@ public class OOXmlService : IOOXmlService, IDisposable
   /// <summary>
   /// 檢查元素是否在已刪除的行內
   /// </summary>
-  private bool IsInDeletedRow(XElement element)
+  private static bool IsInDeletedRow(XElement element)
   {
     // 直接是已刪除的行
     if (element.Attribute(WNNamespace + "del") != null)
@@ -308,7 +310,7 @@ public class OOXmlService : IOOXmlService, IDisposable
   /// sequence, not Text. Example: kept "ab", deleted "cd", then kept "e" gives Text "abe" and a
   /// deletion at [2,4).
   /// </summary>
-  private List<OOXmlParagraph> ProcessElement(XElement element, HashSet<XElement> processedElements)
+  internal static List<OOXmlParagraph> ProcessElement(XElement element, HashSet<XElement> processedElements)
   {
     int currentOffset = 0;
     List<OOXmlDeletedText> deletedTexts = new List<OOXmlDeletedText>();
