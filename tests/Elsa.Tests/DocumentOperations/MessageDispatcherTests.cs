@@ -7,9 +7,10 @@ using Elsa.Services.DocumentOperationService;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using Word = Microsoft.Office.Interop.Word;
 
 namespace Elsa.Tests.DocumentOperations;
+
+using Word = Microsoft.Office.Interop.Word;
 
 /// <summary>
 /// Page messages handed to the shared dispatcher as a pane hands them (read first as a
