@@ -47,7 +47,7 @@ namespace Microsoft.Office.Interop.Word
 
     /// <summary>One open document.</summary>
     [ComImport, Guid("4DE5A9CD-5979-4978-84CA-43281FC2215C"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
-    public interface Document
+    public partial interface Document
     {
         void Activate();
         Window ActiveWindow { get; }
@@ -90,7 +90,7 @@ namespace Microsoft.Office.Interop.Word
 
     /// <summary>A span of the document's text between two character offsets.</summary>
     [ComImport, Guid("425499DF-BA7F-4A64-9B3A-9D163E5F556A"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
-    public interface Range
+    public partial interface Range
     {
         int Start { get; }
         int End { get; }
@@ -180,7 +180,7 @@ namespace Microsoft.Office.Interop.Word
     }
 
     [ComImport, Guid("22B7C448-B4DE-4A26-81C5-257A7F8EAA3B"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
-    public interface Fields
+    public partial interface Fields
     {
         int Count { get; }
         [IndexerName("_Default")]

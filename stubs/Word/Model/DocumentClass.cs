@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace Microsoft.Office.Interop.Word
 {
-    internal sealed class DocumentClass : Document
+    internal sealed partial class DocumentClass : Document
     {
         private readonly ApplicationClass _application;
         private readonly bool _readOnly;

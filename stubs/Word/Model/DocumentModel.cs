@@ -8,7 +8,7 @@ using System.Text;
 namespace Microsoft.Office.Interop.Word
 {
     /// <summary>A paragraph's text (without its mark) and the properties kept with it.</summary>
-    internal sealed class ParagraphData
+    internal sealed partial class ParagraphData
     {
         public string Text = string.Empty;
         public int ParaId;
@@ -43,7 +43,7 @@ namespace Microsoft.Office.Interop.Word
         public Span Span;
     }
 
-    internal sealed class DocumentModel
+    internal sealed partial class DocumentModel
     {
         private static readonly Random IdSource = new Random();
         private readonly List<WeakReference<Span>> _spans = new List<WeakReference<Span>>();
@@ -68,7 +68,7 @@ namespace Microsoft.Office.Interop.Word
         {
             int id;
             lock (IdSource) { id = IdSource.Next(1, int.MaxValue); }
-            return new ParagraphData { ParaId = id, NumId = like?.NumId ?? 0, Level = like?.Level ?? 0 };
+            return new ParagraphData { ParaId = id, NumId = like?.NumId ?? 0, Level = like?.Level ?? 0, Format = like?.Format.Copy() ?? new FormatData() };
         }
 
         public string Text

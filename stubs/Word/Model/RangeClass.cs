@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.Office.Interop.Word
 {
-    internal sealed class RangeClass : Range
+    internal sealed partial class RangeClass : Range
     {
         private readonly DocumentClass _document;
         private readonly Span _span;
@@ -280,7 +280,7 @@ namespace Microsoft.Office.Interop.Word
     }
 
     /// <summary>The empty notes and fields collections of a document that holds none.</summary>
-    internal sealed class NoNotes : Footnotes, Endnotes, Fields
+    internal sealed partial class NoNotes : Footnotes, Endnotes, Fields
     {
         public int Count => 0;
 
