@@ -62,6 +62,18 @@ namespace Elsa.Authentication.Storage
             }
         }
 
+        /// <summary>
+        /// Removes a record as <see cref="ListRecords"/> gave it, whether or not its document is still
+        /// there (the password list deletes what it listed).
+        /// </summary>
+        public void Remove(DocumentPasswordRecord record)
+        {
+            lock (s_fileLock)
+            {
+                Save(Load().Where(r => !IsSameRecord(r, record)).ToList());
+            }
+        }
+
         public IReadOnlyList<DocumentPasswordRecord> ListRecords()
         {
             lock (s_fileLock)

@@ -68,6 +68,7 @@ namespace Microsoft.Office.Interop.Word
         void Save();
         void SaveAs2([Optional] ref object FileName);
         bool Saved { get; set; }
+        bool TrackRevisions { get; set; }
         Windows Windows { get; }
         string WordOpenXML { get; }
     }
@@ -103,6 +104,7 @@ namespace Microsoft.Office.Interop.Word
         void SetRange(int Start, int End);
         void Collapse([Optional] ref object Direction);
         void InsertAfter(string Text);
+        void InsertXML(string XML, [Optional] ref object Transform);
         void InsertFile(string FileName, [Optional] ref object Range, [Optional] ref object ConfirmConversions,
             [Optional] ref object Link, [Optional] ref object Attachment);
     }

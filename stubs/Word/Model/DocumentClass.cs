@@ -70,6 +70,9 @@ namespace Microsoft.Office.Interop.Word
 
         public bool Saved { get; set; }
 
+        /// <summary>Held for the caller only: this Word does not record edits as tracked changes.</summary>
+        public bool TrackRevisions { get; set; }
+
         public Windows Windows => new WindowsClass(new Window[] { Window });
 
         public string WordOpenXML => DocumentFile.ToFlatOpc(Live);

@@ -121,6 +121,12 @@ namespace Microsoft.Office.Interop.Word
                     case CarriageReturn _:
                         _paragraph?.Append('\v');
                         return;
+                    case InsertedRun inserted:
+                        int insertedFrom = Offset;
+                        foreach (var child in inserted.ChildElements) Walk(child);
+                        if (Offset > insertedFrom)
+                            _model.Insertions.Add(new RevisionData { Author = inserted.Author?.Value ?? string.Empty, Date = inserted.Date?.Value, Span = _model.Track(insertedFrom, Offset) });
+                        return;
                     case BookmarkStart start when start.Id?.Value != null:
                         _openBookmarks[start.Id.Value] = (start.Name?.Value ?? string.Empty, Offset);
                         return;
@@ -177,6 +183,7 @@ namespace Microsoft.Office.Interop.Word
                     if (main.Document == null) main.Document = new W.Document();
                     var section = main.Document.Body?.Elements<SectionProperties>().LastOrDefault()?.CloneNode(true);
                     var body = new BodyWriter(model).Build();
+                    TrackedChanges.MarkInsertions(model, body);
                     if (section != null) body.Append(section);
                     main.Document.Body = body;
                     if (main.Document.LookupNamespace("w14") == null)

@@ -56,6 +56,9 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>The .docx this document was read from, kept so that saving keeps its styles and settings.</summary>
         public byte[] SourcePackage;
 
+        /// <summary>The tracked insertions (w:ins) of the text, with their author and date.</summary>
+        public readonly List<RevisionData> Insertions = new List<RevisionData>();
+
         /// <summary>Raised after every change of text, bookmarks or custom XML.</summary>
         public event Action Changed;
 

@@ -86,6 +86,19 @@ namespace Microsoft.Office.Interop.Word
         }
 
         /// <summary>
+        /// Puts Word's flat-OPC XML in place of the range (TrackedChanges.InsertXml); the range then holds
+        /// what was put in. No XSL transform is applied here.
+        /// </summary>
+        public void InsertXML(string XML, ref object Transform)
+        {
+            if (!Errors.IsMissing(Transform)) throw Errors.Fail("This Word applies no XSL transform.");
+            int start = _span.Start;
+            int length = TrackedChanges.InsertXml(Model, start, _span.End, XML);
+            _span.Start = start;
+            _span.End = start + length;
+        }
+
+        /// <summary>
         /// Replaces the range with the text of a file (.docx, HTML or plain text); with a bookmark name as
         /// <paramref name="Range"/>, only that bookmark's text of a .docx.
         /// </summary>

@@ -100,7 +100,7 @@ public sealed class RevisionAuthorChangeForm : TaskPaneWebViewForm
             // calls in SendAuthorsToWebView run. Authors are sent only after navigation completes.
             await NavigateTo(NavigationType.Path, path, false).ConfigureAwait(true);
             SendAuthorsToWebView();
-        }, logException: true, throwException: false);
+        });
     }
 
     public override void MessageReceived(string jsonString)
@@ -556,10 +556,10 @@ public sealed class RevisionAuthorChangeForm : TaskPaneWebViewForm
                 return;
             }
 
-            // An explicit message takes precedence over the generic text. Failures use the Warning
+            // An explicit message takes precedence over the generic text. Failures use the Error
             // kind.
             var text = message ?? (success ? FormsConstants.changeRevisionAuthorToastSuccess : FormsConstants.changeRevisionAuthorToastFailed);
-            var kind = success ? ToastKind.Success : ToastKind.Warning;
+            var kind = success ? ToastKind.Success : ToastKind.Error;
             ToastService.GetInstance().Show(window, text, kind);
         }
         catch (Exception)
