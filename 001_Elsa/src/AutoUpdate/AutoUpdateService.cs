@@ -37,7 +37,7 @@ namespace Elsa.AutoUpdate
          // delegate, so a failure reaches the caller instead of ending inside RunAsync.
          var tcs = new TaskCompletionSource<PendingUpdate>();
          
-         await _exceptionCatcher.RunAsync(Logger, async () =>
+         await _exceptionCatcher.RunAsync(nameof(CheckForUpdateAsync), async () =>
          {
             try
             {

@@ -116,7 +116,7 @@ public class CognitoAuthenticationService : IAuthenticationService
         // Fire-and-forget: every failure inside is caught below, so nothing escapes to the caller.
         _ = Task.Run(async () =>
         {
-            var flowHint = ManagedLoginLogoutUrlBuilder.TryBuild(_managedLoginSettings, logoutUri: null);
+            var flowHint = ManagedLoginLogoutUrlBuilder.TryBuild(_managedLoginSettings, postLogoutRedirectUriOverride: null);
             // Without this URL no browser sign-out is tried at all, not even the session-only one.
             if (string.IsNullOrWhiteSpace(flowHint))
             {

@@ -35,7 +35,7 @@ public class MockAuthenticationService : IAuthenticationService
     public Task<IAuthTokenInfo?> TryGetValidTokenAsync(CancellationToken cancellationToken)
     {
         // Builds new token info from cognitoTokens on every call and ignores cancellation.
-        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(cognitoTokens.AccessToken, cognitoTokens.IdToken, cognitoTokens.RefreshToken));
+        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(accessToken: cognitoTokens.AccessToken, idToken: cognitoTokens.IdToken, refreshToken: cognitoTokens.RefreshToken));
     }
 
 
@@ -57,7 +57,7 @@ public class MockAuthenticationService : IAuthenticationService
     {
         public IAuthTokenInfo? GetAuthTokenInfo()
         {
-            return new AuthTokenInfo(cognitoTokens.AccessToken, cognitoTokens.IdToken, cognitoTokens.RefreshToken);
+            return new AuthTokenInfo(accessToken: cognitoTokens.AccessToken, idToken: cognitoTokens.IdToken, refreshToken: cognitoTokens.RefreshToken);
         }
     }
 
@@ -80,6 +80,6 @@ public class MockAuthenticationService : IAuthenticationService
     /// <inheritdoc />
     public Task<IAuthTokenInfo?> TrySigninAsync(CancellationToken cancellationToken)
     {
-        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(cognitoTokens.AccessToken, cognitoTokens.IdToken, cognitoTokens.RefreshToken));
+        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(accessToken: cognitoTokens.AccessToken, idToken: cognitoTokens.IdToken, refreshToken: cognitoTokens.RefreshToken));
     }
 }

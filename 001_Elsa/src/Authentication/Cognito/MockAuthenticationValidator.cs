@@ -33,7 +33,7 @@ public class MockAuthenticationValidator : IAuthenticationValidator
     public Task<IAuthTokenInfo?> TryGetValidTokenAsync(CancellationToken cancellationToken)
     {
         // New token info from cognitoTokens on every call, whatever the cancellation token.
-        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(cognitoTokens.AccessToken, cognitoTokens.IdToken, cognitoTokens.RefreshToken));
+        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(accessToken: cognitoTokens.AccessToken, idToken: cognitoTokens.IdToken, refreshToken: cognitoTokens.RefreshToken));
     }
 
 
@@ -50,7 +50,7 @@ public class MockAuthenticationValidator : IAuthenticationValidator
     /// <inheritdoc />
     public Task<IAuthTokenInfo?> TrySigninAsync(CancellationToken cancellationToken)
     {
-        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(cognitoTokens.AccessToken, cognitoTokens.IdToken, cognitoTokens.RefreshToken));
+        return Task.FromResult((IAuthTokenInfo?)new AuthTokenInfo(accessToken: cognitoTokens.AccessToken, idToken: cognitoTokens.IdToken, refreshToken: cognitoTokens.RefreshToken));
     }
 
     /// <inheritdoc />

@@ -165,6 +165,38 @@ namespace Elsa.Services.Dispatcher
             }
         }
 
+        public async Task<T> InvokeAsync<T>(Func<Task<T>> func)
+        {
+            SynchronizationContextManager scManager = await _formContextSetter.Task
+                                                                              .ConfigureAwait(false);
+
+            if (IsValidInvokable())
+            {
+                var res = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+                // As InvokeAsync(Func<Task>), with func's result carried out through res.
+                if (!TryInvoke(async () =>
+                                 {
+                                     try
+                                     {
+                                         scManager.EnsureSynchronizationContextIsValid();
+                                         res.SetResult(await func.Invoke()
+                                                                 .ConfigureAwait(false));
+                                     }
+                                     catch (Exception ex)
+                                     {
+                                         res.SetException(ex);
+                                     }
+                                 }))
+                {
+                    return default!;
+                }
+
+                return await res.Task.ConfigureAwait(false);
+            }
+
+            return default!;
+        }
+
         private bool IsValidInvokable()
         {
             // Invoke throws when there is no handle or the form has been disposed.

@@ -22,12 +22,7 @@ public static class IdTokenDecoder
     /// Signature, expiry and issued-time checks are off, so decoding only reads the claims and also
     /// succeeds for expired tokens.
     /// </summary>
-    private static readonly ValidationParameters ValidationParameters = new ValidationParameters
-    {
-        ValidateSignature = false,
-        ValidateExpirationTime = false,
-        ValidateIssuedTime = false,
-    };
+    private static readonly ValidationParameters ValidationParameters = ValidationParameters.None;
 
     private static readonly IDateTimeProvider DateTimeProvider = new UtcDateTimeProvider();
     private static readonly IJsonSerializer JsonSerializer = new JsonNetSerializer();
@@ -45,7 +40,7 @@ public static class IdTokenDecoder
             var builder = JwtBuilder
                 .Create()
                 .WithValidationParameters(ValidationParameters)
-                .WithJsonSerializer(JsonSerializer)
+                .WithSerializer(JsonSerializer)
                 .WithUrlEncoder(UrlEncoder);
 
             var json = builder.Decode(idToken);
