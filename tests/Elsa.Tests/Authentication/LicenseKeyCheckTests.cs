@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Threading.Tasks;
 using Elsa.Authentication;
 using Elsa.Authentication.LicenseKey;
 using Elsa.Authentication.Storage;
@@ -32,20 +31,21 @@ public class LicenseKeyCheckTests
     }
 
     [Fact]
-    public async Task StoredKey_IsReadBack_ButGivesNoLicenceStatus()
+    public void StoredKey_IsReadBack_ButGivesNoLicenceStatus()
     {
         ElsaLicenseKeyDpapiFileStorage.CreateForCurrentUser("license_key_info.json")
             .StoreToken(JsonConvert.SerializeObject(new LicenseKeyInfo("a.b.c", "Office key")));
         var provider = new LicenseKeyProvider(ElsaLicenseKeyDpapiFileStorage.CreateForCurrentUser("license_key_info.json"));
 
         var stored = provider.GetLicenseKeyInfo();
-        var monitor = new LicenseStatusMonitor(provider, new Subject<bool>());
+        // Disposing the event ends the monitor's subscription, which the test run waits for.
+        using var keyStoredEvent = new Subject<bool>();
+        var monitor = new LicenseStatusMonitor(provider, keyStoredEvent);
 
         Assert.Equal("a.b.c", stored?.LicenseKey);
         Assert.Equal("Office key", stored?.LicenseKeyName);
         // Its claims come only from a passed check, so no Valid, NearExpired or Expired.
         Assert.Null(stored?.GetLicenseKeyClaimInfo());
         Assert.Equal(LicenseStatus.NotAvailable, monitor.LicenseStatusSubject.Value);
-        await monitor.DisposeAsync();
     }
 }
