@@ -15,6 +15,18 @@ namespace Elsa.Word
   public static class CustomXmlHelper
   {
     /// <summary>
+    /// The categoryId the team comments are stored under.
+    /// </summary>
+    public const string TagTeamComments = "TeamComments";
+
+    /// <summary>
+    /// The namespaces the saved Mellatia contexts are read from, the first one first.
+    /// </summary>
+    public static string LAWGUESAVEDCONTEXT_LIST => asu.cfx.cQ();
+
+    public static string LAWGUESAVEDCONTEXT_LIST_COLUMN_LABELS => asu.cfx.cq();
+
+    /// <summary>
     /// 写入上下文到指定命名空间的 CustomXML（先移除同命名空间的旧 part，再插入新 part）。
     /// </summary>
     public static void AddContextToCustomXml(Microsoft.Office.Interop.Word.Document doc, object ctx, string ns, string categoryId = "1")

@@ -366,16 +366,21 @@ namespace Microsoft.Office.Interop.Word
                         }
                     }
                     if (k + 1 < points.Count)
-                        AppendRuns(target, data.Text.Substring(pos - start, points[k + 1] - pos), deleted.Any(d => d.Start <= pos && pos < d.End) ? (++_revisionId).ToString() : null);
+                        AppendRuns(target, data.Text.Substring(pos - start, points[k + 1] - pos), deleted.Any(d => d.Start <= pos && pos < d.End) ? (++_revisionId).ToString() : null, _model.Shown(data));
                 }
                 return paragraph;
             }
 
-            /// <summary>Appends the text as a run; with a revision id, as a deleted run (w:del).</summary>
-            private static void AppendRuns(OpenXmlCompositeElement target, string text, string revisionId)
+            /// <summary>
+            /// Appends the text as a run carrying the fonts and size its paragraph shows; with a revision
+            /// id, as a deleted run (w:del).
+            /// </summary>
+            private static void AppendRuns(OpenXmlCompositeElement target, string text, string revisionId, FormatData shown)
             {
                 if (text.Length == 0) return;
-                var run = new Run();
+                var properties = new RunProperties(new RunFonts { Ascii = shown.FontName, HighAnsi = shown.FontName, EastAsia = shown.FontNameFarEast });
+                if (shown.FontSize.HasValue) properties.Append(new FontSize { Val = ((int)Math.Round(shown.FontSize.Value * 2)).ToString() });
+                var run = new Run(properties);
                 var piece = new StringBuilder();
                 void Flush()
                 {

@@ -1,5 +1,6 @@
-// Stands in for Microsoft.Office.Interop.Word: the formatting the in-memory document keeps (kept in memory
-// only; the .docx written holds text, lists, bookmarks and controls as before). Formatting is kept per
+// Stands in for Microsoft.Office.Interop.Word: the formatting the in-memory document keeps (in memory; the
+// .docx and WordOpenXML written carry on each run the fonts and size its paragraph shows, and reading a
+// .docx takes none of it back). Formatting is kept per
 // paragraph: a paragraph's style, fonts, size and character-unit indents, each unset value taken from its
 // style and then from Normal. The document has one section, whose line numbering and footer page numbers
 // are kept. Tracked changes are read as accepted (inserted text kept, deleted text dropped) and comments are

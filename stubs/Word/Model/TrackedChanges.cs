@@ -59,7 +59,9 @@ namespace Microsoft.Office.Interop.Word
                     for (int k = 0; k + 1 < points.Count; k++)
                     {
                         int from = runStart + points[k];
-                        OpenXmlElement piece = BuildRun(text.Substring(points[k], points[k + 1] - points[k]), deleted);
+                        var built = BuildRun(text.Substring(points[k], points[k + 1] - points[k]), deleted);
+                        if (run.RunProperties != null) built.PrependChild((RunProperties)run.RunProperties.CloneNode(true));
+                        OpenXmlElement piece = built;
                         var insertion = inside.FirstOrDefault(i => i.Span.Start <= from && from < i.Span.End);
                         if (insertion != null)
                         {

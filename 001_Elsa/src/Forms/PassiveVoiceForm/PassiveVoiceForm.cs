@@ -1,3 +1,4 @@
+using System.IO;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
