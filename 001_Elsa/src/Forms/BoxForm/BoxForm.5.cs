@@ -27,14 +27,14 @@ namespace Elsa.Forms.BoxForm
                 return;
             }
 
-            if (AddInAccessor.GetAddIn().Application == null)
+            if (Globals.ThisAddIn.Application == null)
             {
                 GetLogger()?.LogError(asu.cfx.aSo());
                 await SendMessageAsync(message: new TypedMessage<string, string>(asu.cfx.aQX(), asu.cfx.aSP()));
                 return;
             }
 
-            Window window = AddInAccessor.GetAddIn().GetAppAdaptor()?.TryGetActiveWindow();
+            Window window = Globals.ThisAddIn.GetAppAdaptor()?.TryGetActiveWindow();
 
             if (window == null)
             {

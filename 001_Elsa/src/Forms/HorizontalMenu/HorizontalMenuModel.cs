@@ -21,8 +21,8 @@ namespace Elsa.Forms.HorizontalMenu
 
             var items = new List<MenuItemData>
             {
-                new() { Title = "문서 포커스", IconKey = "go_back_history", ActionId = "go_back_history", ActionHandler = _ => AddinContext.Current().GetActiveRenderer()?.GoBackToPreviousSelection(), SubItems = new List<MenuSubItemData>() },
-                new() { Title = "문서 변경점", IconKey = "go_forward_history", ActionId = "go_forward_history", ActionHandler = _ => AddinContext.Current().GetActiveRenderer()?.GoForwardToNextSelection(), SubItems = new List<MenuSubItemData>() },
+                new() { Title = "문서 포커스", IconKey = "go_back_history", ActionId = "go_back_history", ActionHandler = _ => ThisAddIn.Instance?.GetAddinServices()?.ActiveWindowRenderer?.GoBackToPreviousSelection(), SubItems = new List<MenuSubItemData>() },
+                new() { Title = "문서 변경점", IconKey = "go_forward_history", ActionId = "go_forward_history", ActionHandler = _ => ThisAddIn.Instance?.GetAddinServices()?.ActiveWindowRenderer?.GoForwardToNextSelection(), SubItems = new List<MenuSubItemData>() },
                 new() { Title = "조항찾기", IconKey = "refresh", ActionId = "refresh", ActionHandler = _ => onRefresh(), SubItems = new List<MenuSubItemData>() },
                 new() { Title = "문서 비우기", IconKey = visibleIconKey, ActionId = "toggle_overlay", ActionHandler = _ => onToggleOverlay(), SubItems = new List<MenuSubItemData>() },
             };
@@ -43,7 +43,7 @@ namespace Elsa.Forms.HorizontalMenu
         {
             try
             {
-                return AddinContext.Current().OverlayVisibilityService.IsVisible
+                return ThisAddIn.Instance.OverlayVisibilityService.IsVisible
                     ? "close_overlay"
                     : "open_overlay";
             }

@@ -106,7 +106,7 @@ namespace Elsa.Forms.HorizontalMenu
         {
             try
             {
-                return global::Elsa.AddIn.Connect.Instance.OverlayVisibilityService.IsVisible
+                return global::Elsa.ThisAddIn.Instance.OverlayVisibilityService.IsVisible
                     ? "Comments-Display"
                     : "Comments-Hide";
             }

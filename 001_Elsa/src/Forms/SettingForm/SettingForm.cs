@@ -237,7 +237,7 @@ namespace Elsa.Forms.SettingForm
                 // when the add-in services or the manager are null.
                 _userSettings.DiffViewerSwapLeftRight = swapLeftRight;
 
-                global::Elsa.Commands.Addin.Instance.GetAddinServices()?.WebViewManagerService
+                global::Elsa.ThisAddIn.Instance.GetAddinServices()?.WebViewManagerService
                     ?.BroadcastDiffViewerSettings();
             }
             catch (Exception ex)

@@ -208,11 +208,11 @@ namespace Elsa.Forms.ZenlalioMacroForm
             if (string.IsNullOrEmpty(message)) return;
             try
             {
-                A.b.A().GetAddinDispatcherService().Dispatcher.PostAsync(() =>
+                Globals.ThisAddIn.GetAddinDispatcherService().Dispatcher.PostAsync(() =>
                 {
                     try
                     {
-                        var window = A.b.A().GetAppAdaptor()?.TryGetActiveWindow();
+                        var window = Globals.ThisAddIn.GetAppAdaptor()?.TryGetActiveWindow();
                         if (window is not null)
                         {
                             Services.ToastService.ToastService.GetInstance().Show(window, message, kind);

@@ -45,7 +45,7 @@ namespace Elsa.Forms.ZenlalioMacroForm
             // and the form stays open.
             try
             {
-                Service.InsertNaturalPersonParty(A.b.A().Application, request);
+                Service.InsertNaturalPersonParty(Globals.ThisAddIn.Application, request);
                 SendCompleted("個人の甲/乙を挿入しました。");
             }
             catch (System.Exception)

@@ -38,7 +38,7 @@ namespace Elsa.Forms.ZenlalioMacroForm
                 type = "initSelection",
                 payload = new
                 {
-                    IsParagraphSelected = A.b.A().Application.Selection.Paragraphs.Count == 1
+                    IsParagraphSelected = Globals.ThisAddIn.Application.Selection.Paragraphs.Count == 1
                 }
             }));
         }
@@ -61,7 +61,7 @@ namespace Elsa.Forms.ZenlalioMacroForm
                 // The three-character rank setting is read at submit time, so a change made while
                 // the dialog is open is used.
                 Service.ApplyPostNumberingSettings(
-                    A.b.A().Application,
+                    Globals.ThisAddIn.Application,
                     request,
                     SettingsService.Instance.ZenlalioMacroUseThreeCharRank);
 

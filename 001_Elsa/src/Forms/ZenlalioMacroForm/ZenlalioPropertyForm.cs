@@ -42,7 +42,7 @@ namespace Elsa.Forms.ZenlalioMacroForm
             // MessageReceived's catch.
             try
             {
-                Service.InsertPropertyInfo(A.b.A().Application, request);
+                Service.InsertPropertyInfo(Globals.ThisAddIn.Application, request);
                 SendCompleted("物件情報を挿入しました。");
             }
             catch (System.Exception)
