@@ -1,0 +1,106 @@
+using Elsa.Forms.BaseWebViewForm;
+using Elsa.Forms.Messages;
+using Elsa.Lib;
+using Elsa.Models;
+using Elsa.Plugins;
+using Elsa.Services.DocumentOperationService;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Elsa.Forms.CheckForm
+{
+    /// <summary>
+    /// The check pane's form: the check page at one <see cref="RouteType"/>. Besides the shared
+    /// messages it answers the page's "check" request: the plugins behind the route check the
+    /// document again, and the page gets what they found (each finding's document range, text and
+    /// popover key) under the request's message id.
+    /// </summary>
+    public sealed class CheckForm : PageTaskPaneForm
+    {
+        public const string CheckMessageType = "check";
+
+        private const string PageEntry = "check/index.html";
+
+        private readonly IReadOnlyList<IPlugin> _plugins;
+        private CancellationTokenSource? _checkCancellation;
+
+        /// <param name="plugins">The plugins whose findings the route shows; a null one is left out.</param>
+        public CheckForm(
+            RouteType route,
+            IEnumerable<IPlugin?> plugins,
+            UserId.UserId userId,
+            FormSettings settings,
+            IDocumentOperationService documentOperationService,
+            IMessageDispatcher messageDispatcher,
+            ExceptionCatcher exceptionCatcher)
+            : base(userId, settings, documentOperationService, messageDispatcher, exceptionCatcher,
+                PageEntry + "?route=" + route)
+        {
+            Route = route;
+            _plugins = plugins.Where(plugin => plugin is not null).Select(plugin => plugin!).ToList();
+        }
+
+        public RouteType Route { get; }
+
+        protected override void HandleMessage(string messageType, string jsonString)
+        {
+            if (messageType != CheckMessageType)
+            {
+                return;
+            }
+
+            var request = JsonConvert.DeserializeObject<CheckMessage>(jsonString, SharedJsonSerializerSettings.UpperCase);
+            _ = ExceptionCatcher.RunAsync(nameof(CheckAsync), () => CheckAsync(request?.Payload?.MessageId ?? 0));
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _checkCancellation?.Cancel();
+                _checkCancellation?.Dispose();
+                _checkCancellation = null;
+            }
+
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// A new request cancels the one still running, which then answers nothing.
+        /// </summary>
+        private async Task CheckAsync(int messageId)
+        {
+            _checkCancellation?.Cancel();
+            _checkCancellation?.Dispose();
+            var cancellation = new CancellationTokenSource();
+            _checkCancellation = cancellation;
+            var token = cancellation.Token;
+
+            foreach (var plugin in _plugins)
+            {
+                await plugin.OnUpdate(token);
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+            }
+
+            var wholeDocument = new OffsetRange(0, int.MaxValue);
+            var results = _plugins
+                .SelectMany(plugin => plugin.GetDecorationRanges(wholeDocument))
+                .Select(decoration => new
+                {
+                    start = decoration.Range.Start,
+                    end = decoration.Range.End,
+                    text = decoration.Range.Text,
+                    popoverKey = decoration.PopoverKey
+                })
+                .ToList();
+
+            Send(CheckMessageType, new { messageId, route = Route.ToString(), results });
+        }
+    }
+}
