@@ -178,7 +178,7 @@ namespace Elsa.Popover
                 if (window is PopoverWindow popoverWindow)
                     placement = popoverWindow.Placement;
 
-                var popoverAnchor = new PopoverAnchor(new Point(window?.Left ?? 0, window?.Top ?? 0), placement);
+                var popoverAnchor = new PointPopoverAnchor(new Point(window?.Left ?? 0, window?.Top ?? 0), placement);
 
                 // Opens one pop-up per target of the link.
                 foreach (IPopoverParams popoverLink in linkText.Links)

@@ -38,7 +38,7 @@ namespace Elsa.Services
                 {
                     await UpdatePluginsAsync(plugins, cancellationToken);
                 }
-            }, OpenTelemetry.Instrumentation.Instance);
+            }, OpenTelemetry.Instrumentation.Instance, nameof(PluginRenderParamSubjectService));
         }
 
         /// <summary>

@@ -81,6 +81,10 @@ namespace Microsoft.Office.Interop.Word
         int Hwnd { get; }
         Selection Selection { get; }
         bool Visible { get; set; }
+        /// <summary>The screen rectangle, in pixels, that bounds the range given as obj.</summary>
+        void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj);
+        /// <summary>The collapsed range at the screen point (pixels), or null off the text.</summary>
+        object RangeFromPoint(int x, int y);
     }
 
     /// <summary>A set of windows, enumerated with foreach.</summary>

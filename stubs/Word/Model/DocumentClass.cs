@@ -152,6 +152,25 @@ namespace Microsoft.Office.Interop.Word
             set => _form.Visible = value;
         }
 
+        public void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj)
+        {
+            if (obj is not Range range) throw Errors.Fail("GetPoint takes a range.");
+            var layout = new TextLayout(_document.Model, _form.ClientSize.Width);
+            var bounds = layout.Bounds(range.Start, range.End);
+            var origin = _form.PointToScreen(System.Drawing.Point.Empty);
+            ScreenPixelsLeft = origin.X + bounds.Left;
+            ScreenPixelsTop = origin.Y + bounds.Top;
+            ScreenPixelsWidth = bounds.Width;
+            ScreenPixelsHeight = bounds.Height;
+        }
+
+        public object RangeFromPoint(int x, int y)
+        {
+            var client = _form.PointToClient(new System.Drawing.Point(x, y));
+            var offset = new TextLayout(_document.Model, _form.ClientSize.Width).OffsetAt(client.X, client.Y);
+            return offset is int at ? new RangeClass(_document, at, at) : null;
+        }
+
         internal void SelectionSet(int start, int end) => _selection.Set(start, end);
 
         internal void UpdateTitle() => _form.Text = _document.Name + " - Word";

@@ -5,6 +5,24 @@ namespace Elsa.Forms.OverlayForm;
 
 public class SpeechBubbleComponent : WebViewCaptureDrawable
 {
+    /// <summary>Space between the capture's edge and the bubble, in pixels.</summary>
+    public int EdgePadding { get; set; } = 4;
+
+    /// <summary>Border width in pixels.</summary>
+    public int Border { get; set; } = 1;
+
+    /// <summary>Corner radius in pixels.</summary>
+    public int Radius { get; set; } = 6;
+
+    /// <summary>Space between the border and the message, in pixels.</summary>
+    public int SpeechBubblePadding { get; set; } = 6;
+
+    /// <summary>The CSS font family the message is set in (emoji fonts follow it).</summary>
+    public string FontFamily { get; set; } = "Meiryo";
+
+    /// <summary>Font size in pixels.</summary>
+    public int FontSize { get; set; } = 12;
+
     /// <summary>
     /// Only Message is HTML-encoded. The padding, border, radius, color and font values are
     /// inserted into the CSS exactly as given.
