@@ -1,6 +1,15 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Elsa.Models;
+using Elsa.Overlay;
 using Elsa.Plugins.LintPlugin;
+using Elsa.Services.NotationUnifyService;
+using Elsa.Services.VirtualDocumentService;
+using Document = Microsoft.Office.Interop.Word.Document;
 
 namespace Elsa.Plugins.NotationUnifyPlugin
 {
@@ -106,5 +115,130 @@ namespace Elsa.Plugins.NotationUnifyPlugin
         /// 検証が(対象範囲の分割によって)複数箇所ある場合の範囲
         /// </summary>
         public SplittedOffsetRange Range { get; set; }
+    }
+
+    /// <summary>
+    /// Unifies notation by the rules registered (RegisterRulesAsync): on each update the
+    /// paragraphs are checked in the rules' server session, and the occurrences of each rule's
+    /// From are highlighted with a popover of what to write instead. Until rules are registered,
+    /// and after the server reports them stale, there are no results.
+    /// </summary>
+    public class NotationUnifyPlugin : IPlugin
+    {
+        private static readonly RenderParam NotationUnifyStyle = new(OverlayStyle.Highlight, Color.FromArgb(0x40, 0x0E, 0xA5, 0xE9));
+
+        private readonly INotationUnifyService _notationUnifyService;
+        private readonly VirtualDocumentService _documentDataService;
+        private readonly Document _document;
+        private string? _serverSessionId;
+
+        public NotationUnifyPlugin(INotationUnifyService notationUnifyService, VirtualDocumentService documentDataService, Document document)
+        {
+            _notationUnifyService = notationUnifyService;
+            _documentDataService = documentDataService;
+            _document = document;
+        }
+
+        public bool IsSlowPlugin => true;
+
+        /// <summary>
+        /// One result per rule that matched, with every place it matched.
+        /// </summary>
+        public IReadOnlyList<NotationUnifyResult> Results { get; private set; } = [];
+
+        /// <summary>
+        /// The status of the last check.
+        /// </summary>
+        public NotationUnifyCheckStatus? LastStatus { get; private set; }
+
+        /// <summary>
+        /// Registers the rules; later updates check against them. False when the server did not
+        /// take them (the previous rules then stay).
+        /// </summary>
+        public async Task<bool> RegisterRulesAsync(NotationUnifyRegisterArgs args, CancellationToken cancellationToken)
+        {
+            var result = await _notationUnifyService.RegisterRulesAsync(args, cancellationToken).ConfigureAwait(false);
+            if (result == null)
+            {
+                return false;
+            }
+
+            _serverSessionId = result.ServerSessionId;
+            return true;
+        }
+
+        public async Task OnUpdate(CancellationToken token)
+        {
+            var paragraphs = _documentDataService.VirtualParagraphs;
+            var sessionId = _serverSessionId;
+            if (paragraphs == null || sessionId == null || token.IsCancellationRequested)
+            {
+                return;
+            }
+
+            var texts = paragraphs.Select(p => p.RevisionAppliedText).ToArray();
+            var response = await _notationUnifyService.NotationUnifyCheckAsync(new NotationUnifyCheckArgs(texts, sessionId), token).ConfigureAwait(false);
+            if (response == null || response.Status == NotationUnifyCheckStatus.Cancelled)
+            {
+                return;
+            }
+
+            LastStatus = response.Status;
+            if (response.Status == NotationUnifyCheckStatus.StaleRules)
+            {
+                _serverSessionId = null;
+                Results = [];
+                return;
+            }
+
+            if (response.Status != NotationUnifyCheckStatus.Success)
+            {
+                return;
+            }
+
+            Results = response.Matches
+                .Where(m => m.Block >= 0 && m.Block < paragraphs.Count)
+                .GroupBy(m => m.RuleId)
+                .Select(group =>
+                {
+                    var first = group.First();
+                    var result = new NotationUnifyResult { EntryId = group.Key, From = first.From, To = first.To, Message = first.Message, Word = first.From };
+                    foreach (var match in group)
+                    {
+                        var paragraph = paragraphs[match.Block];
+                        result.Locations.Add(new NotationUnifyMatchLocation(match.Block, paragraph.Start, match.Start, match.End));
+                        result.Range.Ranges.AddRange(PluginDecorations.ToDocumentRanges(paragraph, match.Start, match.End));
+                    }
+
+                    return result;
+                })
+                .ToList();
+        }
+
+        public void OnSelectionChanged(SelectionSnapshot selection, bool mouseMove)
+        {
+        }
+
+        public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange)
+        {
+            int documentEnd;
+            try
+            {
+                documentEnd = _document.Content.End;
+            }
+            catch (COMException)
+            {
+                return [];
+            }
+
+            return Results
+                .SelectMany(r => PluginDecorations.Create(_document, documentEnd, r.Range.Ranges, visibleOffsetRange,
+                    PluginDecorations.TextPopover($"{r.From} → {r.To}", r.Message), NotationUnifyStyle))
+                .ToList();
+        }
+
+        public void Dispose()
+        {
+        }
     }
 }
