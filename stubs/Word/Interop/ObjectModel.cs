@@ -117,6 +117,7 @@ namespace Microsoft.Office.Interop.Word
     [ComImport, Guid("65A48B69-CC67-44C9-9E08-BA41F76576A2"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface Selection
     {
+        Document Document { get; }
         Range Range { get; }
         int Start { get; }
         int End { get; }

@@ -189,6 +189,8 @@ namespace Microsoft.Office.Interop.Word
             _span = span;
         }
 
+        public Document Document => _document;
+
         public Range Range => new RangeClass(_document, _span.Start, _span.End);
 
         public int Start => _span.Start;

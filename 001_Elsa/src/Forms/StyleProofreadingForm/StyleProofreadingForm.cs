@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using Elsa.Configuration;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Lib;
+using Elsa.Renderer;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.OOXmlParsedDocumentProvider;
 using Elsa.Services.OOXmlParserService;
