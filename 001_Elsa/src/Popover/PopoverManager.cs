@@ -12,15 +12,17 @@ namespace Elsa.Popover;
 /// <summary>
 /// Opens and closes the popovers of one Word window. A popover opened by the caret
 /// (AutoPopoverEventArg) replaces the previous such popover; one opened by a click (a link in a
-/// popover, a plugin's own choice) stays until it is closed. Runs on Word's thread.
+/// popover, a plugin's own choice) stays until it is closed. Runs on Word's thread. The open
+/// windows are held as objects and touched only in the methods that show or close them, so the
+/// manager itself can be made where WPF cannot be loaded (Mono).
 /// </summary>
 public class PopoverManager : IDisposable
 {
     private readonly ILogger _logger = ElsaLogger.Instance.CreateLogger(nameof(PopoverManager));
     private readonly Window _window;
     private readonly ViewPortService _viewPortService;
-    private readonly List<PopoverWindow> _popovers = new();
-    private PopoverWindow? _autoPopover;
+    private readonly List<object> _popovers = new();
+    private object? _autoPopover;
 
     public PopoverManager(Window window, ViewPortService viewPortService)
     {
@@ -42,7 +44,7 @@ public class PopoverManager : IDisposable
         }
 
         var isAuto = anchor is AutoPopoverEventArg;
-        if (isAuto && _autoPopover is { IsVisible: true } open && open.Params.WidgetId == popoverParams.WidgetId &&
+        if (isAuto && _autoPopover is PopoverWindow { IsVisible: true } open && open.Params.WidgetId == popoverParams.WidgetId &&
             open.Params.Title == popoverParams.Title && open.Tag is PopoverAnchorPoint shownAt && shownAt == at)
         {
             return;
@@ -50,7 +52,7 @@ public class PopoverManager : IDisposable
 
         if (isAuto)
         {
-            _autoPopover?.Close();
+            CloseAutoPopover();
         }
 
         var key = Ulid.NewUlid().ToString();
@@ -82,14 +84,17 @@ public class PopoverManager : IDisposable
     /// </summary>
     public void CloseAutoPopover()
     {
-        _autoPopover?.Close();
+        if (_autoPopover != null)
+        {
+            Close(_autoPopover);
+        }
     }
 
     public void CloseAll()
     {
         foreach (var popover in _popovers.ToArray())
         {
-            popover.Close();
+            Close(popover);
         }
     }
 
@@ -97,6 +102,8 @@ public class PopoverManager : IDisposable
     {
         CloseAll();
     }
+
+    private static void Close(object popover) => ((PopoverWindow)popover).Close();
 
     private static int SystemDpi()
     {

@@ -62,6 +62,7 @@ public sealed class MellatiaRenderer : IDisposable, IReRenderable
 
     private readonly ILogger _logger = ElsaLogger.Instance.CreateLogger(nameof(MellatiaRenderer));
     private readonly SynchronizationContext? _wordContext;
+    private readonly IAddinDispatcherService? _dispatcher;
     private readonly OverlayVisibilityService _overlayVisibilityService;
     private readonly ViewPortService _viewPortService;
     private readonly PopoverTextBlockRendererService _popoverTextBlockRendererService = new();
@@ -82,7 +83,7 @@ public sealed class MellatiaRenderer : IDisposable, IReRenderable
     /// <param name="elsaServerService">The local Elsa server the checks call.</param>
     /// <param name="overlayVisibilityService">The add-in's overlay switch.</param>
     /// <param name="enabledFeatures">The licensed features; the youjiyougo, notation unify and law name checks run only when theirs is in it.</param>
-    /// <param name="dispatcher">Word's thread for the plugins that change or read Word later.</param>
+    /// <param name="dispatcher">Word's thread, where the renderer draws and the plugins change Word; null uses the synchronization context of the thread that makes the renderer.</param>
     /// <param name="additionalPlugins">Plugins made by the add-in (Hlink, team comments), drawn like the others and disposed with the renderer.</param>
     /// <param name="userEventSource">User edits; each (debounced) reads the document again. Null reads it only on ReRenderTextAreaAsync.</param>
     /// <param name="mouseDetector">Mouse releases, which tell selections made with the mouse; null takes every selection change as one.</param>
@@ -97,6 +98,7 @@ public sealed class MellatiaRenderer : IDisposable, IReRenderable
         MouseDetector? mouseDetector = null)
     {
         _wordContext = SynchronizationContext.Current;
+        _dispatcher = dispatcher;
         Window = window;
         Document = window.Document;
         _overlayVisibilityService = overlayVisibilityService;
@@ -341,7 +343,11 @@ public sealed class MellatiaRenderer : IDisposable, IReRenderable
             }
         }
 
-        if (_wordContext == null || SynchronizationContext.Current == _wordContext)
+        if (_dispatcher != null)
+        {
+            _ = _dispatcher.Dispatcher.PostAsync(Run);
+        }
+        else if (_wordContext == null || SynchronizationContext.Current == _wordContext)
         {
             Run();
         }

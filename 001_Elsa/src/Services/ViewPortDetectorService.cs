@@ -71,6 +71,12 @@ public class ViewPortDetectorService : IDisposable
         {
             _logger.LogDebug(e, "The window's view port could not be read");
         }
+        catch (Exception e) when (e is DllNotFoundException or EntryPointNotFoundException)
+        {
+            // Without user32 (not Windows) the editing pane cannot be found: polling stops.
+            _logger.LogWarning(e, "The editing pane cannot be found on this platform; the view port is not watched");
+            _timer.Stop();
+        }
     }
 
     public void Dispose()
