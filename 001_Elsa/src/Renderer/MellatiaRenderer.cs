@@ -48,7 +48,7 @@ namespace Elsa.Renderer;
 /// decorations of the part of the document in view are drawn on the overlay form, while the
 /// overlay is switched on. Word is read on the thread that creates the renderer (Word's).
 /// </summary>
-public sealed class MellatiaRenderer : IDisposable, IReRenderable
+public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
 {
     /// <summary>
     /// A selection change this soon after a mouse button went up counts as made with the mouse.
