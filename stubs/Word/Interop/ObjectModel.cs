@@ -81,6 +81,10 @@ namespace Microsoft.Office.Interop.Word
         int Hwnd { get; }
         Selection Selection { get; }
         bool Visible { get; set; }
+        /// <summary>The screen rectangle, in pixels, that bounds the range given as obj.</summary>
+        void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj);
+        /// <summary>The collapsed range at the screen point (pixels), or null off the text.</summary>
+        object RangeFromPoint(int x, int y);
     }
 
     /// <summary>A set of windows, enumerated with foreach.</summary>
@@ -113,6 +117,7 @@ namespace Microsoft.Office.Interop.Word
     [ComImport, Guid("65A48B69-CC67-44C9-9E08-BA41F76576A2"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface Selection
     {
+        Document Document { get; }
         Range Range { get; }
         int Start { get; }
         int End { get; }

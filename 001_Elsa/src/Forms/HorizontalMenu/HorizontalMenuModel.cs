@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elsa.Forms.Controls;
 
 namespace Elsa.Forms.HorizontalMenu
 {

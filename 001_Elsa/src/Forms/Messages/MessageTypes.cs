@@ -29,6 +29,10 @@ public static class MessageTypes
     public const string LicenseKeyValidationResultMessage = "LicenseKeyValidationResultMessage";
     public const string CloseDialogMessage = "CloseDialogMessage";
 
+    // The licence management form (LicenseKeyManagementForm).
+    public const string LicenseManagementDataMessage = "LicenseManagementDataMessage";
+    public const string ClearLicenseKeyMessage = "ClearLicenseKeyMessage";
+
     // The Box form (BoxForm).
     public const string ShowMessagebox = "ShowMessagebox";
     public const string RetrieveToken = "RetrieveToken";
