@@ -21,7 +21,7 @@ using Window = Microsoft.Office.Interop.Word.Window;
 
 namespace Elsa.Forms.DiffForm;
 
-public class DiffViewerForm : BaseWebViewForm.BaseWebViewForm
+public partial class DiffViewerForm : BaseWebViewForm.BaseWebViewForm
 {
     private readonly IDocumentOperationService _documentOperationService;
     private readonly IMessageDispatcher _messageDispatcher;
