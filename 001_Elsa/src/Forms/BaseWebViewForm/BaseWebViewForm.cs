@@ -32,6 +32,11 @@ namespace Elsa.Forms.BaseWebViewForm
         /// </summary>
         protected const string BaseWebViewFormName = nameof(BaseWebViewForm);
 
+        /// <summary>
+        /// The add-in's folder for the pages it downloads, under the build folder while debugging.
+        /// </summary>
+        protected const string ElsaDownloadDirName = Services.AppAdaptor.AppAdaptor.AppName;
+
         private const int WM_NCLBUTTONDOWN = 0x00A1;
         private const int HTCAPTION = 2;
 
