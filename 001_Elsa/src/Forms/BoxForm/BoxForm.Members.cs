@@ -132,6 +132,8 @@ namespace Elsa.Forms.BoxForm
             public const string BoxCredentialsMissing = "Box client credentials are not set.";
             public const string BoxCredentialsMissingOrExpired = "Please sign in to Box again.";
             public const string FailedToInitiateDownload = "The download could not be started.";
+            public const string CorrectionUnavailable = "Text correction is not available.";
+            public const string GarratiaSessionUnavailable = "A new session cannot be started from here.";
         }
 
         private static class BoxErrors
@@ -527,6 +529,24 @@ namespace Elsa.Forms.BoxForm
                 var name = file?.Name ?? HttpUtility.HtmlDecode(_fileName) ?? string.Empty;
                 await ExecuteScript(new { type = MessageTypes.GetFileExtension, fileName = name, fileExtension = Path.GetExtension(name) });
             }, true, false);
+        }
+
+        /// <summary>
+        /// Answers ChatGPTCorrection. Neither the add-in nor its server has a text-correction
+        /// service, so the page is told that the correction is not available.
+        /// </summary>
+        private void SendResponseToGPT(string content)
+        {
+            _ = _corExceptionCatcher.RunAsync(nameof(SendResponseToGPT), () => ShowMessageAsync(BoxTexts.CorrectionUnavailable), true, false);
+        }
+
+        /// <summary>
+        /// Answers GarratiaNewSession. No Elsa server endpoint starts such a session, so the page
+        /// is told that it cannot be started.
+        /// </summary>
+        private Task StartGarratiaSoftSessionAsync(string value, string fileName)
+        {
+            return _corExceptionCatcher.RunAsync(nameof(StartGarratiaSoftSessionAsync), () => ShowMessageAsync(BoxTexts.GarratiaSessionUnavailable), true, false);
         }
 
         /// <summary>

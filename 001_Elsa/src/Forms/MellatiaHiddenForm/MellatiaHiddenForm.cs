@@ -494,7 +494,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
 
                 await Task.CompletedTask;
 
-            }, continueOnCapturedContext: false);
+            }, trace: false);
         }
 
         /// <summary>

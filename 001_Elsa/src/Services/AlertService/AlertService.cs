@@ -103,7 +103,7 @@ namespace Elsa.Services.AlertService
                     {
                         // Failures are swallowed per alert so one broken alert does not stop the
                         // rest from closing.
-                        a.BeginClose(immediateNoAnimation: true);
+                        a.BeginClose(immediate: true);
                     }
                     catch (Exception)
                     {
@@ -133,7 +133,7 @@ namespace Elsa.Services.AlertService
 
                     try
                     {
-                        a.BeginClose(immediateNoAnimation: true);
+                        a.BeginClose(immediate: true);
                     }
                     catch (Exception)
                     {

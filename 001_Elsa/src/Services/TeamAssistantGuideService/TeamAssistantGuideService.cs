@@ -30,7 +30,7 @@ public sealed class TeamAssistantGuideService : ITeamAssistantGuideService, IDis
     private readonly Dictionary<int, GuideShellWindow> _guideShellWindows = new();
     // 已显示过邀请引导窗的根视窗 → 不再自动打开；视窗销毁或 Dispose 时清掉。
     private readonly HashSet<int> _dismissedRoots = new();
-    private static readonly ILogger Logger = ElsaLogger.Instance.CreateLogger<GuideWindowFactory>();
+    private static readonly ILogger Logger = ElsaLogger.Instance.CreateLogger<TeamAssistantGuideService>();
 
     public TeamAssistantGuideService(Application app, Func<bool> isPersonalOrganization)
     {

@@ -12,6 +12,11 @@ namespace Elsa.Services.TeamComments
     {
         public const string BookmarkPrefix = "ElsaTC_";
 
+        /// <summary>
+        /// The prefix of the comment anchor bookmarks, under the name the team-comment plugin reads.
+        /// </summary>
+        public const string BookmarkNamePrefix = BookmarkPrefix;
+
         public static string NewBookmarkName()
         {
             // Format "N" gives 32 hex digits without hyphens, so names are 7 + 32 = 39 characters.
