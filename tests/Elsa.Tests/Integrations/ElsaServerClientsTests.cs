@@ -1,9 +1,13 @@
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Plugins.Hlink;
 using Elsa.Services;
 using Elsa.Services.ElsaServer;
 using Elsa.Services.Hlink;
+using Elsa.Services.SimilaritySearch;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Reply = Elsa.Tests.Integrations.ScriptedServer.Reply;
@@ -12,51 +16,44 @@ namespace Elsa.Tests.Integrations;
 
 /// <summary>
 /// The clients of the local Elsa server, each through ElsaServerService (not yet marked running,
-/// so each first waits for the server) to a ScriptedServer. Failures are logged, hence the
-/// collection. SharePointIntegrationHttpService has no test here: its token storage derives its
-/// key from WindowsIdentity.User, which Mono does not implement.
+/// so each first waits for the server) to the server stand-in (LocalServer), or to a
+/// ScriptedServer for the error path. Failures are logged, hence the collection.
+/// SharePointIntegrationHttpService has no test here: its token storage derives its key from
+/// WindowsIdentity.User, which Mono does not implement.
 /// </summary>
 [Collection("User data folders")]
 public class ElsaServerClientsTests
 {
     [Fact]
-    public async Task Hlink_ParsesTheText_IntoTheStatuteLinksTheServerFound()
+    public async Task Hlink_ParsesTheText_IntoTheStatuteLinkItHolds()
     {
-        using var server = new ScriptedServer(_ => Reply.Json(
-            "{\"status\":\"01\",\"result\":[{\"paragraphs\":[{\"Text\":{\"poskey\":\"p1\",\"text\":\"民法第九十条による。\",\"offset\":0," +
-            "\"link_info_list\":[{\"link_type\":\"Stkd\",\"offset\":0,\"length\":6,\"hou_cd\":\"129\",\"hou_name\":\"民法\",\"poskey_from\":\"0090\"}]}}]}]}"));
-        using var elsaServer = new ElsaServerService(server.BaseAddress);
+        using var server = new LocalServer();
+        using var elsaServer = new ElsaServerService(server.Endpoint);
         using var service = new HlinkHttpService(elsaServer);
 
-        var response = await service.Parse("民法第九十条による。");
+        var response = await service.Parse("本件は民法第九十条による。\n");
 
         var link = response!.Results.Single().Paragraphs.Single().Text!.Links.Single();
         Assert.Equal(LinkType.Stkd, link.LinkType);
-        Assert.Equal(("民法", "129", 0UL, 6UL, "0090"), (link.HouName, link.HouCd, link.Offset, link.Length, link.PoskeyFrom));
-        Assert.Equal("/api/hlink/parse", server.Requests.Single().PathAndQuery);
-        Assert.Equal("民法第九十条による。", (string?)JObject.Parse(server.Requests.Single().Text)["parseText"]);
+        Assert.Equal(("民法", 3UL, 6UL), (link.HouName, link.Offset, link.Length));
     }
 
     [Fact]
-    public async Task DocumentSearch_FindsTheDocumentsThatHoldTheKeyword()
+    public async Task DocumentSearch_FindsTheDocumentThatHoldsTheKeyword()
     {
-        using var server = new ScriptedServer(_ => Reply.Json(
-            "{\"status\":\"success\",\"results\":[{\"filePath\":\"/docs/lease.docx\",\"firstMatch\":{\"lines\":[\"本契約は次のとおり\"]},\"modifiedAt\":1700000000}]}"));
-        using var elsaServer = new ElsaServerService(server.BaseAddress);
+        using var server = new LocalServer();
+        var docs = Directory.CreateDirectory(Path.Combine(server.DataFolder, "docs")).FullName;
+        File.WriteAllText(Path.Combine(docs, "lease.txt"), "賃貸借契約書\n本契約は次のとおり定める。\n");
+        File.WriteAllText(Path.Combine(docs, "memo.txt"), "打合せメモ\n");
+        using var elsaServer = new ElsaServerService(server.Endpoint);
         var service = new RgoService(elsaServer);
-        var args = new RgoSearchArgs("契約", new[] { "/docs" }, new RgoSearchOptions(false, 10, new[] { ".docx" }));
+        var args = new RgoSearchArgs("本契約", new[] { docs }, new RgoSearchOptions(false, 10, new[] { ".txt" }));
 
         var result = await service.SearchDocumentsCancellableAsync(args);
 
         var hit = result!.Results!.Single();
-        Assert.Equal("/docs/lease.docx", hit.FilePath);
-        Assert.Equal("本契約は次のとおり", hit.FirstMatch!.Lines.Single());
-        var request = server.Requests.Single();
-        Assert.Equal("/api/rgo/search", request.PathAndQuery);
-        var body = JObject.Parse(request.Text);
-        Assert.Equal("契約", (string?)body["pattern"]);
-        Assert.Equal("/docs", (string?)body["paths"]![0]);
-        Assert.Equal(".docx", (string?)body["options"]!["extensions"]![0]);
+        Assert.Equal(Path.Combine(docs, "lease.txt"), hit.FilePath);
+        Assert.Equal("本契約は次のとおり定める。", hit.FirstMatch!.Lines.Single());
     }
 
     [Fact]
@@ -70,5 +67,23 @@ public class ElsaServerClientsTests
 
         Assert.Null(result);
         Assert.Single(server.Requests);
+    }
+
+    [Fact]
+    public async Task SimilaritySearch_IndexesTheFolder_AndFindsTheClosestDocument()
+    {
+        using var server = new LocalServer();
+        File.WriteAllText(Path.Combine(server.DataFolder, "lease.txt"), "賃貸借契約書\n賃料は毎月末日までに支払う。\n");
+        File.WriteAllText(Path.Combine(server.DataFolder, "sale.txt"), "売買契約書\n代金は引渡しの日に支払う。\n");
+        using var elsaServer = new ElsaServerService(server.Endpoint);
+        var nonce = await elsaServer.GetDocSimilarityNonceAsync(System.TimeSpan.FromSeconds(10));
+        using var http = new HttpClient { BaseAddress = elsaServer.Endpoint };
+        var client = new SimilaritySearchClient(http, nonce, (_, _, _) => { });
+
+        var job = JObject.Parse(await client.RunIndexNowAsync(null, CancellationToken.None));
+        var found = JObject.Parse(await client.SearchAsync("賃料の支払", 1, CancellationToken.None));
+
+        Assert.Equal("completed", (string?)job["state"]);
+        Assert.Equal(Path.Combine(server.DataFolder, "lease.txt"), (string?)found["hits"]!.Single()["path"]);
     }
 }
