@@ -129,12 +129,13 @@ public partial class ThisAddIn
         events.DocumentOpen -= OnDocumentOpen;
         events.DocumentChange -= OnDocumentChange;
         events.DocumentBeforeClose -= OnDocumentBeforeClose;
-        _startupGuideService?.Dispose();
-        _teamAssistantGuideService?.Dispose();
-        _alertService?.CloseAll();
-        _activeWindowObserver?.Dispose();
-        _userEventSource?.Dispose();
-        _mouseDetector?.Dispose();
+        // Each on its own: a guide's WPF window type that fails to load must not keep the rest open.
+        _catcher.Run(nameof(StartupGuideService), () => _startupGuideService?.Dispose());
+        _catcher.Run(nameof(TeamAssistantGuideService), () => _teamAssistantGuideService?.Dispose());
+        _catcher.Run(nameof(AlertService), () => _alertService?.CloseAll());
+        _catcher.Run(nameof(ActiveWindowObserver), () => _activeWindowObserver?.Dispose());
+        _catcher.Run(nameof(DocumentChangeUserEventSource), () => _userEventSource?.Dispose());
+        _catcher.Run(nameof(MouseDetector), () => _mouseDetector?.Dispose());
     }
 
     private void OnDocumentOpen(Document document)
