@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows.Forms;
 using Elsa.Models;
 using Elsa.Overlay;
 using Elsa.Plugins.CommentPlugin;
 using Elsa.Renderer;
 using Elsa.Services.Dispatcher;
 using Elsa.Tests.Integrations;
-using Elsa.Tests.WebView;
 using Microsoft.Office.Interop.Word;
 using Xunit;
 
@@ -18,30 +19,89 @@ namespace Elsa.Tests.Renderer;
 /// A document opened in the Word stand-in, with the renderer of its window made as the add-in makes
 /// it, on a thread that runs as Word's UI thread; the checks go to the server stand-in.
 /// </summary>
+/// <remarks>
+/// Mono's WindowsFormsSynchronizationContext posts through one control of the first thread that
+/// used it, so awaits on a later test's thread would resume on a thread that has ended. Each test
+/// thread here gets a context that posts through a control of its own instead.
+/// </remarks>
 public class RendererTests
 {
     private const string ArticleOne = "第一条　この法律は、目的を定める。";
     private const string ArticleTwo = "第二条　第一条の目的のため、ちゃんと定める。(--要確認--)";
 
+    /// <summary>
+    /// Pumps Word's thread until the condition holds: the checks' first calls to the server
+    /// stand-in can take seconds on a loaded machine, so this waits up to half a minute.
+    /// </summary>
+    private static void PumpUntil(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (!condition() && DateTime.UtcNow < deadline)
+        {
+            System.Windows.Forms.Application.DoEvents();
+            Thread.Sleep(10);
+        }
+
+        Assert.True(condition());
+    }
+
     private static void WithRenderer(Action<Document, MellatiaRenderer> body)
     {
-        UiThread.Run(() =>
+        Exception? failure = null;
+        var thread = new Thread(() =>
         {
-            using var server = new LocalServer();
-            using var overlay = new OverlayVisibilityService();
-            var document = new Application().Documents.Add();
-            document.Range(0, 0).Text = ArticleOne + "\r" + ArticleTwo;
-            using var renderer = MellatiaRendererFactory.Create(document.ActiveWindow, server, overlay, Array.Empty<Feature>(), new AddinDispatcherService());
+            var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             try
             {
-                body(document, renderer);
+                using var control = new Control();
+                control.CreateControl();
+                SynchronizationContext.SetSynchronizationContext(new ControlSynchronizationContext(control));
+                Run(body);
+            }
+            catch (Exception e)
+            {
+                failure = e;
             }
             finally
             {
-                object save = WdSaveOptions.wdDoNotSaveChanges;
-                document.Close(ref save);
+                WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
             }
         });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        thread.Join();
+        if (failure != null)
+        {
+            ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+    }
+
+    private static void Run(Action<Document, MellatiaRenderer> body)
+    {
+        using var server = new LocalServer();
+        using var overlay = new OverlayVisibilityService();
+        var document = new Microsoft.Office.Interop.Word.Application().Documents.Add();
+        document.Range(0, 0).Text = ArticleOne + "\r" + ArticleTwo;
+        using var renderer = MellatiaRendererFactory.Create(document.ActiveWindow, server, overlay, Array.Empty<Feature>(), new AddinDispatcherService());
+        try
+        {
+            body(document, renderer);
+        }
+        finally
+        {
+            object save = WdSaveOptions.wdDoNotSaveChanges;
+            document.Close(ref save);
+        }
+    }
+
+    private sealed class ControlSynchronizationContext(Control control) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) => control.BeginInvoke(d, state);
+
+        public override void Send(SendOrPostCallback d, object? state) => control.Invoke(d, state);
+
+        public override SynchronizationContext CreateCopy() => this;
     }
 
     [Fact]
@@ -56,7 +116,7 @@ public class RendererTests
             var ngWord = secondStart + ArticleTwo.IndexOf("ちゃんと", StringComparison.Ordinal);
             bool Has(OverlayStyle style, int start, string text) => renderer.Decorations.Any(d =>
                 d.RenderParams.Any(p => p.Style == style) && d.Range.Start == start && d.Range.Text == text);
-            UiThread.PumpUntil(() => Has(OverlayStyle.Border, reference, "第一条") && Has(OverlayStyle.WavyBorder, ngWord, "ちゃんと"));
+            PumpUntil(() => Has(OverlayStyle.Border, reference, "第一条") && Has(OverlayStyle.WavyBorder, ngWord, "ちゃんと"));
 
             var anchor = renderer.NumberingPlugin.Anchors.Single(a => a.Start == reference);
             Assert.Equal(renderer.DocumentDataService.VirtualParagraphs![0].ID, anchor.TargetVirtualParagraphID);
@@ -75,9 +135,30 @@ public class RendererTests
 
             _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
 
-            UiThread.PumpUntil(() => comments.Count == 1);
+            PumpUntil(() => comments.Count == 1);
             Assert.Equal((1, ArticleTwo.IndexOf("(--", StringComparison.Ordinal), ArticleTwo.Length),
                 (comments[0].ParagraphIndex, comments[0].Start, comments[0].End));
+        });
+    }
+
+    [Fact]
+    public void RenumberingTheArticles_RewritesTheReferencesToThem_WhenAutoRenumberIsOn()
+    {
+        WithRenderer((document, renderer) =>
+        {
+            _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
+            var reference = ArticleOne.Length + 1 + ArticleTwo.IndexOf("第一条", StringComparison.Ordinal);
+            PumpUntil(() => renderer.NumberingPlugin.Anchors.Any(a => a.Start == reference && a.TargetVirtualParagraphID != default)
+                && renderer.LintPlugin.NgWordOutput.NgWords.Count > 0);
+            renderer.NumberingPlugin.AutoRenumberReferencesEnabled = true;
+
+            // A new first article; the old ones become the second and third.
+            document.Range(ArticleOne.Length + 1, ArticleOne.Length + 4).Text = "第三条";
+            document.Range(0, 3).Text = "第二条";
+            document.Range(0, 0).Text = "第一条　新しい条を置く。\r";
+            _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
+
+            PumpUntil(() => document.Paragraphs[3].Range.Text.StartsWith("第三条　第二条の目的のため", StringComparison.Ordinal));
         });
     }
 
