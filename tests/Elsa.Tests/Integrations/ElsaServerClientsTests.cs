@@ -10,14 +10,13 @@ using Elsa.Services.Hlink;
 using Elsa.Services.SimilaritySearch;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using Reply = Elsa.Tests.Integrations.ScriptedServer.Reply;
 
 namespace Elsa.Tests.Integrations;
 
 /// <summary>
 /// The clients of the local Elsa server, each through ElsaServerService (not yet marked running,
 /// so each first waits for the server) to the server stand-in (LocalServer), or to a
-/// ScriptedServer for the error path. Failures are logged, hence the collection.
+/// LocalHttpServer answering with an error status for the error path. Failures are logged, hence the collection.
 /// SharePointIntegrationHttpService has no test here: its token storage derives its key from
 /// WindowsIdentity.User, which Mono does not implement.
 /// </summary>
@@ -59,8 +58,14 @@ public class ElsaServerClientsTests
     [Fact]
     public async Task DocumentSearch_OnAServerErrorStatus_GivesNoResult()
     {
-        using var server = new ScriptedServer(_ => Reply.Json("{\"status\":\"error\",\"message\":\"index unavailable\"}", 500));
-        using var elsaServer = new ElsaServerService(server.BaseAddress);
+        using var server = new LocalHttpServer((context, _) =>
+        {
+            context.Response.StatusCode = 500;
+            context.Response.ContentType = "application/json";
+            var body = System.Text.Encoding.UTF8.GetBytes("{\"status\":\"error\",\"message\":\"index unavailable\"}");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+        });
+        using var elsaServer = new ElsaServerService(new System.Uri(server.BaseUrl));
         var service = new RgoService(elsaServer);
 
         var result = await service.SearchDocumentsCancellableAsync(new RgoSearchArgs("契約", new[] { "/docs" }, new RgoSearchOptions(false, 10, new[] { ".docx" })));
