@@ -5,7 +5,8 @@
 // messages in Protos/NorsadexLinter and of PassiveVoiceLint / LawNameLintSuggestion). Each answer
 // is computed from the request by a plain rule, not by the maker's analysers: statute name + 第N条
 // found by a regular expression, article / paragraph / item numbers read from the text and matched
-// by equality, and word lists.
+// by equality, and word lists. Notation-unify rules live in this process's one session: a new
+// process answers with a new session id and no rules.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -54,6 +55,9 @@ internal sealed class TextRules
         server.Map("POST", "/api/lint/check", LintCheck);
         server.Map("POST", "/api/lint/check-passive-voice", CheckPassiveVoice);
         server.Map("POST", "/api/lint/check-law-name", CheckLawName);
+        server.Map("POST", "/api/lint/check-youjiyougo", CheckYoujiyougo);
+        server.Map("POST", "/api/lint/notation-unify/rules", RegisterNotationRules);
+        server.Map("POST", "/api/lint/notation-unify/check", CheckNotation);
     }
 
     /// <summary>
@@ -266,6 +270,22 @@ internal sealed class TextRules
     };
 
     /// <summary>
+    /// Words official writing spells in kana, with that spelling.
+    /// </summary>
+    private static readonly (string Word, string Kana)[] KanaWords =
+    {
+        ("出来る", "できる"),
+        ("下さい", "ください"),
+        ("但し", "ただし"),
+        ("予め", "あらかじめ"),
+        ("殆ど", "ほとんど"),
+    };
+
+    private readonly string _notationSessionId = Guid.NewGuid().ToString("N");
+
+    private List<JObject> _notationRules = new();
+
+    /// <summary>
     /// Party names that must be defined before use (……（以下「甲」という。）).
     /// </summary>
     private static readonly string[] PartyNames = { "甲", "乙", "丙", "丁" };
@@ -370,6 +390,74 @@ internal sealed class TextRules
                     ["span"] = span,
                 });
         return Reply.Json(new JObject { ["suggestions"] = suggestions });
+    }
+
+    /// <summary>
+    /// Each word that official writing spells in kana, with the spelling to use.
+    /// </summary>
+    private Reply CheckYoujiyougo(Call call)
+    {
+        var paragraphs = Paragraphs(call);
+        if (paragraphs == null)
+            return Reply.Error(400, "paragraphs is required");
+        var lints = new JArray();
+        foreach (var (word, kana) in KanaWords)
+            foreach (var span in Occurrences(paragraphs, word))
+                lints.Add(new JObject
+                {
+                    ["name"] = "youjiyougo",
+                    ["span"] = span,
+                    ["level"] = new JObject { ["type"] = "Warning" },
+                    ["message"] = "「" + word + "」は「" + kana + "」と書きます。",
+                    ["word"] = word,
+                });
+        return Reply.Json(new JObject { ["youjiyougo"] = new JObject { ["lints"] = lints } });
+    }
+
+    /// <summary>
+    /// Replaces the session's rules by those with an id and a "from".
+    /// </summary>
+    private Reply RegisterNotationRules(Call call)
+    {
+        if (call.Json["rules"] is not JArray rules)
+            return Reply.Json(new JObject { ["status"] = "error", ["message"] = "rules is required" }, 400);
+        var taken = rules.OfType<JObject>()
+            .Where(rule => !string.IsNullOrEmpty(rule.Value<string>("id")) && !string.IsNullOrEmpty(rule.Value<string>("from")))
+            .ToList();
+        lock (_notationSessionId)
+            _notationRules = taken;
+        return Reply.Json(new JObject
+        {
+            ["status"] = "ok",
+            ["serverSessionId"] = _notationSessionId,
+            ["registeredRuleIds"] = new JArray(taken.Select(rule => rule.Value<string>("id"))),
+        });
+    }
+
+    /// <summary>
+    /// Each occurrence of a registered rule's "from" in the texts (spans: text index and Unicode
+    /// scalar values).
+    /// </summary>
+    private Reply CheckNotation(Call call)
+    {
+        var texts = (call.Json["texts"] as JArray)?.Select(p => p.Type == JTokenType.String ? (string)p! : string.Empty).ToList();
+        if (texts == null)
+            return Reply.Error(400, "texts is required");
+        List<JObject> rules;
+        lock (_notationSessionId)
+            rules = _notationRules;
+        var matches = new JArray();
+        foreach (var rule in rules)
+            foreach (var span in Occurrences(texts, rule.Value<string>("from")!))
+                matches.Add(new JObject
+                {
+                    ["id"] = rule["id"],
+                    ["span"] = span,
+                    ["from"] = rule["from"],
+                    ["to"] = rule["to"],
+                    ["message"] = rule["message"],
+                });
+        return Reply.Json(new JObject { ["serverSessionId"] = _notationSessionId, ["matches"] = matches });
     }
 
     private static List<string>? Paragraphs(Call call)

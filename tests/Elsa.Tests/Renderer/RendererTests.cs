@@ -9,6 +9,7 @@ using Elsa.Overlay;
 using Elsa.Plugins.CommentPlugin;
 using Elsa.Renderer;
 using Elsa.Services.Dispatcher;
+using Elsa.Services.NotationUnifyService;
 using Elsa.Tests.Integrations;
 using Microsoft.Office.Interop.Word;
 using Xunit;
@@ -45,7 +46,7 @@ public class RendererTests
         Assert.True(condition());
     }
 
-    private static void WithRenderer(Action<Document, MellatiaRenderer> body)
+    private static void WithRenderer(Action<Document, MellatiaRenderer> body, params Feature[] features)
     {
         Exception? failure = null;
         var thread = new Thread(() =>
@@ -57,7 +58,7 @@ public class RendererTests
                 using var control = new Control();
                 control.CreateControl();
                 SynchronizationContext.SetSynchronizationContext(new ControlSynchronizationContext(control));
-                Run(body);
+                Run(body, features);
             }
             catch (Exception e)
             {
@@ -77,13 +78,13 @@ public class RendererTests
         }
     }
 
-    private static void Run(Action<Document, MellatiaRenderer> body)
+    private static void Run(Action<Document, MellatiaRenderer> body, Feature[] features)
     {
         using var server = new LocalServer();
         using var overlay = new OverlayVisibilityService();
         var document = new Microsoft.Office.Interop.Word.Application().Documents.Add();
         document.Range(0, 0).Text = ArticleOne + "\r" + ArticleTwo;
-        using var renderer = MellatiaRendererFactory.Create(document.ActiveWindow, server, overlay, Array.Empty<Feature>(), new AddinDispatcherService());
+        using var renderer = MellatiaRendererFactory.Create(document.ActiveWindow, server, overlay, features, new AddinDispatcherService());
         try
         {
             body(document, renderer);
@@ -160,6 +161,40 @@ public class RendererTests
 
             PumpUntil(() => document.Paragraphs[3].Range.Text.StartsWith("第三条　第二条の目的のため", StringComparison.Ordinal));
         });
+    }
+
+    [Fact]
+    public void Youjiyougo_MarksAWordOfficialWritingSpellsInKana()
+    {
+        WithRenderer((document, renderer) =>
+        {
+            document.Range(0, 0).Text = "但し、";
+            _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
+
+            PumpUntil(() => renderer.YoujiyougoPluginIfEnabled!.Lints.Count > 0);
+            var (lint, ranges) = renderer.YoujiyougoPluginIfEnabled!.Lints.Single();
+            Assert.Equal("但し", lint.Word);
+            Assert.Equal("但し", document.Range(ranges.Single().Start, ranges.Single().End).Text);
+        }, Feature.Youjiyougo);
+    }
+
+    [Fact]
+    public void NotationUnify_FindsTheRegisteredRuleInEachParagraph()
+    {
+        WithRenderer((document, renderer) =>
+        {
+            var plugin = renderer.NotationUnifyPluginIfEnabled!;
+            var registered = plugin.RegisterRulesAsync(new NotationUnifyRegisterArgs(new[] { new NotationUnifyRegisterRulePayload("goal", "目的", "目標", "「目標」に統一します。") }), CancellationToken.None);
+            PumpUntil(() => registered.IsCompleted);
+            Assert.True(registered.Result);
+            _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
+
+            PumpUntil(() => plugin.Results.Count > 0);
+            var result = plugin.Results.Single();
+            Assert.Equal(("goal", "目標"), (result.EntryId, result.To));
+            Assert.Equal(new[] { 0, 1 }, result.Locations.Select(l => l.ParagraphIndex));
+            Assert.All(result.Range.Ranges, r => Assert.Equal("目的", document.Range(r.Start, r.End).Text));
+        }, Feature.NotationUnify);
     }
 
     [Fact]
