@@ -11,6 +11,7 @@ using Elsa.Renderer;
 using Elsa.Services.Dispatcher;
 using Elsa.Services.NotationUnifyService;
 using Elsa.Tests.Integrations;
+using Elsa.Tests.WebView;
 using Microsoft.Office.Interop.Word;
 using Xunit;
 
@@ -94,15 +95,6 @@ public class RendererTests
             object save = WdSaveOptions.wdDoNotSaveChanges;
             document.Close(ref save);
         }
-    }
-
-    private sealed class ControlSynchronizationContext(Control control) : SynchronizationContext
-    {
-        public override void Post(SendOrPostCallback d, object? state) => control.BeginInvoke(d, state);
-
-        public override void Send(SendOrPostCallback d, object? state) => control.Invoke(d, state);
-
-        public override SynchronizationContext CreateCopy() => this;
     }
 
     [Fact]

@@ -49,3 +49,16 @@ internal static class UiThread
         Assert.True(condition());
     }
 }
+
+/// <summary>
+/// Posts through a control of the thread that made it: Mono's WindowsFormsSynchronizationContext
+/// posts through the first thread that used it, which a later test's thread outlives.
+/// </summary>
+internal sealed class ControlSynchronizationContext(Control control) : SynchronizationContext
+{
+    public override void Post(SendOrPostCallback d, object? state) => control.BeginInvoke(d, state);
+
+    public override void Send(SendOrPostCallback d, object? state) => control.Invoke(d, state);
+
+    public override SynchronizationContext CreateCopy() => this;
+}
