@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Elsa.Configuration;
 using Elsa.Extensions;
 using Elsa.Forms.HorizontalMenu;
 using Elsa.Forms.VerticalMenu;
+using Elsa.Models;
+using Elsa.Plugins;
+using Elsa.Plugins.Hlink;
+using Elsa.Plugins.TeamCommentPlugin;
 using Elsa.Renderer;
 using Elsa.Services;
 using Elsa.Services.AddinServices;
@@ -12,6 +18,8 @@ using Elsa.Forms.Messages;
 using Elsa.Services.AlertService;
 using Elsa.Services.BoxIntegrationService;
 using Elsa.Services.DocumentOperationService;
+using Elsa.Services.Hlink;
+using Elsa.Services.HTMLRenderer;
 using Elsa.Services.SharePointIntegrationService;
 using Elsa.Services.StartupGuideService;
 using Elsa.Services.TeamAssistantGuideService;
@@ -218,6 +226,24 @@ public partial class ThisAddIn
             StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
+    /// The plugins that need the add-in's services: statute references (Hlink) when licensed, and
+    /// the team comments anchored in the document.
+    /// </summary>
+    private IEnumerable<IPlugin> CreateAddinPlugins(Window window, MellatiaRenderer renderer)
+    {
+        var textBlocks = new PopoverTextBlockRendererService();
+        if (GetEnabledFeatures().Contains(Feature.Hlink))
+        {
+            yield return new HlinkPlugin(new HlinkHttpService(_elsaServerService), renderer.DocumentDataService, window.Document,
+                renderer.PopoverManager, textBlocks, _addinServices!.WebViewManagerService, renderer.DocumentOperationService, window,
+                _addinDispatcherService, _authenticationService.GetTokenProvider(), _licenseKeyAuthenticationService.GetLicenseKeyProvider());
+        }
+
+        yield return new TeamCommentPlugin(window.Document, window.Hwnd, renderer.PopoverManager, textBlocks, _addinDispatcherService,
+            () => _addinServices?.WebViewManagerService.OpenTeamCommentTaskPane(window), renderer.ReRender);
+    }
+
+    /// <summary>
     /// One document window's services: its document model, renderer (with the plugins), view port
     /// detector, backstage observer and floating menus. Null when the window can't have them.
     /// </summary>
@@ -229,7 +255,7 @@ public partial class ThisAddIn
         {
             StartUserEventSources();
             renderer = MellatiaRendererFactory.Create(window, _elsaServerService, OverlayVisibilityService,
-                GetEnabledFeatures(), _addinDispatcherService, null, _userEventSource, _mouseDetector);
+                GetEnabledFeatures(), _addinDispatcherService, r => CreateAddinPlugins(window, r), _userEventSource, _mouseDetector);
             backstageObserver = new WindowBackstageObserver(backstageSubject, window.Hwnd);
             VerticalMenuWindow? verticalMenuWindow = null;
             HorizontalMenuWindow? horizontalMenuWindow = null;

@@ -84,7 +84,7 @@ public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
     /// <param name="overlayVisibilityService">The add-in's overlay switch.</param>
     /// <param name="enabledFeatures">The licensed features; the youjiyougo, notation unify and law name checks run only when theirs is in it.</param>
     /// <param name="dispatcher">Word's thread, where the renderer draws and the plugins change Word; null uses the synchronization context of the thread that makes the renderer.</param>
-    /// <param name="additionalPlugins">Plugins made by the add-in (Hlink, team comments), drawn like the others and disposed with the renderer.</param>
+    /// <param name="additionalPlugins">Makes the plugins the add-in adds (Hlink, team comments) over this renderer's document model; drawn like the others and disposed with the renderer.</param>
     /// <param name="userEventSource">User edits; each (debounced) reads the document again. Null reads it only on ReRenderTextAreaAsync.</param>
     /// <param name="mouseDetector">Mouse releases, which tell selections made with the mouse; null takes every selection change as one.</param>
     public MellatiaRenderer(
@@ -93,7 +93,7 @@ public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
         OverlayVisibilityService overlayVisibilityService,
         IReadOnlyCollection<Feature> enabledFeatures,
         IAddinDispatcherService? dispatcher = null,
-        IEnumerable<IPlugin>? additionalPlugins = null,
+        Func<MellatiaRenderer, IEnumerable<IPlugin>>? additionalPlugins = null,
         IDocumentChangeUserEventSource? userEventSource = null,
         MouseDetector? mouseDetector = null)
     {
@@ -134,7 +134,7 @@ public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
 
         _plugins = new List<IPlugin> { LintPlugin, NumberingPlugin, CommentPlugin };
         _plugins.AddRange(new IPlugin?[] { YoujiyougoPluginIfEnabled, NotationUnifyPluginIfEnabled, LawNamePluginIfEnabled }.OfType<IPlugin>());
-        _plugins.AddRange(additionalPlugins ?? []);
+        _plugins.AddRange(additionalPlugins?.Invoke(this) ?? []);
 
         _renderParamSubjectService = new PluginRenderParamSubjectService(DocumentDataService, _plugins, DirectDecorationManager);
         _subscriptions.Add(_renderParamSubjectService.LazyRenderParams.Subscribe(value =>

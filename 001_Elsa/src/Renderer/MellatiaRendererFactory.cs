@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -28,7 +29,7 @@ public static class MellatiaRendererFactory
         OverlayVisibilityService overlayVisibilityService,
         IReadOnlyCollection<Feature> enabledFeatures,
         IAddinDispatcherService? dispatcher = null,
-        IEnumerable<IPlugin>? additionalPlugins = null,
+        Func<MellatiaRenderer, IEnumerable<IPlugin>>? additionalPlugins = null,
         IDocumentChangeUserEventSource? userEventSource = null,
         MouseDetector? mouseDetector = null)
     {

@@ -7,10 +7,14 @@ using System.Windows.Forms;
 using Elsa.Models;
 using Elsa.Overlay;
 using Elsa.Plugins.CommentPlugin;
+using Elsa.Plugins.Hlink;
 using Elsa.Renderer;
 using Elsa.Services.Dispatcher;
+using Elsa.Services.Hlink;
+using Elsa.Services.HTMLRenderer;
 using Elsa.Services.NotationUnifyService;
 using Elsa.Tests.Integrations;
+using Elsa.Tests.Menus;
 using Elsa.Tests.WebView;
 using Microsoft.Office.Interop.Word;
 using Xunit;
@@ -85,7 +89,12 @@ public class RendererTests
         using var overlay = new OverlayVisibilityService();
         var document = new Microsoft.Office.Interop.Word.Application().Documents.Add();
         document.Range(0, 0).Text = ArticleOne + "\r" + ArticleTwo;
-        using var renderer = MellatiaRendererFactory.Create(document.ActiveWindow, server, overlay, features, new AddinDispatcherService());
+        var window = document.ActiveWindow;
+        var dispatcher = new AddinDispatcherService();
+        // As the add-in adds the Hlink plugin when its feature is licensed.
+        using var renderer = MellatiaRendererFactory.Create(window, server, overlay, features, dispatcher, r => features.Contains(Feature.Hlink)
+            ? new[] { new HlinkPlugin(new HlinkHttpService(server), r.DocumentDataService, document, r.PopoverManager, new PopoverTextBlockRendererService(), new RecordingWebViewManager(), r.DocumentOperationService, window, dispatcher) }
+            : []);
         try
         {
             body(document, renderer);
@@ -187,6 +196,19 @@ public class RendererTests
             Assert.Equal(new[] { 0, 1 }, result.Locations.Select(l => l.ParagraphIndex));
             Assert.All(result.Range.Ranges, r => Assert.Equal("目的", document.Range(r.Start, r.End).Text));
         }, Feature.NotationUnify);
+    }
+
+    [Fact]
+    public void Hlink_HighlightsTheStatuteReferenceTheServerFinds()
+    {
+        WithRenderer((document, renderer) =>
+        {
+            document.Range(0, 0).Text = "民法第九十条による。\r";
+            _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
+
+            PumpUntil(() => renderer.Decorations.Any(d => d.Range.Start == 0 && d.Range.Text == "民法第九十条"));
+            Assert.Equal("民法", renderer.HlinkPlugin!.DecorationsSubject.Value.Single().HouName);
+        }, Feature.Hlink);
     }
 
     [Fact]
