@@ -3,11 +3,15 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Elsa.Forms.Notebook;
+using Elsa.Lib;
 using Elsa.Plugins.Hlink;
 using Elsa.Services;
 using Elsa.Services.ElsaServer;
 using Elsa.Services.Hlink;
 using Elsa.Services.SimilaritySearch;
+using Elsa.Tests.WebView;
+using Microsoft.Web.WebView2.WinForms;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -90,5 +94,28 @@ public class ElsaServerClientsTests
 
         Assert.Equal("completed", (string?)job["state"]);
         Assert.Equal(Path.Combine(server.DataFolder, "lease.txt"), (string?)found["hits"]!.Single()["path"]);
+    }
+
+    [Fact]
+    public void NotebookPage_IsGivenTheServerAddressAndANonceTheServerTakes()
+    {
+        using var server = new LocalServer();
+        using var elsaServer = new ElsaServerService(server.Endpoint);
+        JObject? initialData = null;
+        UiThread.Run(() =>
+        {
+            // As NotebookTaskPane makes its form.
+            using var form = new NotebookForm(elsaServer, new ExceptionCatcher());
+            var webView = form.Controls.OfType<WebView2>().Single();
+            UiThread.PumpUntil(() => webView.CoreWebView2?.DocumentCreatedScripts.Count > 0);
+            var script = webView.CoreWebView2!.DocumentCreatedScripts.Single();
+            initialData = JObject.Parse(script.Substring("window.initialData = ".Length).TrimEnd(';'));
+        });
+
+        Assert.Equal(server.Endpoint.GetLeftPart(System.UriPartial.Authority), (string?)initialData!["first_api_base_url"]);
+        using var http = new HttpClient();
+        using var request = new HttpRequestMessage(HttpMethod.Get, new System.Uri(server.Endpoint, "/api/doc-similarity/status"));
+        request.Headers.Add("X-Doc-Similarity-Nonce", (string?)initialData["auth_nonce_token"]);
+        Assert.True(http.SendAsync(request).Result.IsSuccessStatusCode);
     }
 }
