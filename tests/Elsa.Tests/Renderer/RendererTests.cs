@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Elsa.Models;
@@ -25,11 +24,6 @@ namespace Elsa.Tests.Renderer;
 /// A document opened in the Word stand-in, with the renderer of its window made as the add-in makes
 /// it, on a thread that runs as Word's UI thread; the checks go to the server stand-in.
 /// </summary>
-/// <remarks>
-/// Mono's WindowsFormsSynchronizationContext posts through one control of the first thread that
-/// used it, so awaits on a later test's thread would resume on a thread that has ended. Each test
-/// thread here gets a context that posts through a control of its own instead.
-/// </remarks>
 public class RendererTests
 {
     private const string ArticleOne = "第一条　この法律は、目的を定める。";
@@ -52,36 +46,7 @@ public class RendererTests
     }
 
     private static void WithRenderer(Action<Document, MellatiaRenderer> body, params Feature[] features)
-    {
-        Exception? failure = null;
-        var thread = new Thread(() =>
-        {
-            var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            try
-            {
-                using var control = new Control();
-                control.CreateControl();
-                SynchronizationContext.SetSynchronizationContext(new ControlSynchronizationContext(control));
-                Run(body, features);
-            }
-            catch (Exception e)
-            {
-                failure = e;
-            }
-            finally
-            {
-                WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
-            }
-        });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        thread.Join();
-        if (failure != null)
-        {
-            ExceptionDispatchInfo.Capture(failure).Throw();
-        }
-    }
+        => UiThread.Run(() => Run(body, features));
 
     private static void Run(Action<Document, MellatiaRenderer> body, Feature[] features)
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Elsa.Tests.WebView;
 
 /// <summary>
-/// Runs a test on its own STA thread with the WinForms context, as the add-in's forms run on
+/// Runs a test on its own STA thread with a context posting to it, as the add-in's forms run on
 /// Word's UI thread, and pumps that thread's messages while waiting.
 /// </summary>
 internal static class UiThread
@@ -17,14 +17,22 @@ internal static class UiThread
         Exception? failure = null;
         var thread = new Thread(() =>
         {
+            var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             try
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                using var control = new Control();
+                control.CreateControl();
+                SynchronizationContext.SetSynchronizationContext(new ControlSynchronizationContext(control));
                 body();
             }
             catch (Exception e)
             {
                 failure = e;
+            }
+            finally
+            {
+                WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
             }
         });
         thread.SetApartmentState(ApartmentState.STA);
