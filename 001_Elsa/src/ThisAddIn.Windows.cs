@@ -20,8 +20,13 @@ using Elsa.Services.BoxIntegrationService;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.Hlink;
 using Elsa.Services.HTMLRenderer;
+using Elsa.Services.NumberingSequenceCheckService;
+using Elsa.Services.OOXmlParsedDocumentProvider;
+using Elsa.Services.OOXmlParserRuntimeFallbackService;
+using Elsa.Services.OOXmlParserService;
 using Elsa.Services.SharePointIntegrationService;
 using Elsa.Services.StartupGuideService;
+using Elsa.Services.StyleProofreading;
 using Elsa.Services.TeamAssistantGuideService;
 using Elsa.Services.ToastService;
 using Elsa.UserId;
@@ -96,7 +101,11 @@ public partial class ThisAddIn
             new DpapiPasswordStore(),
             tokenProvider: tokenProvider,
             mellatiaUserInfoService: _mellatiaUserInfoService,
-            boxIntegrationService: new BoxIntegrationHttpService(_elsaServerService));
+            boxIntegrationService: new BoxIntegrationHttpService(_elsaServerService),
+            ooxmlParsedDocumentProvider: new OOXmlParsedDocumentProvider(new OOXmlParserService(),
+                new OOXmlParserRuntimeFallbackService(() => _appAdaptor.TryGetActiveWindow()?.Document)),
+            styleProofreadingService: new StyleProofreadingService(),
+            numberingSequenceCheckService: new NumberingSequenceCheckService());
         var addinServices = new AddinServices(Application, _appAdaptor, _catcher, webViewManagerService,
             () => new SharePointIntegrationHttpService(_elsaServerService), _mellatiaUserInfoService, CreateDocumentServices);
 
