@@ -7,6 +7,8 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using Elsa.Lib;
 using Elsa.Services.OOXmlParsedDocumentProvider;
+using OffsetRange = Elsa.Models.OffsetRange;
+using Elsa.Services.OOXmlParserRuntimeFallbackService;
 using Elsa.Services.OOXmlParserService;
 using Elsa.Services.OOXmlService;
 using Elsa.Services.VirtualDocumentService;
@@ -102,6 +104,28 @@ public class VirtualDocumentTests
         var provider = new OOXmlParsedDocumentProvider(new OOXmlParserService(), null!);
 
         Assert.Null(await provider.ParseWithRuntimeFallbackAsync("<w:document xmlns:w=\"urn:w\"><w:body>"));
+    }
+
+    [Fact]
+    public async Task HiddenTextWordDoesNotCount_IsStripped_AndTheNextParagraphMovesBack()
+    {
+        var document = new Interop.Application().Documents.Add();
+        document.Range(0, 0).Text = "第1条\r第2条";
+        var fallback = new OOXmlParserRuntimeFallbackService(() => document);
+        var parsed = new OOXmlDocument
+        {
+            Paragraphs = new[]
+            {
+                new OOXmlParagraph { Start = 0, End = 6, Text = "第1条XY\r", HiddenRanges = new[] { new OffsetRange(3, 5) } },
+                new OOXmlParagraph { Start = 6, End = 10, Text = "第2条\r" },
+            },
+        };
+
+        var result = (await fallback.ApplyRuntimeFallbackAsync(parsed)).Paragraphs;
+
+        Assert.Equal((0, 4, "第1条\r"), (result[0].Start, result[0].End, result[0].Text));
+        Assert.Equal((4, 8), (result[1].Start, result[1].End));
+        document.Close();
     }
 
     /// <summary>
