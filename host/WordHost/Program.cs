@@ -1,18 +1,21 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Logging;
+using Elsa.Servers;
 using WinForms = System.Windows.Forms;
 
 namespace WordHost
 {
     /// <summary>
     /// <c>WordHost &lt;document&gt; [callback[:controlId][=true|false] ...]</c>: opens the document in the Word
-    /// stand-in, starts the add-in, loads its ribbon, calls the named ribbon callbacks, lets the windows
-    /// they open settle, shuts the add-in down and prints the add-in's log lines of the run.
+    /// stand-in, starts the server stand-in where the add-in's settings point, starts the add-in, loads
+    /// its ribbon, calls the named ribbon callbacks, lets the windows they open settle, shuts the add-in
+    /// down and prints the add-in's log lines of the run.
     /// Exit code: 0 when all went through, 1 when a callback failed or an exception went unhandled,
     /// 2 for a wrong command line, 3 when Elsa.dll holds no add-in class.
     /// </summary>
@@ -64,6 +67,7 @@ namespace WordHost
             TaskScheduler.UnobservedTaskException += (_, e) => Console.WriteLine("WordHost: unobserved task exception: " + e.Exception);
             SynchronizationContext.SetSynchronizationContext(new WinForms.WindowsFormsSynchronizationContext());
 
+            using var server = StartServer();
             var log = new LogTail(ElsaLogger.Instance.LogDirectory, ElsaLogger.Instance.LogPrefix);
             var host = new AddInHost(Console.Out);
             var failed = false;
@@ -101,6 +105,18 @@ namespace WordHost
                 log.Print(Console.Out);
             }
             return failed || host.Failures > 0 || _unhandled > 0 ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Starts the server stand-in where the add-in's settings point (ElsaServerUrl), over a data
+        /// folder in the temporary folder.
+        /// </summary>
+        private static StandInServer StartServer()
+        {
+            var port = new Uri(ConfigurationManager.AppSettings["ElsaServerUrl"]).Port;
+            var server = StandInServer.Start(port, Path.Combine(Path.GetTempPath(), "ElsaWordHost", "server"));
+            Console.WriteLine("Server stand-in: " + server.BaseAddress);
+            return server;
         }
 
         private static void Unhandled(string where, object exception)
