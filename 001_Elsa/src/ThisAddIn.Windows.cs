@@ -20,6 +20,7 @@ using Elsa.Services.BoxIntegrationService;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.Hlink;
 using Elsa.Services.HTMLRenderer;
+using Elsa.Services.MellatiaSavedContextService;
 using Elsa.Services.NumberingSequenceCheckService;
 using Elsa.Services.OOXmlParsedDocumentProvider;
 using Elsa.Services.OOXmlParserRuntimeFallbackService;
@@ -338,8 +339,23 @@ public partial class ThisAddIn
                 () => renderer.ReRenderTextAreaAsync(CancellationToken.None)),
             OverlayVisibilityService.Toggle,
             () => _addinServices.WebViewManagerService.OpenMellatiaSaveTaskPane(window.Hwnd),
-            () => _addinServices.WebViewManagerService.OpenMellatiaSaveTaskPane(window.Hwnd));
+            () => ShowSaveMenu(window));
         return (verticalMenuWindow, horizontalMenuWindow);
+    }
+
+    /// <summary>
+    /// The quick bar's save menu, at the pointer: save as (the Mellatia save pane) or open in
+    /// Mellatia; a document saved there before shows its organisation and project.
+    /// </summary>
+    private void ShowSaveMenu(Window window)
+    {
+        var savedContext = MellatiaSavedContextService.GetInstance().GetMellatiaSavedContext(window.Hwnd);
+        var menu = new SaveMenuDropdown(() => _addinServices?.WebViewManagerService.OpenMellatiaSaveTaskPane(window.Hwnd),
+            SaveMenuDropdown.OpenDocumentInMellatia, savedContext != null, _mellatiaUserInfoService, savedContext);
+        menu.Closed += (_, _) => menu.BeginInvoke(new Action(menu.Dispose));
+        var dpi = Win32.GetDpiForWindow(new IntPtr(window.Hwnd));
+        menu.ApplyDpiSize(dpi > 0 ? dpi : 96);
+        menu.Show(System.Windows.Forms.Cursor.Position);
     }
 
     /// <summary>
