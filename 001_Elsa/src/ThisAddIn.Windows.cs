@@ -102,6 +102,7 @@ public partial class ThisAddIn
             new DpapiPasswordStore(),
             tokenProvider: tokenProvider,
             mellatiaUserInfoService: _mellatiaUserInfoService,
+            mellatiaSavedContextService: MellatiaSavedContextService.GetInstance(),
             boxIntegrationService: new BoxIntegrationHttpService(_elsaServerService),
             ooxmlParsedDocumentProvider: new OOXmlParsedDocumentProvider(new OOXmlParserService(),
                 new OOXmlParserRuntimeFallbackService(() => _appAdaptor.TryGetActiveWindow()?.Document)),
