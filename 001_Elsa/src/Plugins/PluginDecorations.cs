@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Elsa.Models;
 using Elsa.Overlay;
 using Elsa.Plugins.LintPlugin;
@@ -22,6 +23,21 @@ internal static class PluginDecorations
         paragraph.RestoreRange(new OffsetRange(start, end)).Ranges
             .Select(r => new OffsetRange(paragraph.Start + r.Start, paragraph.Start + r.End))
             .ToList();
+
+    /// <summary>
+    /// The document's end, null when Word cannot give it (the plugins then draw nothing).
+    /// </summary>
+    public static int? DocumentEnd(Document document)
+    {
+        try
+        {
+            return document.Content.End;
+        }
+        catch (COMException)
+        {
+            return null;
+        }
+    }
 
     /// <summary>
     /// A decoration for each span that meets the visible span and ends within the document.

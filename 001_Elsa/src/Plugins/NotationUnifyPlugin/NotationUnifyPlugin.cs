@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Models;
@@ -221,12 +220,7 @@ namespace Elsa.Plugins.NotationUnifyPlugin
 
         public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange)
         {
-            int documentEnd;
-            try
-            {
-                documentEnd = _document.Content.End;
-            }
-            catch (COMException)
+            if (PluginDecorations.DocumentEnd(_document) is not { } documentEnd)
             {
                 return [];
             }

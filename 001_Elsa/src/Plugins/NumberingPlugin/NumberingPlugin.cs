@@ -165,12 +165,7 @@ public class NumberingPlugin : IPlugin
 
     public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange)
     {
-        int documentEnd;
-        try
-        {
-            documentEnd = _wordDocument.Content.End;
-        }
-        catch (COMException)
+        if (PluginDecorations.DocumentEnd(_wordDocument) is not { } documentEnd)
         {
             return [];
         }
