@@ -56,7 +56,7 @@ public sealed class OOXmlParserRuntimeFallbackService : IOOXmlParserRuntimeFallb
             }
 
             document ??= _documentResolver();
-            if (document != null && TryProbe(document, paragraphs[i], out var plan))
+            if (document != null && TryProbe(document, paragraphs[i], signature.HiddenLength, out var plan))
             {
                 lock (_probed)
                 {
@@ -122,14 +122,13 @@ public sealed class OOXmlParserRuntimeFallbackService : IOOXmlParserRuntimeFallb
         return result;
     }
 
-    private bool TryProbe(Document document, OOXmlParagraph paragraph, out HiddenRangeCompensationPlan plan)
+    private bool TryProbe(Document document, OOXmlParagraph paragraph, int hiddenLength, out HiddenRangeCompensationPlan plan)
     {
         plan = default;
         try
         {
             var range = document.Range(paragraph.Start, paragraph.Start).Paragraphs[1].Range;
             var comText = range.Text ?? string.Empty;
-            var hiddenLength = paragraph.HiddenRanges!.Sum(r => r.Length);
             plan = new HiddenRangeCompensationPlan
             {
                 ParserStart = paragraph.Start,
