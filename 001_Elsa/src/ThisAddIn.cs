@@ -199,6 +199,7 @@ public partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
 
             StartAuthentication();
             StartLicenseCheck();
+            StartTelemetry();
             StartAutoUpdateSetting();
 
             _elsaServerService = new ElsaServerService();

@@ -1,6 +1,6 @@
 // Stands in for the servers the add-in talks to, which are not part of this project: the local
 // Elsa server (Box and SharePoint over local folders, document and similarity search, Hlink parse,
-// numbering match, lint), the update server and the sign-in service. One HttpListener on 127.0.0.1
+// numbering match, lint), the update server, the sign-in service and analytics. One HttpListener on 127.0.0.1
 // serves them all over a data folder; each area's file says what it stands in for. This file holds
 // the start, the routing and the request/reply plumbing.
 using System;
@@ -41,6 +41,7 @@ public sealed class StandInServer : IDisposable
         new TextRules().Register(this);
         new Updates(this).Register();
         new SignIn(this).Register();
+        new Analytics(this).Register();
 
         _listener.Prefixes.Add(BaseAddress.ToString());
         _listener.Start();
