@@ -1,6 +1,7 @@
 // Stands in for Microsoft.Office.Interop.Word: the formatting, section and review members of Word's object
 // model that the Zenlalio macros call (styles, fonts, character-unit indents, line numbers, footer page
-// numbers, tracked revisions, comments, highlight and shading). Model/Formatting.cs implements them.
+// numbers, tracked revisions, comments, highlight and shading) and the indents in points that the indent
+// formatter sets. Model/Formatting.cs implements them.
 using System.Collections;
 using System.Runtime.InteropServices;
 
@@ -65,6 +66,10 @@ namespace Microsoft.Office.Interop.Word
         float CharacterUnitLeftIndent { get; set; }
         /// <summary>First-line indent in characters (negative for a hanging indent).</summary>
         float CharacterUnitFirstLineIndent { get; set; }
+        /// <summary>Left indent in points.</summary>
+        float LeftIndent { get; set; }
+        /// <summary>First-line indent in points (negative for a hanging indent).</summary>
+        float FirstLineIndent { get; set; }
     }
 
     [ComImport, Guid("D08AE689-89E4-4AEF-8B45-F919E1722AB8"), InterfaceType(ComInterfaceType.InterfaceIsDual)]

@@ -1,10 +1,11 @@
 // Stands in for Microsoft.Office.Interop.Word: the formatting the in-memory document keeps (in memory; the
 // .docx and WordOpenXML written carry on each run the fonts and size its paragraph shows, and reading a
 // .docx takes none of it back). Formatting is kept per
-// paragraph: a paragraph's style, fonts, size and character-unit indents, each unset value taken from its
-// style and then from Normal. The document has one section, whose line numbering and footer page numbers
-// are kept. Tracked changes are read as accepted (inserted text kept, deleted text dropped) and comments are
-// not read, so the document holds no revisions and no comments; no text is highlighted or shaded.
+// paragraph: a paragraph's style, fonts, size and indents (kept in characters; in points they are read and
+// written at the font size shown), each unset value taken from its style and then from Normal. The document
+// has one section, whose line numbering and footer page numbers are kept. Tracked changes are read as
+// accepted (inserted text kept, deleted text dropped) and comments are not read, so the document holds no
+// revisions and no comments; no text is highlighted or shaded.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +83,13 @@ namespace Microsoft.Office.Interop.Word
             foreach (var data in Set()) change(data);
             Changed();
         }
+
+        /// <summary>Changes each value set, given also what that paragraph or style shows.</summary>
+        public void Write(Action<FormatData, FormatData> change)
+        {
+            foreach (var (data, shown) in Set().Zip(Shown(), (data, shown) => (data, shown)).ToList()) change(data, shown);
+            Changed();
+        }
     }
 
     internal sealed class FontClass : Font
@@ -131,6 +139,18 @@ namespace Microsoft.Office.Interop.Word
         {
             get => _target.Read(f => f.FirstLineIndent ?? 0, Undefined);
             set => _target.Write(f => f.FirstLineIndent = value);
+        }
+
+        public float LeftIndent
+        {
+            get => _target.Read(f => (f.LeftIndent ?? 0) * f.FontSize.Value, Undefined);
+            set => _target.Write((f, shown) => f.LeftIndent = value / shown.FontSize.Value);
+        }
+
+        public float FirstLineIndent
+        {
+            get => _target.Read(f => (f.FirstLineIndent ?? 0) * f.FontSize.Value, Undefined);
+            set => _target.Write((f, shown) => f.FirstLineIndent = value / shown.FontSize.Value);
         }
     }
 

@@ -267,11 +267,15 @@ public sealed class WebViewManagerService : IWebViewManagerService
     public void CloseOutlineForm(Window window)
         => CloseTaskPanes(window.Hwnd, key => key.StartsWith(OutlineKeyPrefix, StringComparison.Ordinal));
 
+    /// <summary>
+    /// The indent route's form sets indents through an indent formatter over the window's document.
+    /// </summary>
     private void OpenOutlineTaskPane(Window window, OutlineRouteType route, IDocumentOperationService documentOperationService)
     {
         ShowTaskPane(window, OutlineKeyPrefix + route, hwnd => CreateFormTaskPane(hwnd, Strings.OutlineTaskPaneTitle,
             () => new OutlineForm(route, _userId, _formSettings, documentOperationService, _messageDispatcher,
-                _exceptionCatcher)));
+                _exceptionCatcher,
+                route == OutlineRouteType.Indent ? new IndentFormatterService.IndentFormatterService(window.Document) : null)));
     }
 
     #endregion
