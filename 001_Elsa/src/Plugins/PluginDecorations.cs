@@ -40,12 +40,13 @@ internal static class PluginDecorations
     }
 
     /// <summary>
-    /// A decoration for each span that meets the visible span and ends within the document.
+    /// A decoration for each span that meets the visible span and ends within the document, under
+    /// the popover key given.
     /// </summary>
     public static IEnumerable<DecorationRange> Create(Document document, int documentEnd, IEnumerable<OffsetRange> ranges,
-        OffsetRange visibleOffsetRange, IPopoverParams? popoverParams, RenderParam renderParam) =>
+        OffsetRange visibleOffsetRange, IPopoverParams? popoverParams, RenderParam renderParam, string? popoverKey = null) =>
         ranges.Where(r => r.Intersects(visibleOffsetRange) && r.End <= documentEnd)
-            .Select(r => new DecorationRange(document.Range(r.Start, r.End), popoverParams, new List<RenderParam> { renderParam }));
+            .Select(r => new DecorationRange(document.Range(r.Start, r.End), popoverParams, new List<RenderParam> { renderParam }, popoverKey));
 
     /// <summary>
     /// A popover showing a title and lines of plain text.

@@ -44,10 +44,10 @@ internal static class UiThread
         }
     }
 
-    /// <summary>Pumps messages until <paramref name="condition"/> holds, for at most five seconds.</summary>
-    public static void PumpUntil(Func<bool> condition)
+    /// <summary>Pumps messages until <paramref name="condition"/> holds, for at most five seconds or as many as given.</summary>
+    public static void PumpUntil(Func<bool> condition, int seconds = 5)
     {
-        var deadline = DateTime.UtcNow.AddSeconds(5);
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition() && DateTime.UtcNow < deadline)
         {
             Application.DoEvents();

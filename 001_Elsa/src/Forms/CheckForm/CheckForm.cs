@@ -3,6 +3,7 @@ using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Models;
 using Elsa.Plugins;
+using Elsa.Plugins.LintPlugin;
 using Elsa.Services.DocumentOperationService;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -16,13 +17,25 @@ namespace Elsa.Forms.CheckForm
     /// The check pane's form: the check page at one <see cref="RouteType"/>. Besides the shared
     /// messages it answers the page's "check" request: the plugins behind the route check the
     /// document again, and the page gets what they found (each finding's document range, text and
-    /// popover key) under the request's message id.
+    /// popover key) under the request's message id. On a lint route the lint plugin answers only
+    /// the findings of that route's kinds.
     /// </summary>
     public sealed class CheckForm : PageTaskPaneForm
     {
         public const string CheckMessageType = "check";
 
         private const string PageEntry = "check/index.html";
+
+        /// <summary>
+        /// The lint findings each lint route shows; on the other routes the lint plugin shows all.
+        /// </summary>
+        private static readonly Dictionary<RouteType, LintKinds> LintRouteKinds = new()
+        {
+            [RouteType.OrthographicVariation] = LintKinds.Inconsistency,
+            [RouteType.MissedCorrection] = LintKinds.NgWord,
+            [RouteType.Definition] = LintKinds.Definition | LintKinds.UndefinedReferrer,
+            [RouteType.UnusedDefinition] = LintKinds.UnusedDefinition,
+        };
 
         private readonly IReadOnlyList<IPlugin> _plugins;
         private CancellationTokenSource? _checkCancellation;
@@ -90,7 +103,9 @@ namespace Elsa.Forms.CheckForm
 
             var wholeDocument = new OffsetRange(0, int.MaxValue);
             var results = _plugins
-                .SelectMany(plugin => plugin.GetDecorationRanges(wholeDocument))
+                .SelectMany(plugin => plugin is LintPlugin lintPlugin && LintRouteKinds.TryGetValue(Route, out var kinds)
+                    ? lintPlugin.GetDecorationRanges(wholeDocument, kinds)
+                    : plugin.GetDecorationRanges(wholeDocument))
                 .Select(decoration => new
                 {
                     start = decoration.Range.Start,

@@ -16,13 +16,14 @@ namespace Elsa.Plugins.LintPlugin;
 /// findings placed in the paragraphs checked: NG words, spellings of one word used side by side
 /// (unamiously, oversight), and definitions with their undefined names. NG words are drawn with a
 /// wavy border, inconsistent spellings highlighted and undefined names bordered, each with a
-/// popover of its message.
+/// popover of its message; each definition's name is double-bordered, with a definition popover.
 /// </summary>
 public class LintPlugin : IPlugin
 {
     private static readonly RenderParam NgWordStyle = new(OverlayStyle.WavyBorder, Color.FromArgb(0xE0, 0xD3, 0x2F, 0x2F));
     private static readonly RenderParam InconsistencyStyle = new(OverlayStyle.Highlight, Color.FromArgb(0x40, 0xF5, 0x9E, 0x0B));
     private static readonly RenderParam UndefinedStyle = new(OverlayStyle.Border, Color.FromArgb(0xC0, 0x25, 0x63, 0xEB));
+    private static readonly RenderParam DefinitionStyle = new(OverlayStyle.DoubleBorder, Color.FromArgb(0xC0, 0x16, 0xA3, 0x4A));
 
     private readonly Service.INorsadexLintService _lintService;
     private readonly VirtualDocumentService _documentDataService;
@@ -95,7 +96,13 @@ public class LintPlugin : IPlugin
     {
     }
 
-    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange)
+    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange) => GetDecorationRanges(visibleOffsetRange, LintKinds.All);
+
+    /// <summary>
+    /// The decorations of the findings of the given kinds (a check route shows its own); each
+    /// carries its finding's kind and number as its popover key.
+    /// </summary>
+    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange, LintKinds kinds)
     {
         if (PluginDecorations.DocumentEnd(_document) is not { } documentEnd)
         {
@@ -105,27 +112,39 @@ public class LintPlugin : IPlugin
         static IEnumerable<OffsetRange> Ranges(SplittedParagraphOffsetRange span) =>
             span.Ranges.Select(r => new OffsetRange(r.ParagraphStart + r.Start, r.ParagraphStart + r.End));
 
+        // Each finding with its number in its list; none when its kind is not asked for.
+        IEnumerable<(T Finding, int Number)> Numbered<T>(IEnumerable<T> findings, LintKinds kind) =>
+            (kinds & kind) != 0 ? findings.Select((finding, number) => (finding, number)) : [];
+
         var decorations = new List<DecorationRange>();
-        foreach (var lint in NgWordOutput.NgWords)
+        foreach (var (lint, number) in Numbered(NgWordOutput.NgWords, LintKinds.NgWord))
         {
             decorations.AddRange(PluginDecorations.Create(_document, documentEnd, Ranges(lint.Span), visibleOffsetRange,
-                PluginDecorations.TextPopover(lint.Name, lint.Message), NgWordStyle));
+                PluginDecorations.TextPopover(lint.Name, lint.Message), NgWordStyle, $"{LintKinds.NgWord}:{number}"));
         }
 
-        foreach (var inconsistency in UnamiouslyOutput.Inconsistencies.Concat(OversightOutput.Inconsistencies))
+        foreach (var (inconsistency, number) in Numbered(UnamiouslyOutput.Inconsistencies.Concat(OversightOutput.Inconsistencies), LintKinds.Inconsistency))
         {
             var popover = PluginDecorations.TextPopover(inconsistency.Key, inconsistency.Items.Select(i => $"{i.Text} ({i.Spans.Count})").ToArray());
             foreach (var item in inconsistency.Items)
             {
                 decorations.AddRange(PluginDecorations.Create(_document, documentEnd, item.Spans.SelectMany(Ranges), visibleOffsetRange,
-                    popover, InconsistencyStyle));
+                    popover, InconsistencyStyle, $"{LintKinds.Inconsistency}:{number}"));
             }
         }
 
-        foreach (var undefined in ReferenceResolverOutput.UndefinedReferrers)
+        // An unused definition is one whose name occurs nowhere else.
+        foreach (var (definition, number) in Numbered(ReferenceResolverOutput.Definitions, LintKinds.Definition | LintKinds.UnusedDefinition)
+                     .Where(d => kinds.HasFlag(LintKinds.Definition) || d.Finding.ReferrerOccurrence.Count == 0))
+        {
+            decorations.AddRange(PluginDecorations.Create(_document, documentEnd, Ranges(definition.Referrer.Span), visibleOffsetRange,
+                new DefinitionPopoverParams(definition.Referrer.Text, definition.Referee.Text), DefinitionStyle, $"{LintKinds.Definition}:{number}"));
+        }
+
+        foreach (var (undefined, number) in Numbered(ReferenceResolverOutput.UndefinedReferrers, LintKinds.UndefinedReferrer))
         {
             decorations.AddRange(PluginDecorations.Create(_document, documentEnd, Ranges(undefined.Span), visibleOffsetRange,
-                PluginDecorations.TextPopover(undefined.Text), UndefinedStyle));
+                PluginDecorations.TextPopover(undefined.Text), UndefinedStyle, $"{LintKinds.UndefinedReferrer}:{number}"));
         }
 
         return decorations;
