@@ -21,6 +21,7 @@ using Elsa.Services.DocumentOperationService;
 using Elsa.Services.Hlink;
 using Elsa.Services.HTMLRenderer;
 using Elsa.Services.MellatiaSavedContextService;
+using Elsa.Services.NotationUnifyService;
 using Elsa.Services.NumberingSequenceCheckService;
 using Elsa.Services.OOXmlParsedDocumentProvider;
 using Elsa.Services.OOXmlParserRuntimeFallbackService;
@@ -64,6 +65,7 @@ public partial class ThisAddIn
     private bool _userEventSourcesStarted;
     private IStartupGuideService? _startupGuideService;
     private ITeamAssistantGuideService? _teamAssistantGuideService;
+    private NotationUnifyRuleFileStore? _notationUnifyRuleFileStore;
 
     /// <summary>
     /// Builds the window's services anew (the ribbon's reload).
@@ -92,6 +94,9 @@ public partial class ThisAddIn
     {
         var tokenProvider = _authenticationService.GetTokenProvider();
         var toastService = TryCreate(nameof(ToastService), () => ToastService.GetInstance());
+        // Beside the settings (SettingsService).
+        _notationUnifyRuleFileStore = new NotationUnifyRuleFileStore(System.IO.Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Strings.AppDataFolderName));
         var webViewManagerService = new WebViewManagerService(
             CustomTaskPanes,
             new UserIdRepositoryService(CompanyName, AddinName, tokenProvider).GetOrCreateUserId(),
@@ -107,7 +112,8 @@ public partial class ThisAddIn
             ooxmlParsedDocumentProvider: new OOXmlParsedDocumentProvider(new OOXmlParserService(),
                 new OOXmlParserRuntimeFallbackService(() => _appAdaptor.TryGetActiveWindow()?.Document)),
             styleProofreadingService: new StyleProofreadingService(),
-            numberingSequenceCheckService: new NumberingSequenceCheckService());
+            numberingSequenceCheckService: new NumberingSequenceCheckService(),
+            notationUnifyRuleFileStore: _notationUnifyRuleFileStore);
         var addinServices = new AddinServices(Application, _appAdaptor, _catcher, webViewManagerService,
             () => new SharePointIntegrationHttpService(_elsaServerService), _mellatiaUserInfoService, CreateDocumentServices);
 
@@ -266,7 +272,8 @@ public partial class ThisAddIn
         {
             StartUserEventSources();
             renderer = MellatiaRendererFactory.Create(window, _elsaServerService, OverlayVisibilityService,
-                GetEnabledFeatures(), _addinDispatcherService, r => CreateAddinPlugins(window, r), _userEventSource, _mouseDetector);
+                GetEnabledFeatures(), _addinDispatcherService, r => CreateAddinPlugins(window, r), _userEventSource, _mouseDetector,
+                _notationUnifyRuleFileStore);
             backstageObserver = new WindowBackstageObserver(backstageSubject, window.Hwnd);
             VerticalMenuWindow? verticalMenuWindow = null;
             HorizontalMenuWindow? horizontalMenuWindow = null;

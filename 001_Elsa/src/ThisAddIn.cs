@@ -234,6 +234,7 @@ public partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
 
         Release(nameof(UnsubscribeWordEvents), UnsubscribeWordEvents);
         Release(nameof(AddinServices), () => _addinServices?.Dispose());
+        Release(nameof(_notationUnifyRuleFileStore), () => _notationUnifyRuleFileStore?.Dispose());
         Release(nameof(OfficeThemeRegistryService), () => _officeThemeRegistryService?.Dispose());
         Release(nameof(PasswordManagerService), () => _passwordManagerService?.Dispose());
         Release(nameof(ElsaServerService), () => _elsaServerService?.Dispose());

@@ -87,6 +87,7 @@ public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
     /// <param name="additionalPlugins">Makes the plugins the add-in adds (Hlink, team comments) over this renderer's document model; drawn like the others and disposed with the renderer.</param>
     /// <param name="userEventSource">User edits; each (debounced) reads the document again. Null reads it only on ReRenderTextAreaAsync.</param>
     /// <param name="mouseDetector">Mouse releases, which tell selections made with the mouse; null takes every selection change as one.</param>
+    /// <param name="notationUnifyRuleFileStore">The add-in's notation-unify rule files, whose active rules the notation unify check registers.</param>
     public MellatiaRenderer(
         Window window,
         IElsaServerService elsaServerService,
@@ -95,7 +96,8 @@ public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
         IAddinDispatcherService? dispatcher = null,
         Func<MellatiaRenderer, IEnumerable<IPlugin>>? additionalPlugins = null,
         IDocumentChangeUserEventSource? userEventSource = null,
-        MouseDetector? mouseDetector = null)
+        MouseDetector? mouseDetector = null,
+        INotationUnifyRuleFileStore? notationUnifyRuleFileStore = null)
     {
         _wordContext = SynchronizationContext.Current;
         _dispatcher = dispatcher;
@@ -124,7 +126,7 @@ public sealed partial class MellatiaRenderer : IDisposable, IReRenderable
 
         if (enabledFeatures.Contains(Feature.NotationUnify))
         {
-            NotationUnifyPluginIfEnabled = new NotationUnifyPlugin(new NotationUnifyService(elsaServerService), DocumentDataService, Document);
+            NotationUnifyPluginIfEnabled = new NotationUnifyPlugin(new NotationUnifyService(elsaServerService), DocumentDataService, Document, notationUnifyRuleFileStore);
         }
 
         if (enabledFeatures.Contains(Feature.LawName))

@@ -7,6 +7,7 @@ using Elsa.Overlay;
 using Elsa.Plugins;
 using Elsa.Services.Dispatcher;
 using Elsa.Services.ElsaServer;
+using Elsa.Services.NotationUnifyService;
 using Elsa.Windows;
 using Window = Microsoft.Office.Interop.Word.Window;
 
@@ -31,10 +32,11 @@ public static class MellatiaRendererFactory
         IAddinDispatcherService? dispatcher = null,
         Func<MellatiaRenderer, IEnumerable<IPlugin>>? additionalPlugins = null,
         IDocumentChangeUserEventSource? userEventSource = null,
-        MouseDetector? mouseDetector = null)
+        MouseDetector? mouseDetector = null,
+        INotationUnifyRuleFileStore? notationUnifyRuleFileStore = null)
     {
         var renderer = new MellatiaRenderer(window, elsaServerService, overlayVisibilityService, enabledFeatures, dispatcher,
-            additionalPlugins, userEventSource, mouseDetector);
+            additionalPlugins, userEventSource, mouseDetector, notationUnifyRuleFileStore);
         lock (Renderers)
         {
             Renderers.Add(renderer);

@@ -33,7 +33,7 @@ public class RendererTests
     /// Pumps Word's thread until the condition holds: the checks' first calls to the server
     /// stand-in can take seconds on a loaded machine, so this waits up to half a minute.
     /// </summary>
-    private static void PumpUntil(Func<bool> condition)
+    internal static void PumpUntil(Func<bool> condition)
     {
         var deadline = DateTime.UtcNow.AddSeconds(30);
         while (!condition() && DateTime.UtcNow < deadline)

@@ -4,6 +4,7 @@ using Elsa.Lib;
 using Elsa.Models;
 using Elsa.Plugins;
 using Elsa.Services.DocumentOperationService;
+using Elsa.Services.NotationUnifyService;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +17,10 @@ namespace Elsa.Forms.CheckForm
     /// The check pane's form: the check page at one <see cref="RouteType"/>. Besides the shared
     /// messages it answers the page's "check" request: the plugins behind the route check the
     /// document again, and the page gets what they found (each finding's document range, text and
-    /// popover key) under the request's message id.
+    /// popover key) under the request's message id. With a rule file store (the notation unify
+    /// route's) it also handles the page's rule file messages.
     /// </summary>
-    public sealed class CheckForm : PageTaskPaneForm
+    public sealed partial class CheckForm : PageTaskPaneForm
     {
         public const string CheckMessageType = "check";
 
@@ -28,6 +30,7 @@ namespace Elsa.Forms.CheckForm
         private CancellationTokenSource? _checkCancellation;
 
         /// <param name="plugins">The plugins whose findings the route shows; a null one is left out.</param>
+        /// <param name="ruleFileStore">The notation unify rule files the page manages; null for the other routes.</param>
         public CheckForm(
             RouteType route,
             IEnumerable<IPlugin?> plugins,
@@ -35,12 +38,14 @@ namespace Elsa.Forms.CheckForm
             FormSettings settings,
             IDocumentOperationService documentOperationService,
             IMessageDispatcher messageDispatcher,
-            ExceptionCatcher exceptionCatcher)
+            ExceptionCatcher exceptionCatcher,
+            INotationUnifyRuleFileStore? ruleFileStore = null)
             : base(userId, settings, documentOperationService, messageDispatcher, exceptionCatcher,
                 PageEntry + "?route=" + route)
         {
             Route = route;
             _plugins = plugins.Where(plugin => plugin is not null).Select(plugin => plugin!).ToList();
+            _ruleFileStore = ruleFileStore;
         }
 
         public RouteType Route { get; }
@@ -49,6 +54,7 @@ namespace Elsa.Forms.CheckForm
         {
             if (messageType != CheckMessageType)
             {
+                HandleRuleFileMessage(messageType, jsonString);
                 return;
             }
 

@@ -3,11 +3,13 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Elsa.Lib;
 using Elsa.Models;
 using Elsa.Overlay;
 using Elsa.Plugins.LintPlugin;
 using Elsa.Services.NotationUnifyService;
 using Elsa.Services.VirtualDocumentService;
+using R3;
 using Document = Microsoft.Office.Interop.Word.Document;
 
 namespace Elsa.Plugins.NotationUnifyPlugin
@@ -120,22 +122,32 @@ namespace Elsa.Plugins.NotationUnifyPlugin
     /// Unifies notation by the rules registered (RegisterRulesAsync): on each update the
     /// paragraphs are checked in the rules' server session, and the occurrences of each rule's
     /// From are highlighted with a popover of what to write instead. Until rules are registered,
-    /// and after the server reports them stale, there are no results.
+    /// and after the server reports them stale, there are no results. With a rule file store, the
+    /// active files' rules are registered at start and whenever the store's rules change.
     /// </summary>
     public class NotationUnifyPlugin : IPlugin
     {
         private static readonly RenderParam NotationUnifyStyle = new(OverlayStyle.Highlight, Color.FromArgb(0x40, 0x0E, 0xA5, 0xE9));
+        private static readonly ExceptionCatcher ExceptionCatcher = new();
 
         private readonly INotationUnifyService _notationUnifyService;
         private readonly VirtualDocumentService _documentDataService;
         private readonly Document _document;
+        private readonly IDisposable? _rulesSubscription;
         private string? _serverSessionId;
+        private Task _registration = Task.CompletedTask;
 
-        public NotationUnifyPlugin(INotationUnifyService notationUnifyService, VirtualDocumentService documentDataService, Document document)
+        public NotationUnifyPlugin(INotationUnifyService notationUnifyService, VirtualDocumentService documentDataService, Document document,
+            INotationUnifyRuleFileStore? ruleFileStore = null)
         {
             _notationUnifyService = notationUnifyService;
             _documentDataService = documentDataService;
             _document = document;
+            _rulesSubscription = ruleFileStore?.RulesRevision.Prepend(Unit.Default).Subscribe(_ =>
+            {
+                var previous = _registration;
+                _registration = ExceptionCatcher.RunAsync(nameof(RegisterActiveRulesAsync), () => RegisterActiveRulesAsync(ruleFileStore, previous));
+            });
         }
 
         public bool IsSlowPlugin => true;
@@ -166,8 +178,22 @@ namespace Elsa.Plugins.NotationUnifyPlugin
             return true;
         }
 
+        /// <summary>
+        /// Registers the active files' rules once the registration before has ended, so the store's
+        /// latest rules are the ones registered.
+        /// </summary>
+        private async Task RegisterActiveRulesAsync(INotationUnifyRuleFileStore ruleFileStore, Task previous)
+        {
+            await previous.ConfigureAwait(false);
+            var rules = ruleFileStore.List().Where(file => file.Active)
+                .SelectMany(file => file.Entries.Select((entry, index) => new NotationUnifyRegisterRulePayload($"{file.Id}:{index}", entry.From, entry.To, entry.Message)))
+                .ToList();
+            await RegisterRulesAsync(new NotationUnifyRegisterArgs(rules), CancellationToken.None).ConfigureAwait(false);
+        }
+
         public async Task OnUpdate(CancellationToken token)
         {
+            await _registration;
             var paragraphs = _documentDataService.VirtualParagraphs;
             var sessionId = _serverSessionId;
             if (paragraphs == null || sessionId == null || token.IsCancellationRequested)
@@ -233,6 +259,7 @@ namespace Elsa.Plugins.NotationUnifyPlugin
 
         public void Dispose()
         {
+            _rulesSubscription?.Dispose();
         }
     }
 }

@@ -42,6 +42,7 @@ using Elsa.Services.DocumentOperationService;
 using Elsa.Services.ElsaServer;
 using Elsa.Services.LintService;
 using Elsa.Services.MellatiaSavedContextService;
+using Elsa.Services.NotationUnifyService;
 using Elsa.Services.NumberingSequenceCheckService;
 using Elsa.Services.OOXmlParsedDocumentProvider;
 using Elsa.Services.SelectionHistoryService;
@@ -95,6 +96,7 @@ public sealed class WebViewManagerService : IWebViewManagerService
     private readonly IOOXmlParsedDocumentProvider? _ooxmlParsedDocumentProvider;
     private readonly IStyleProofreadingService? _styleProofreadingService;
     private readonly INumberingSequenceCheckService? _numberingSequenceCheckService;
+    private readonly INotationUnifyRuleFileStore? _notationUnifyRuleFileStore;
 
     /// <summary>
     /// What each Word window (by handle) has open.
@@ -127,6 +129,8 @@ public sealed class WebViewManagerService : IWebViewManagerService
     /// open.</param>
     /// <param name="numberingSequenceCheckService">The numbering sequence check; without it its pane
     /// does not open.</param>
+    /// <param name="notationUnifyRuleFileStore">The rule files the notation unify check pane uploads
+    /// and manages.</param>
     public WebViewManagerService(
         CustomTaskPaneCollection customTaskPanes,
         UserId.UserId userId,
@@ -142,7 +146,8 @@ public sealed class WebViewManagerService : IWebViewManagerService
         IBoxIntegrationService? boxIntegrationService = null,
         IOOXmlParsedDocumentProvider? ooxmlParsedDocumentProvider = null,
         IStyleProofreadingService? styleProofreadingService = null,
-        INumberingSequenceCheckService? numberingSequenceCheckService = null)
+        INumberingSequenceCheckService? numberingSequenceCheckService = null,
+        INotationUnifyRuleFileStore? notationUnifyRuleFileStore = null)
     {
         _customTaskPanes = customTaskPanes ?? throw new ArgumentNullException(nameof(customTaskPanes));
         _userId = userId;
@@ -159,6 +164,7 @@ public sealed class WebViewManagerService : IWebViewManagerService
         _ooxmlParsedDocumentProvider = ooxmlParsedDocumentProvider;
         _styleProofreadingService = styleProofreadingService;
         _numberingSequenceCheckService = numberingSequenceCheckService;
+        _notationUnifyRuleFileStore = notationUnifyRuleFileStore;
     }
 
     public void UpdateFormSettings(FormSettings formSettings)
@@ -231,7 +237,7 @@ public sealed class WebViewManagerService : IWebViewManagerService
     {
         ShowTaskPane(window, CheckKeyPrefix + route, hwnd => CreateFormTaskPane(hwnd, Strings.CheckTaskPaneTitle,
             () => new CheckForm(route, plugins, _userId, _formSettings, documentOperationService, _messageDispatcher,
-                _exceptionCatcher)));
+                _exceptionCatcher, route == RouteType.NotationUnify ? _notationUnifyRuleFileStore : null)));
     }
 
     #endregion
