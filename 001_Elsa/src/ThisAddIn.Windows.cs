@@ -267,7 +267,7 @@ public partial class ThisAddIn
             StartUserEventSources();
             renderer = MellatiaRendererFactory.Create(window, _elsaServerService, OverlayVisibilityService,
                 GetEnabledFeatures(), _addinDispatcherService, r => CreateAddinPlugins(window, r), _userEventSource, _mouseDetector);
-            backstageObserver = new WindowBackstageObserver(backstageSubject, window.Hwnd);
+            backstageObserver = TryCreate(nameof(WindowBackstageObserver), () => new WindowBackstageObserver(backstageSubject, window.Hwnd));
             VerticalMenuWindow? verticalMenuWindow = null;
             HorizontalMenuWindow? horizontalMenuWindow = null;
             try
