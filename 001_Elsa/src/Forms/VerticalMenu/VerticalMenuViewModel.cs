@@ -230,7 +230,8 @@ namespace Elsa.Forms.VerticalMenu
                     () => licenseKeyAuthenticationService.GetLicenseKeyProvider().GetLicenseKeyInfo()
                         ?.GetLicenseKeyClaimInfo()?.Expiration,
                     showLicenseKeyManagement,
-                    openSettings: OpenSettingForm);
+                    openSettings: OpenSettingForm,
+                    isSettingsAvailable: true);
                 // ライセンス状態の変化時に表示も追従させる。
                 licenseKeyAuthenticationService.LicenseStatusSubject
                     .Subscribe(_ =>
