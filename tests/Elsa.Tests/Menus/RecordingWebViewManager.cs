@@ -96,6 +96,7 @@ internal sealed class RecordingWebViewManager : IWebViewManagerService
     public void OpenUnusedDefinitionTaskPane(Window window, LintPlugin lintPlugin, IDocumentOperationService documentOperationService, NumberingPlugin numberingPlugin)
         => Calls.Add((nameof(OpenUnusedDefinitionTaskPane), new object?[] { window, lintPlugin, documentOperationService, numberingPlugin }));
     public void OpenAuthorChangerTaskPane(Window window, Document document) => throw new NotImplementedException();
+    public void CloseAuthorChangerTaskPane(Window window) => throw new NotImplementedException();
     public void OpenDocumentSearchTaskPane(Window window, IDocumentOperationService documentOperationService, RgoService rgoService) => throw new NotImplementedException();
     public void OpenSimilaritySearchTaskPane(Window window, IElsaServerService server, string? initialQuery) => throw new NotImplementedException();
     public void OpenIndentTaskPane(Window window, IDocumentOperationService documentOperationService) => throw new NotImplementedException();

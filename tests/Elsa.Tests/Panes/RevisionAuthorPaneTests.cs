@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Elsa.Forms.Messages;
@@ -8,6 +9,7 @@ using Elsa.Forms.RevisionAuthorChange;
 using Elsa.Lib;
 using Elsa.Tests.WebView;
 using Newtonsoft.Json.Linq;
+using WordHost;
 using Xunit;
 using WordApp = Microsoft.Office.Interop.Word;
 
@@ -63,5 +65,38 @@ public class RevisionAuthorPaneTests
         var insertion = Assert.Single(saved.MainDocumentPart!.Document.Body!.Descendants<InsertedRun>());
         Assert.Equal("Carol", insertion.Author!.Value);
         Assert.Equal("world", insertion.InnerText);
+    }
+
+    [Fact]
+    public void RevisionAuthorPane_ClosePanel_ClosesThePaneInTheAddIn()
+    {
+        string path = WriteDocumentWithAlicesInsertion();
+
+        UiThread.Run(() =>
+        {
+            var host = new AddInHost(new StringWriter());
+            host.OpenDocument(path);
+            try
+            {
+                host.StartAddIn(typeof(ThisAddIn));
+                var addIn = ThisAddIn.Instance!;
+                // Past the licence check, as a passed activation goes on.
+                typeof(ThisAddIn).GetProperty(nameof(ThisAddIn.AddinActive))!.SetValue(addIn, true);
+                typeof(ThisAddIn).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(addIn, null);
+                var manager = addIn.GetAddinServices()!.WebViewManagerService;
+                var window = host.Word!.ActiveWindow;
+                // As the vertical menu's comment entry opens it.
+                manager.OpenAuthorChangerTaskPane(window, host.Word.ActiveDocument);
+                var pane = manager.GetTaskPane<AuthorChangerTaskPane>(window.Hwnd)!;
+
+                PaneOverlay.PageOf(pane).RaiseWebMessageReceived("{\"type\":\"closePanel\"}");
+
+                Assert.Null(manager.GetTaskPane<AuthorChangerTaskPane>(window.Hwnd));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        });
     }
 }

@@ -118,7 +118,8 @@ public sealed class RevisionAuthorChangeForm : TaskPaneWebViewForm
 
         if (type == FormsConstants.taskPaneMessageTypeClosePanel)
         {
-            Close();
+            // Closed through the manager, which drops the pane (and with it this form) from the window.
+            global::Elsa.ThisAddIn.Instance?.GetAddinServices()?.WebViewManagerService.CloseAuthorChangerTaskPane(_document.ActiveWindow);
             return;
         }
 

@@ -497,6 +497,9 @@ internal sealed class VerticalMenuLiveWebViewManagerService : IWebViewManagerSer
         _inner.OpenAuthorChangerTaskPane(liveWindow, liveDocument);
     }
 
+    public void CloseAuthorChangerTaskPane(Window window)
+        => _inner.CloseAuthorChangerTaskPane(window);
+
     public void OpenDocumentSearchTaskPane(Window window, IDocumentOperationService documentOperationService,
         RgoService rgoService)
     {

@@ -170,6 +170,8 @@ public interface IWebViewManagerService
 
     void OpenAuthorChangerTaskPane(Window window, Document document);
 
+    void CloseAuthorChangerTaskPane(Window window);
+
     void OpenDocumentSearchTaskPane(Window window, IDocumentOperationService documentOperationService,
         RgoService rgoService);
 

@@ -666,6 +666,9 @@ public sealed class WebViewManagerService : IWebViewManagerService
             _exceptionCatcher, _messageDispatcher, hwnd));
     }
 
+    public void CloseAuthorChangerTaskPane(Window window)
+        => CloseTaskPanes(window.Hwnd, key => key == nameof(AuthorChangerTaskPane));
+
     public void OpenDocumentSearchTaskPane(Window window, IDocumentOperationService documentOperationService,
         RgoService rgoService)
     {
