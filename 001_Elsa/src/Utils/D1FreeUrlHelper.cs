@@ -6,9 +6,9 @@ namespace Elsa.Utils;
 public static class D1FreeUrlHelper
 {
     /// <summary>
-    /// Base of the article link. It points at the local machine.
+    /// Base of the article link: the d1-free.net site.
     /// </summary>
-    private const string BaseUrl = "http://127.0.0.1/d1-free/";
+    private const string BaseUrl = "https://d1-free.net/";
 
     /// <summary>
     /// Builds the link to the article ichiKey of the statute houCd, carrying the user's e-mail

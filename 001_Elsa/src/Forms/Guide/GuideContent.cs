@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace Elsa.Forms.Guide;
 
 /// <summary>
@@ -6,7 +8,8 @@ namespace Elsa.Forms.Guide;
 internal static class GuideContent
 {
     /// <summary>
-    /// The Online page where the user invites a team; the team-invitation guide opens it.
+    /// The Online page where the user invites a team; the team-invitation guide opens it. Its
+    /// address is the appSettings value of the same name (app.config).
     /// </summary>
-    public const string ContactOnlineManagerOnlineLaunchUrl = "http://127.0.0.1:50051/online";
+    public static string? ContactOnlineManagerOnlineLaunchUrl => ConfigurationManager.AppSettings[nameof(ContactOnlineManagerOnlineLaunchUrl)];
 }
