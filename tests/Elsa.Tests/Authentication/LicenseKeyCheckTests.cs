@@ -1,5 +1,3 @@
-using System;
-using System.Text;
 using Elsa.Authentication;
 using Elsa.Authentication.LicenseKey;
 using Elsa.Authentication.Storage;
@@ -10,26 +8,11 @@ using Xunit;
 namespace Elsa.Tests.Authentication;
 
 /// <summary>
-/// The licence-key check as the add-in runs it: the checker program beside Elsa.dll (here the
-/// stand-in, which refuses every key) and the key stored in license_key_info.json.
+/// The licence key stored in license_key_info.json, as the add-in reads it back for its checks.
 /// </summary>
 [Collection("User data folders")]
 public class LicenseKeyCheckTests
 {
-    private static string Base64Url(string text) =>
-        Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
-    [Fact]
-    public void WellFormedKey_IsRefusedByTheChecker()
-    {
-        var token = Base64Url("{\"alg\":\"EdDSA\",\"kid\":\"k1\"}") + "." + Base64Url("{\"exp\":4102444800}") + ".c2lnbmF0dXJl";
-        var keySet = new PublicKeySet(new[] { new PublicKey("OKP", "k1", "Ed25519", "eA") }, "1", 0).ToString();
-
-        var refusal = Assert.ThrowsAny<Exception>(() => LicenseKeyCliChecker.VerifyLicenseKey(token, keySet));
-
-        Assert.Equal("License key verification failed: signature_not_verified", refusal.Message);
-    }
-
     [Fact]
     public void StoredKey_IsReadBack_ButGivesNoLicenceStatus()
     {

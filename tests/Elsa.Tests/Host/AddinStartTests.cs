@@ -45,7 +45,7 @@ public class AddinStartTests
     }
 
     [Fact]
-    public void RibbonClick_ItsEventReachesTheAnalyticsAddress()
+    public void OverlayToggleClick_HidesTheOverlay_AndItsEventReachesTheAnalyticsAddress()
     {
         var url = new Uri(ConfigurationManager.AppSettings["GaMeasurementProtocolUrl"]);
         string data = Path.Combine(TemporaryHome.Root, "analytics-server");
@@ -59,6 +59,7 @@ public class AddinStartTests
             host.StartAddIn(typeof(Elsa.ThisAddIn));
             host.LoadRibbon();
             host.Call(RibbonCall.Parse("OnToggleOverlayAction:displayOverlayToggleButton"));
+            Assert.Equal(false, host.Call(RibbonCall.Parse("GetOverlayVisible:displayOverlayToggleButton")));
 
             string received = Path.Combine(data, "analytics", "collect.jsonl");
             Assert.True(SpinWait.SpinUntil(() => File.Exists(received) && File.ReadAllText(received).EndsWith("\n"), TimeSpan.FromSeconds(10)));

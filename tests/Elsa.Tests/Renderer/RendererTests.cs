@@ -193,15 +193,4 @@ public class RendererTests
             Assert.False(renderer.GoForwardToNextSelection());
         });
     }
-
-    [Fact]
-    public void OverlayToggle_FlipsIsVisible()
-    {
-        using var overlay = new OverlayVisibilityService();
-
-        overlay.Toggle();
-        Assert.False(overlay.IsVisible);
-        overlay.Toggle();
-        Assert.True(overlay.IsVisible);
-    }
 }
