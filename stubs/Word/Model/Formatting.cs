@@ -3,8 +3,8 @@
 // .docx takes none of it back). Formatting is kept per
 // paragraph: a paragraph's style, fonts, size and character-unit indents, each unset value taken from its
 // style and then from Normal. The document has one section, whose line numbering and footer page numbers
-// are kept. Tracked changes are read as accepted (inserted text kept, deleted text dropped) and comments are
-// not read, so the document holds no revisions and no comments; no text is highlighted or shaded.
+// are kept. Its revisions are its tracked insertions and deletions (TrackedChanges.cs); comments are not
+// read, so the document holds no comments; no text is highlighted or shaded.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -255,7 +255,7 @@ namespace Microsoft.Office.Interop.Word
 
         public Sections Sections => new SectionClass(Live);
 
-        public Revisions Revisions => new NoReview();
+        public Revisions Revisions => new RevisionsClass(Live);
 
         public Comments Comments => new NoReview();
 
@@ -311,16 +311,10 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    /// <summary>The document's revisions and comments: it holds none (see the top of this file).</summary>
-    internal sealed class NoReview : Revisions, Comments
+    /// <summary>The document's comments: it holds none (see the top of this file).</summary>
+    internal sealed class NoReview : Comments
     {
         public int Count => 0;
-
-        public void AcceptAll()
-        {
-        }
-
-        public IEnumerator GetEnumerator() => Enumerable.Empty<Revision>().GetEnumerator();
     }
 
     internal sealed partial class NoNotes

@@ -1,7 +1,9 @@
 // Stands in for Microsoft.Office.Interop.Word: the document's tracked insertions (w:ins, with author and
-// date) kept over its text, written back into the package's runs, and Range.InsertXML (Word's flat-OPC
-// XML put in place of a range).
+// date) kept over its text, written back into the package's runs; its revisions (those insertions and the
+// tracked deletions, w:del), accepted into the text; and Range.InsertXML (Word's flat-OPC XML put in place
+// of a range).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,6 +22,53 @@ namespace Microsoft.Office.Interop.Word
         public string Author;
         public DateTime? Date;
         public Span Span;
+    }
+
+    /// <summary>The document's revisions: its tracked insertions and deletions, in the order of the text.</summary>
+    internal sealed class RevisionsClass : Revisions
+    {
+        private readonly DocumentModel _model;
+
+        public RevisionsClass(DocumentModel model) => _model = model;
+
+        private List<RevisionClass> Items =>
+            _model.Insertions.Where(i => i.Span.End > i.Span.Start).Select(i => new RevisionClass(_model, WdRevisionType.wdRevisionInsert, i.Span))
+                .Concat(_model.Deleted.Where(d => d.End > d.Start).Select(d => new RevisionClass(_model, WdRevisionType.wdRevisionDelete, d)))
+                .OrderBy(r => r.Span.Start).ToList();
+
+        public int Count => Items.Count;
+
+        public void AcceptAll()
+        {
+            foreach (var revision in Items) revision.Accept();
+        }
+
+        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
+    /// <summary>A tracked insertion or deletion over its span of the text.</summary>
+    internal sealed class RevisionClass : Revision
+    {
+        private readonly DocumentModel _model;
+
+        public RevisionClass(DocumentModel model, WdRevisionType type, Span span)
+        {
+            _model = model;
+            Type = type;
+            Span = span;
+        }
+
+        public WdRevisionType Type { get; }
+
+        public Span Span { get; }
+
+        /// <summary>An inserted text stays as plain text; a deleted text leaves the document.</summary>
+        public void Accept()
+        {
+            _model.Insertions.RemoveAll(i => i.Span == Span);
+            if (_model.Deleted.Remove(Span)) _model.Replace(Span.Start, Span.End, string.Empty);
+            _model.MarkChanged();
+        }
     }
 
     internal static class TrackedChanges

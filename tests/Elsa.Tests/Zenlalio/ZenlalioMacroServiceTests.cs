@@ -1,8 +1,11 @@
 using System;
+using System.IO;
+using DocumentFormat.OpenXml.Packaging;
 using Elsa.Services.ZenlalioMacroService;
 using Elsa.Tests.WebView;
 using Microsoft.Office.Interop.Word;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Elsa.Tests.Zenlalio;
 
@@ -60,6 +63,34 @@ public class ZenlalioMacroServiceTests
             _service.InsertNaturalPersonParty(word, new NaturalPersonPartyRequest { PartyLabel = "甲", Address = " 東京都千代田区１－１ ", Name = "山田太郎" });
 
             Assert.Equal("（署名欄）甲　住　所　東京都千代田区１－１\r　　氏　名　山田太郎\r", document.Content.Text);
+            document.Close(WdSaveOptions.wdDoNotSaveChanges);
+        });
+    }
+
+    [Fact]
+    public void FinalizeMacro_AcceptsATrackedInsertionAndDeletion()
+    {
+        var path = Path.Combine(TemporaryHome.Root, Guid.NewGuid().ToString("N") + ".docx");
+        using (var package = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+        {
+            package.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph(
+                new W.Run(new W.Text("本契約は")),
+                new W.InsertedRun(new W.Run(new W.Text("甲乙間の"))) { Id = "1", Author = "Alice" },
+                new W.Run(new W.Text("取引に")),
+                new W.DeletedRun(new W.Run(new W.DeletedText("一切"))) { Id = "2", Author = "Bob" },
+                new W.Run(new W.Text("適用する。")))));
+        }
+
+        UiThread.Run(() =>
+        {
+            var word = new Application();
+            var document = word.Documents.Open(path);
+
+            _service.FinalizeDocument(word, new FinalizeSettingsRequest { AcceptAllRevisions = true });
+
+            Assert.Equal("本契約は甲乙間の取引に適用する。\r", document.Content.Text);
+            Assert.DoesNotContain("<w:ins ", document.WordOpenXML);
+            Assert.DoesNotContain("<w:del ", document.WordOpenXML);
             document.Close(WdSaveOptions.wdDoNotSaveChanges);
         });
     }
