@@ -85,6 +85,7 @@ namespace Microsoft.Office.Interop.Word
             private readonly StringBuilder _all = new StringBuilder();
             private readonly Dictionary<string, (string name, int start)> _openBookmarks = new Dictionary<string, (string, int)>();
             private StringBuilder _paragraph;
+            private FormatData _format;
             private bool _deleted;
 
             public BodyReader(DocumentModel model) => _model = model;
@@ -115,6 +116,7 @@ namespace Microsoft.Office.Interop.Word
                             data.Level = numbering.NumberingLevelReference?.Val?.Value ?? 0;
                         }
                         _paragraph = new StringBuilder();
+                        _format = data.Format;
                         foreach (var child in p.ChildElements) Walk(child);
                         data.Text = _paragraph.ToString();
                         _all.Append(_paragraph).Append('\r');
@@ -123,6 +125,14 @@ namespace Microsoft.Office.Interop.Word
                         return;
                     case W.Text t:
                         Append(t.Text);
+                        return;
+                    case RunProperties properties when _format != null:
+                        // Formatting is kept per paragraph: it takes the fonts and size its runs set, a later run's over an earlier's.
+                        var fonts = properties.RunFonts;
+                        _format.FontName = fonts?.Ascii?.Value ?? fonts?.HighAnsi?.Value ?? _format.FontName;
+                        _format.FontNameFarEast = fonts?.EastAsia?.Value ?? _format.FontNameFarEast;
+                        if (float.TryParse(properties.FontSize?.Val?.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float halfPoints))
+                            _format.FontSize = halfPoints / 2;
                         return;
                     case W.DeletedText t:
                         Append(t.Text);

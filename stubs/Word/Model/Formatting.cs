@@ -1,6 +1,6 @@
 // Stands in for Microsoft.Office.Interop.Word: the formatting the in-memory document keeps (in memory; the
 // .docx and WordOpenXML written carry on each run the fonts and size its paragraph shows, and reading a
-// .docx takes none of it back). Formatting is kept per
+// .docx gives each paragraph the fonts and size its runs set). Formatting is kept per
 // paragraph: a paragraph's style, fonts, size and character-unit indents, each unset value taken from its
 // style and then from Normal. The document has one section, whose line numbering and footer page numbers
 // are kept. Its revisions are its tracked insertions and deletions (TrackedChanges.cs); comments are not

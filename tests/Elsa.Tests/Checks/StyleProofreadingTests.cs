@@ -1,9 +1,13 @@
+using System;
+using System.IO;
+using DocumentFormat.OpenXml.Packaging;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.OOXmlParserService;
 using Elsa.Services.StyleProofreading;
 using Elsa.Tests.WebView;
 using Microsoft.Office.Interop.Word;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Elsa.Tests.Checks;
 
@@ -16,11 +20,17 @@ public class StyleProofreadingTests
     [Fact]
     public void StyleProofreading_FindsAWronglyStyledArticle_AndItsFixGivesItTheExpectedFont()
     {
+        var path = Path.Combine(TemporaryHome.Root, Guid.NewGuid().ToString("N") + ".docx");
+        using (var package = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+        {
+            package.AddMainDocumentPart().Document = new W.Document(new W.Body(
+                new W.Paragraph(new W.Run(new W.Text("第1条 目的"))),
+                new W.Paragraph(new W.Run(new W.RunProperties(new W.RunFonts { EastAsia = "ＭＳ ゴシック" }), new W.Text("第2条 定義")))));
+        }
+
         UiThread.Run(() =>
         {
-            var document = new Application().Documents.Add();
-            document.Range(0, 0).Text = "第1条 目的\r第2条 定義";
-            document.Paragraphs[2].Range.Font.NameFarEast = "ＭＳ ゴシック";
+            var document = new Application().Documents.Open(path);
             var operations = new DocumentOperationService(document);
             IStyleProofreadingService service = new StyleProofreadingService();
             var settings = new StyleProofreadingSettings { Body = { JapaneseFontName = "ＭＳ 明朝" } };
