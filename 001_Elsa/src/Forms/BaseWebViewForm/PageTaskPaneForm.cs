@@ -10,7 +10,7 @@ namespace Elsa.Forms.BaseWebViewForm
     /// <summary>
     /// Base of the pane forms that show one page of the add-in for one document (check, outline,
     /// comment list, Hlink list): it loads the page with the start script, hands each page message
-    /// to the shared dispatcher first and passes the ones it does not take to
+    /// to the shared dispatcher first (when made with them) and passes the ones it does not take to
     /// <see cref="HandleMessage"/>.
     /// </summary>
     public abstract class PageTaskPaneForm : TaskPaneWebViewForm
@@ -21,10 +21,6 @@ namespace Elsa.Forms.BaseWebViewForm
         public const string DocumentValidMessageType = "document_valid";
         public const string DocumentInvalidMessageType = "document_invalid";
 
-        private readonly UserId.UserId _userId;
-        private readonly FormSettings _settings;
-        private readonly string _pagePath;
-
         /// <param name="pagePath">The page, relative to the add-in's folder, with its route as the query.</param>
         protected PageTaskPaneForm(
             UserId.UserId userId,
@@ -34,17 +30,27 @@ namespace Elsa.Forms.BaseWebViewForm
             ExceptionCatcher exceptionCatcher,
             string pagePath) : base(exceptionCatcher)
         {
-            _userId = userId;
-            _settings = settings;
-            _pagePath = pagePath;
             DocumentOperationService = documentOperationService;
             MessageDispatcher = messageDispatcher;
-            LoadPage();
+            RegisterDocumentStartScript(BuildInitScript(userId, settings));
+            LoadPage(pagePath);
         }
 
-        protected IDocumentOperationService DocumentOperationService { get; }
+        /// <summary>
+        /// A page loaded without the start script and with no shared dispatcher: each of its
+        /// messages goes to <see cref="HandleMessage"/>.
+        /// </summary>
+        protected PageTaskPaneForm(ExceptionCatcher exceptionCatcher, string pagePath) : base(exceptionCatcher)
+        {
+            LoadPage(pagePath);
+        }
 
-        protected IMessageDispatcher MessageDispatcher { get; }
+        /// <summary>
+        /// The document the dispatcher works on.
+        /// </summary>
+        protected virtual IDocumentOperationService DocumentOperationService { get; }
+
+        protected IMessageDispatcher? MessageDispatcher { get; }
 
         protected override void InitializeThis()
         {
@@ -74,7 +80,7 @@ namespace Elsa.Forms.BaseWebViewForm
                 return;
             }
 
-            if (MessageDispatcher.Dispatch(message, jsonString, SendMessage, DocumentOperationService))
+            if (MessageDispatcher?.Dispatch(message, jsonString, SendMessage, DocumentOperationService) == true)
             {
                 return;
             }
@@ -114,12 +120,11 @@ namespace Elsa.Forms.BaseWebViewForm
             SendMessage(JsonConvert.SerializeObject(new { type, payload }, SharedJsonSerializerSettings.CamelCase));
         }
 
-        private async void LoadPage()
+        private async void LoadPage(string pagePath)
         {
             await ExceptionCatcher.RunAsync(nameof(LoadPage), async () =>
             {
-                RegisterDocumentStartScript(BuildInitScript(_userId, _settings));
-                await NavigateTo(NavigationType.Path, _pagePath);
+                await NavigateTo(NavigationType.Path, pagePath);
                 OnPageLoaded();
             });
         }

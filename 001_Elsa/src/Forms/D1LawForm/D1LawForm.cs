@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Windows.Forms;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Lib;
 using Elsa.Utils;
@@ -13,7 +11,7 @@ namespace Elsa.Forms.D1LawForm
     /// The D1-Law pane: shows its page, and opens in itself the d1-free.net article the page asks
     /// for (the link D1FreeUrlHelper builds).
     /// </summary>
-    public sealed class D1LawForm : TaskPaneWebViewForm
+    public sealed class D1LawForm : PageTaskPaneForm
     {
         /// <summary>
         /// The page, relative to the add-in's folder.
@@ -25,45 +23,19 @@ namespace Elsa.Forms.D1LawForm
         /// </summary>
         private const string OpenArticleMessageType = "openD1FreeArticle";
 
-        public D1LawForm(ExceptionCatcher exceptionCatcher) : base(exceptionCatcher)
+        public D1LawForm(ExceptionCatcher exceptionCatcher) : base(exceptionCatcher, PageEntry)
         {
-            InitAsync();
-        }
-
-        protected override void InitializeThis()
-        {
-            AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
-            Name = nameof(D1LawForm);
             Text = "D1-Law";
         }
 
-        protected override void InitializeWebView()
+        protected override void HandleMessage(string messageType, string jsonString)
         {
-            baseWebView.AllowExternalDrop = false;
-            baseWebView.CreationProperties = null;
-            baseWebView.DefaultBackgroundColor = Color.White;
-            baseWebView.Location = new Point(-1, -1);
-            baseWebView.Name = "baseWebView";
-            baseWebView.TabIndex = 0;
-            baseWebView.Dock = DockStyle.Fill;
-            baseWebView.ZoomFactor = 1D;
-        }
-
-        private async void InitAsync()
-        {
-            await ExceptionCatcher.RunAsync(nameof(InitAsync), () => NavigateTo(NavigationType.Path, PageEntry));
-        }
-
-        public override void MessageReceived(string jsonString)
-        {
-            var message = JObject.Parse(jsonString);
-            if ((string?)message.GetValue("type", StringComparison.OrdinalIgnoreCase) != OpenArticleMessageType)
+            if (messageType != OpenArticleMessageType)
             {
                 return;
             }
 
-            var payload = message.GetValue("payload", StringComparison.OrdinalIgnoreCase) as JObject;
+            var payload = JObject.Parse(jsonString).GetValue("payload", StringComparison.OrdinalIgnoreCase) as JObject;
             string? url;
             try
             {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
@@ -27,7 +25,7 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
     /// undo step, from the end backwards), "select" selects an issue's label. The document is the
     /// one of the window's renderer when there is one, else the pane's.
     /// </summary>
-    public sealed class NumberingSequenceCheckForm : TaskPaneWebViewForm
+    public sealed class NumberingSequenceCheckForm : PageTaskPaneForm
     {
         /// <summary>
         /// The page, relative to the add-in's folder.
@@ -45,13 +43,9 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
         private const string SomeFixesFailed = "一部の番号を修正できませんでした";
         private const string FixManyUndoRecord = "番号一括修正";
 
-        private readonly UserId.UserId _userId;
-        private readonly IDocumentOperationService _documentOperationService;
         private readonly IOOXmlParsedDocumentProvider _ooxmlParsedDocumentProvider;
         private readonly INumberingSequenceCheckService _service;
         private readonly ISelectionHistoryService _selectionHistoryService;
-        private readonly FormSettings _settings;
-        private readonly IMessageDispatcher _messageDispatcher;
         private readonly Func<MellatiaRenderer>? _rendererResolver;
         private readonly Func<Word.Window>? _hostWindowResolver;
         private readonly Func<IDocumentOperationService, IOOXmlParsedDocumentProvider>? _parsedDocumentProviderFactory;
@@ -70,39 +64,15 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
             Func<MellatiaRenderer>? rendererResolver = null,
             Func<Word.Window>? hostWindowResolver = null,
             Func<IDocumentOperationService, IOOXmlParsedDocumentProvider>? parsedDocumentProviderFactory = null)
-            : base(exceptionCatcher)
+            : base(userId, settings, documentOperationService, messageDispatcher, exceptionCatcher, PageEntry)
         {
-            _userId = userId;
-            _documentOperationService = documentOperationService;
+            Text = "番号順序チェック";
             _ooxmlParsedDocumentProvider = ooxmlParsedDocumentProvider;
             _service = numberingSequenceCheckService;
             _selectionHistoryService = selectionHistoryService;
-            _settings = settings;
-            _messageDispatcher = messageDispatcher;
             _rendererResolver = rendererResolver;
             _hostWindowResolver = hostWindowResolver;
             _parsedDocumentProviderFactory = parsedDocumentProviderFactory;
-            InitAsync();
-        }
-
-        protected override void InitializeThis()
-        {
-            AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
-            Name = nameof(NumberingSequenceCheckForm);
-            Text = "番号順序チェック";
-        }
-
-        protected override void InitializeWebView()
-        {
-            baseWebView.AllowExternalDrop = false;
-            baseWebView.CreationProperties = null;
-            baseWebView.DefaultBackgroundColor = Color.White;
-            baseWebView.Location = new Point(-1, -1);
-            baseWebView.Name = "baseWebView";
-            baseWebView.TabIndex = 0;
-            baseWebView.Dock = DockStyle.Fill;
-            baseWebView.ZoomFactor = 1D;
         }
 
         protected override void Dispose(bool disposing)
@@ -116,30 +86,9 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
             base.Dispose(disposing);
         }
 
-        private async void InitAsync()
+        protected override void HandleMessage(string messageType, string jsonString)
         {
-            await ExceptionCatcher.RunAsync(nameof(InitAsync), async () =>
-            {
-                RegisterDocumentStartScript(BuildInitScript(_userId, _settings));
-                await NavigateTo(NavigationType.Path, PageEntry);
-            });
-        }
-
-        public override void MessageReceived(string jsonString)
-        {
-            var baseMessage = JsonConvert.DeserializeObject<BaseMessageType>(jsonString);
-            if (baseMessage is null)
-            {
-                return;
-            }
-
-            // The shared dispatcher gets first chance; unknown types are ignored.
-            if (_messageDispatcher.DispatchWithResult(baseMessage, jsonString, SendMessage, DocumentOperations()).Succeeded)
-            {
-                return;
-            }
-
-            switch (baseMessage.Type)
+            switch (messageType)
             {
                 case CheckMessageType:
                     Check();
@@ -201,8 +150,8 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
                     await renderer.ReRenderTextAreaAsync(cancellationToken);
                 }
 
-                var documentOperationService = DocumentOperations();
-                var provider = documentOperationService != _documentOperationService && _parsedDocumentProviderFactory is not null
+                var documentOperationService = DocumentOperationService;
+                var provider = documentOperationService != base.DocumentOperationService && _parsedDocumentProviderFactory is not null
                     ? _parsedDocumentProviderFactory(documentOperationService)
                     : _ooxmlParsedDocumentProvider;
                 var parsed = await provider.ParseWithRuntimeFallbackAsync(documentOperationService.GetOOXML(), cancellationToken);
@@ -219,7 +168,7 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
                 result = new NumberingSequenceCheckResult { Error = CheckFailed };
             }
 
-            SendMessage(Serialize(new { type = CheckMessageType, payload = result }));
+            Send(CheckMessageType, result);
         }
 
         private void Fix(NumberingSequenceIssue issue)
@@ -235,7 +184,7 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
                 error = FixFailed;
             }
 
-            SendMessage(Serialize(new { type = FixMessageType, payload = new { issueId = issue.Id, error } }));
+            Send(FixMessageType, new { issueId = issue.Id, error });
         }
 
         private void FixMany(List<NumberingSequenceIssue> issues)
@@ -272,7 +221,7 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
             }
 
             var error = failed.Count > 0 ? SomeFixesFailed : null;
-            SendMessage(Serialize(new { type = FixManyMessageType, payload = new { appliedIssueIds = applied, failedIssueIds = failed, error } }));
+            Send(FixManyMessageType, new { appliedIssueIds = applied, failedIssueIds = failed, error });
         }
 
         private void Select(NumberingSequenceIssue issue)
@@ -284,16 +233,10 @@ namespace Elsa.Forms.NumberingSequenceCheckForm
             });
         }
 
-        private IDocumentOperationService DocumentOperations() =>
-            _rendererResolver?.Invoke()?.DocumentOperationService ?? _documentOperationService;
+        protected override IDocumentOperationService DocumentOperationService =>
+            _rendererResolver?.Invoke()?.DocumentOperationService ?? base.DocumentOperationService;
 
         private Word.Document Document() =>
-            _hostWindowResolver?.Invoke()?.Document ?? DocumentOperations().GetDocument();
-
-        /// <summary>
-        /// The page reads camelCase names.
-        /// </summary>
-        private static string Serialize(object message) =>
-            JsonConvert.SerializeObject(message, SharedJsonSerializerSettings.CamelCase);
+            _hostWindowResolver?.Invoke()?.Document ?? DocumentOperationService.GetDocument();
     }
 }

@@ -1,15 +1,12 @@
 using System;
-using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Windows.Forms;
 using Elsa.Authentication.Storage;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Settings.Services;
 using Microsoft.Extensions.Logging;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Elsa.Forms.PasswordListForm
@@ -18,7 +15,7 @@ namespace Elsa.Forms.PasswordListForm
     /// The saved password list: sends the page the records of the password store (never the
     /// passwords) when it asks, and deletes the one it names.
     /// </summary>
-    public sealed class PasswordListForm : TaskPaneWebViewForm
+    public sealed class PasswordListForm : PageTaskPaneForm
     {
         /// <summary>
         /// The page, relative to the add-in's folder.
@@ -33,45 +30,17 @@ namespace Elsa.Forms.PasswordListForm
         private readonly DpapiPasswordStore _passwordStore;
 
         public PasswordListForm(DpapiPasswordStore passwordStore, ExceptionCatcher exceptionCatcher)
-            : base(exceptionCatcher)
+            : base(exceptionCatcher, PageEntry)
         {
             _passwordStore = passwordStore;
-            InitAsync();
-        }
-
-        protected override void InitializeThis()
-        {
-            AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
-            Name = nameof(PasswordListForm);
             Text = "Saved Passwords";
         }
 
-        protected override void InitializeWebView()
-        {
-            baseWebView.AllowExternalDrop = false;
-            baseWebView.CreationProperties = null;
-            baseWebView.DefaultBackgroundColor = Color.White;
-            baseWebView.Location = new Point(-1, -1);
-            baseWebView.Name = "baseWebView";
-            baseWebView.TabIndex = 0;
-            baseWebView.Dock = DockStyle.Fill;
-            baseWebView.ZoomFactor = 1D;
-        }
-
         /// <summary>
-        /// Loads the page; the page asks for the list once it is ready.
+        /// The page asks for the list once it is ready.
         /// </summary>
-        private async void InitAsync()
+        protected override void HandleMessage(string type, string jsonString)
         {
-            await ExceptionCatcher.RunAsync(nameof(InitAsync), () => NavigateTo(NavigationType.Path, PageEntry));
-        }
-
-        public override void MessageReceived(string jsonString)
-        {
-            var message = JObject.Parse(jsonString);
-            var type = (string?)message.GetValue("type", StringComparison.OrdinalIgnoreCase);
-
             if (type == RequestPasswordListMessageType)
             {
                 SendState();
@@ -80,7 +49,7 @@ namespace Elsa.Forms.PasswordListForm
 
             if (type == DeletePasswordMessageType)
             {
-                var payload = message.GetValue("payload", StringComparison.OrdinalIgnoreCase) as JObject;
+                var payload = JObject.Parse(jsonString).GetValue("payload", StringComparison.OrdinalIgnoreCase) as JObject;
                 var id = (string?)payload?.GetValue("id", StringComparison.OrdinalIgnoreCase);
                 DeleteRecord(id);
                 SendState();
@@ -115,10 +84,7 @@ namespace Elsa.Forms.PasswordListForm
                 Count = items.Count,
                 Items = items
             };
-            var json = JsonConvert.SerializeObject(
-                new { type = PasswordListStateMessageType, payload = state },
-                SharedJsonSerializerSettings.CamelCase);
-            SendMessage(json);
+            Send(PasswordListStateMessageType, state);
         }
 
         private static PasswordListItem ToItem(DocumentPasswordRecord record)

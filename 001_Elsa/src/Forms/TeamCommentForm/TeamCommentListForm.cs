@@ -1,13 +1,10 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Services.TeamComments;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Elsa.Forms.TeamCommentForm
@@ -19,7 +16,7 @@ namespace Elsa.Forms.TeamCommentForm
     /// user holds the key) when it asks and whenever the comments of the window change, selects the
     /// passage a comment is anchored to, and deletes a comment, telling the window's other views.
     /// </summary>
-    public sealed class TeamCommentListForm : TaskPaneWebViewForm
+    public sealed class TeamCommentListForm : PageTaskPaneForm
     {
         /// <summary>
         /// The page, relative to the add-in's folder.
@@ -37,33 +34,13 @@ namespace Elsa.Forms.TeamCommentForm
         private readonly Action<int> _changedHandler;
 
         public TeamCommentListForm(Word.Document document, int hostWindowHwnd, ExceptionCatcher exceptionCatcher)
-            : base(exceptionCatcher)
+            : base(exceptionCatcher, PageEntry)
         {
+            Text = TeamCommentsPresentation.BrandList;
             _document = document;
             _hostWindowHwnd = hostWindowHwnd;
             _changedHandler = OnCommentsChanged;
             TeamCommentChangeNotifier.Changed += _changedHandler;
-            InitAsync();
-        }
-
-        protected override void InitializeThis()
-        {
-            AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
-            Name = nameof(TeamCommentListForm);
-            Text = TeamCommentsPresentation.BrandList;
-        }
-
-        protected override void InitializeWebView()
-        {
-            baseWebView.AllowExternalDrop = false;
-            baseWebView.CreationProperties = null;
-            baseWebView.DefaultBackgroundColor = Color.White;
-            baseWebView.Location = new Point(-1, -1);
-            baseWebView.Name = "baseWebView";
-            baseWebView.TabIndex = 0;
-            baseWebView.Dock = DockStyle.Fill;
-            baseWebView.ZoomFactor = 1D;
         }
 
         protected override void Dispose(bool disposing)
@@ -77,18 +54,11 @@ namespace Elsa.Forms.TeamCommentForm
         }
 
         /// <summary>
-        /// Loads the page; the page asks for the list once it is ready.
+        /// The page asks for the list once it is ready.
         /// </summary>
-        private async void InitAsync()
+        protected override void HandleMessage(string type, string jsonString)
         {
-            await ExceptionCatcher.RunAsync(nameof(InitAsync), () => NavigateTo(NavigationType.Path, PageEntry));
-        }
-
-        public override void MessageReceived(string jsonString)
-        {
-            var message = JObject.Parse(jsonString);
-            var type = (string?)message.GetValue("type", StringComparison.OrdinalIgnoreCase);
-            var payload = message.GetValue("payload", StringComparison.OrdinalIgnoreCase) as JObject;
+            var payload = JObject.Parse(jsonString).GetValue("payload", StringComparison.OrdinalIgnoreCase) as JObject;
             var id = (string?)payload?.GetValue("id", StringComparison.OrdinalIgnoreCase);
 
             switch (type)
@@ -119,9 +89,7 @@ namespace Elsa.Forms.TeamCommentForm
             {
                 var comments = await TeamCommentServiceFactory.CreateForDocument(_document).ListAsync(CancellationToken.None);
                 var items = comments.Select(ToItem).ToList();
-                SendMessage(JsonConvert.SerializeObject(
-                    new { type = TeamCommentsMessageType, payload = new { items } },
-                    SharedJsonSerializerSettings.CamelCase));
+                Send(TeamCommentsMessageType, new { items });
             });
         }
 
