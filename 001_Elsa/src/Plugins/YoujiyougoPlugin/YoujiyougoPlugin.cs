@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Models;
 using Elsa.Overlay;
+using Elsa.Popover;
 using Elsa.Services.VirtualDocumentService;
 using Elsa.Services.YoujiyougoService;
 using Elsa.Utils;
@@ -16,48 +17,31 @@ namespace Elsa.Plugins.YoujiyougoPlugin;
 /// Checks word and spelling usage (youjiyougo, IYoujiyougoService) on each update and draws each
 /// finding with a wavy border and a popover of its message.
 /// </summary>
-public class YoujiyougoPlugin : IPlugin
+public class YoujiyougoPlugin : ParagraphCheckPlugin<Lint>
 {
     private static readonly RenderParam YoujiyougoStyle = new(OverlayStyle.WavyBorder, Color.FromArgb(0xE0, 0x05, 0x96, 0x69));
 
     private readonly IYoujiyougoService _youjiyougoService;
-    private readonly VirtualDocumentService _documentDataService;
-    private readonly Document _document;
 
     public YoujiyougoPlugin(IYoujiyougoService youjiyougoService, VirtualDocumentService documentDataService, Document document)
+        : base(documentDataService, document, YoujiyougoStyle)
     {
         _youjiyougoService = youjiyougoService;
-        _documentDataService = documentDataService;
-        _document = document;
     }
-
-    public bool IsSlowPlugin => true;
 
     /// <summary>
     /// Each finding with the document spans it covers.
     /// </summary>
-    public IReadOnlyList<(Lint Lint, List<OffsetRange> Ranges)> Lints { get; private set; } = [];
+    public IReadOnlyList<(Lint Lint, List<OffsetRange> Ranges)> Lints => Findings;
 
     /// <summary>
-    /// Findings without a span, or naming a paragraph not sent, are left out. When the check gives
-    /// no answer, the previous findings stay.
+    /// Findings without a span, or naming a paragraph not sent, are left out.
     /// </summary>
-    public async Task OnUpdate(CancellationToken token)
+    protected override async Task<IEnumerable<(Lint, List<OffsetRange>)>?> Check(
+        IReadOnlyList<VirtualParagraph> paragraphs, List<string> texts, CancellationToken token)
     {
-        var paragraphs = _documentDataService.VirtualParagraphs;
-        if (paragraphs == null || paragraphs.Count == 0 || token.IsCancellationRequested)
-        {
-            return;
-        }
-
-        var texts = paragraphs.Select(p => p.RevisionAppliedText).ToList();
         var response = await _youjiyougoService.YoujiyougoCheckAsync(new YoujiyougoCheckArgs(texts), token).ConfigureAwait(false);
-        if (response?.Youjiyougo?.Lints == null || token.IsCancellationRequested)
-        {
-            return;
-        }
-
-        Lints = response.Youjiyougo.Lints
+        return response?.Youjiyougo?.Lints?
             .Where(l => l.Span != null && l.Span.Block >= 0 && l.Span.Block < paragraphs.Count)
             .Select(l =>
             {
@@ -65,28 +49,8 @@ public class YoujiyougoPlugin : IPlugin
                 var start = USVOffsetConverter.ToUtf16Offset(text, l.Span.Start);
                 var end = USVOffsetConverter.ToUtf16Offset(text, l.Span.End);
                 return (l, PluginDecorations.ToDocumentRanges(paragraphs[l.Span.Block], start, Math.Max(start, end)));
-            })
-            .ToList();
+            });
     }
 
-    public void OnSelectionChanged(SelectionSnapshot selection, bool mouseMove)
-    {
-    }
-
-    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange)
-    {
-        if (PluginDecorations.DocumentEnd(_document) is not { } documentEnd)
-        {
-            return [];
-        }
-
-        return Lints
-            .SelectMany(l => PluginDecorations.Create(_document, documentEnd, l.Ranges, visibleOffsetRange,
-                PluginDecorations.TextPopover(l.Lint.Word, l.Lint.Message), YoujiyougoStyle))
-            .ToList();
-    }
-
-    public void Dispose()
-    {
-    }
+    protected override IPopoverParams Popover(Lint lint) => PluginDecorations.TextPopover(lint.Word, lint.Message);
 }
