@@ -1,7 +1,7 @@
 // Stands in for the text analyses of the local Elsa server: Hlink parse (/api/hlink/parse, client
 // Services/Hlink/HlinkHttpService), numbering match (/numbering/*, client
-// Services/NumberingMatcherService) and lint (/api/lint/*, for Services/LintService's
-// INorsadexLintService, which has no client yet: its answers have the shapes of the linter wire
+// Services/NumberingMatcherService) and lint (/api/lint/*, client Services/LintService's
+// NorsadexLintService: its answers have the shapes of the linter wire
 // messages in Protos/NorsadexLinter and of PassiveVoiceLint / LawNameLintSuggestion). Each answer
 // is computed from the request by a plain rule, not by the maker's analysers: statute name + 第N条
 // found by a regular expression, article / paragraph / item numbers read from the text and matched
