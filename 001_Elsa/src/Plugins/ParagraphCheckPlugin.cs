@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,7 +13,7 @@ namespace Elsa.Plugins;
 
 /// <summary>
 /// Base of the plugins that send every paragraph's revision-applied text to a check on each update
-/// and draw each finding with one style and a popover. When the check gives no answer, the
+/// and draw each finding with a wavy border of one colour and a popover. When the check gives no answer, the
 /// previous findings stay.
 /// </summary>
 public abstract class ParagraphCheckPlugin<T> : IPlugin
@@ -21,11 +22,11 @@ public abstract class ParagraphCheckPlugin<T> : IPlugin
     private readonly Document _document;
     private readonly RenderParam _style;
 
-    protected ParagraphCheckPlugin(VirtualDocumentService documentDataService, Document document, RenderParam style)
+    protected ParagraphCheckPlugin(VirtualDocumentService documentDataService, Document document, Color color)
     {
         _documentDataService = documentDataService;
         _document = document;
-        _style = style;
+        _style = new RenderParam(OverlayStyle.WavyBorder, color);
     }
 
     public bool IsSlowPlugin => true;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Models;
-using Elsa.Overlay;
 using Elsa.Popover;
 using Elsa.Services.LintService;
 using Elsa.Services.VirtualDocumentService;
@@ -18,20 +17,13 @@ namespace Elsa.Plugins.LawNamePlugin;
 /// </summary>
 public class LawNamePlugin : ParagraphCheckPlugin<LawNameLintSuggestion>
 {
-    private static readonly RenderParam LawNameStyle = new(OverlayStyle.WavyBorder, Color.FromArgb(0xE0, 0x7C, 0x3A, 0xED));
-
     private readonly INorsadexLintService _lintService;
 
     public LawNamePlugin(INorsadexLintService lintService, VirtualDocumentService documentDataService, Document document)
-        : base(documentDataService, document, LawNameStyle)
+        : base(documentDataService, document, Color.FromArgb(0xE0, 0x7C, 0x3A, 0xED))
     {
         _lintService = lintService;
     }
-
-    /// <summary>
-    /// Each suggestion with the document spans it covers.
-    /// </summary>
-    public IReadOnlyList<(LawNameLintSuggestion Suggestion, List<OffsetRange> Ranges)> Suggestions => Findings;
 
     protected override async Task<IEnumerable<(LawNameLintSuggestion, List<OffsetRange>)>?> Check(
         IReadOnlyList<VirtualParagraph> paragraphs, List<string> texts, CancellationToken token) =>

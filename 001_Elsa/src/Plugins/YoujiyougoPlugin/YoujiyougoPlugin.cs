@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Models;
-using Elsa.Overlay;
 using Elsa.Popover;
 using Elsa.Services.VirtualDocumentService;
 using Elsa.Services.YoujiyougoService;
@@ -19,12 +18,10 @@ namespace Elsa.Plugins.YoujiyougoPlugin;
 /// </summary>
 public class YoujiyougoPlugin : ParagraphCheckPlugin<Lint>
 {
-    private static readonly RenderParam YoujiyougoStyle = new(OverlayStyle.WavyBorder, Color.FromArgb(0xE0, 0x05, 0x96, 0x69));
-
     private readonly IYoujiyougoService _youjiyougoService;
 
     public YoujiyougoPlugin(IYoujiyougoService youjiyougoService, VirtualDocumentService documentDataService, Document document)
-        : base(documentDataService, document, YoujiyougoStyle)
+        : base(documentDataService, document, Color.FromArgb(0xE0, 0x05, 0x96, 0x69))
     {
         _youjiyougoService = youjiyougoService;
     }
