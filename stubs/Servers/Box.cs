@@ -17,6 +17,11 @@ internal sealed class Box
     private readonly StandInServer _server;
     private readonly LocalFolder _folder;
 
+    /// <summary>
+    /// Sign-in codes already exchanged: Box takes each code once.
+    /// </summary>
+    private readonly System.Collections.Generic.HashSet<string> _usedCodes = new(StringComparer.Ordinal);
+
     public Box(StandInServer server)
     {
         _server = server;
@@ -51,6 +56,9 @@ internal sealed class Box
 
         // Where the shared links point: the file, unless the link forbids downloads.
         _server.Map("GET", "/box/s/(?<link>[^/]+)", OpenSharedLink);
+
+        // What the Box pane asks of the server besides Box: text correction and session start.
+        new BoxPaneServices().Register(_server);
     }
 
     /// <summary>
@@ -61,7 +69,8 @@ internal sealed class Box
 
     /// <summary>
     /// A new access token for the refresh token (which stays the same) or, without one, for the
-    /// app's client id and secret (with a new refresh token).
+    /// app's client id and secret (with a new refresh token), with the code of a sign-in redirect
+    /// (X-Box-Code) when one is given, which is refused when it was exchanged before.
     /// </summary>
     private Reply Token(Call call)
     {
@@ -70,6 +79,8 @@ internal sealed class Box
         {
             if (string.IsNullOrEmpty(call.Header("X-Box-Client-Id")) || string.IsNullOrEmpty(call.Header("X-Box-Client-Secret")))
                 return Reply.Error(401, "neither a refresh token nor client credentials");
+            if (call.Header("X-Box-Code") is { Length: > 0 } code && !_usedCodes.Add(code))
+                return Reply.Error(400, "invalid_grant: the code was exchanged already");
             refreshToken = Wire.NewToken();
         }
 

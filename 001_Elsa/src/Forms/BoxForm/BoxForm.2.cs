@@ -15,7 +15,11 @@ namespace Elsa.Forms.BoxForm;
 
 /// <summary>
 ///  Form responsible for Box login and File explorer.
+///  The page calls its public members through the host object "box", which WebView2 takes as a
+///  COM-visible object with a dual class interface.
 /// </summary>
+[ComVisible(true)]
+[ClassInterface(ClassInterfaceType.AutoDual)]
 public sealed partial class BoxForm : TaskPaneWebViewForm
 {
     /* **************************************************** MESSAGES **************************************************** */
@@ -101,6 +105,8 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
 
         // We need the SPA root
         await NavigateTo(NavigationType.Path, path, false);
+        // The web view is ready now: the page's calls ("JS calls this ...") reach this form.
+        baseWebView.CoreWebView2.AddHostObjectToScript("box", this);
 
         // Push immediately after we know the physical folder.
         await PushBootstrapSettingsToSpaAsync();

@@ -11,8 +11,10 @@ using Elsa.Forms.BaseWebViewForm;
 using Elsa.Forms.Messages;
 using Elsa.Lib;
 using Elsa.Services.BoxIntegrationService;
+using Elsa.Services.LintService;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Elsa.Forms.BoxForm
 {
@@ -43,6 +45,13 @@ namespace Elsa.Forms.BoxForm
         private const string ID_003 = "BoxOpenRequested: Word application is not available";
         private const string ID_004 = "BoxOpenRequested: failed to open the file in Word";
         private const string ID_006 = "BoxOpenVersionRequested: download failed";
+
+        /// <summary>
+        /// The Elsa server's text correction and session start, which the page's ChatGPTCorrection
+        /// and GarratiaNewSession ask for.
+        /// </summary>
+        private const string CorrectionPath = "/api/chatgpt/correction";
+        private const string GarratiaSessionPath = "/api/garratia/sessions";
 
         // One service, one token store, one credential store and one cancellation source, under
         // the names the parts use.
@@ -257,14 +266,19 @@ namespace Elsa.Forms.BoxForm
 
         /// <summary>
         /// Keeps the code and state of the Box sign-in redirect, stores the RFC id and file id the
-        /// state carries, and signs in (LoginToBox).
+        /// state carries, exchanges the code for the tokens and shows the pane's start, as after a
+        /// login (OnBoxLoginClicked).
         /// </summary>
         private void SaveAccessTokenByUrlQuery(string code, string state)
         {
             _boxCode = code;
             _boxState = state;
             _boxTokenStorage.SaveChannel(GetStateClaim("rfcId"), GetStateClaim("fileId"));
-            _ = _corExceptionCatcher.RunAsync(nameof(SaveAccessTokenByUrlQuery), LoginToBox, true, false);
+            _ = _corExceptionCatcher.RunAsync(nameof(SaveAccessTokenByUrlQuery), async () =>
+            {
+                await GetAccessToken(code);
+                await LoadFormAsync();
+            }, true, false);
         }
 
         private string GetBoxCode() => _boxCode ?? string.Empty;
@@ -293,9 +307,33 @@ namespace Elsa.Forms.BoxForm
         private bool GetIsGarratiaInvitation() => string.Equals(GetStateClaim("isGarratiaInvitation"), "true", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
-        /// The token LoginToBox fetched for the code; null before sign-in.
+        /// Exchanges the sign-in redirect's code for the tokens at the Elsa server's Box token
+        /// endpoint and stores them as LoginToBox does. Returns the stored access token: without a
+        /// code, or when the exchange fails, the one stored before (null before sign-in).
         /// </summary>
-        private string? GetAccessToken(string code) => _boxTokenStorage.GetAccessToken();
+        private async Task<string?> GetAccessToken(string code)
+        {
+            if (string.IsNullOrEmpty(code))
+                return _boxTokenStorage.GetAccessToken();
+
+            var tokenResult = await _boxIntegrationService.ExchangeCodeAsync(code, _tabCancellationTokenSource.Token);
+            if (tokenResult != null && tokenResult.Status == BoxTexts.Success)
+            {
+                DateTimeOffset? expiresAt = tokenResult.ExpiresInSeconds.HasValue
+                    ? DateTimeOffset.UtcNow.AddSeconds(tokenResult.ExpiresInSeconds.Value)
+                    : null;
+                _tokenStore.SaveTokens(tokenResult.AccessToken, tokenResult.RefreshToken, expiresAt);
+                _logger?.LogInformation(BoxSuccess.TokenObtainedSuccessfully, tokenResult.RefreshToken != null, tokenResult.ExpiresInSeconds);
+                await PushBootstrapSettingsToSpaAsync();
+            }
+            else
+            {
+                _logger?.LogError(BoxErrors.BoxLoginFailedWithMessage, tokenResult?.Message);
+                await ExecuteScript(new { title = BoxTexts.ErrorTitle, message = tokenResult?.Message ?? BoxTexts.Error });
+            }
+
+            return _boxTokenStorage.GetAccessToken();
+        }
 
         /* ************************ load: lock check, name, whiteboard ************************ */
 
@@ -532,21 +570,39 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Answers ChatGPTCorrection. Neither the add-in nor its server has a text-correction
-        /// service, so the page is told that the correction is not available.
+        /// Answers ChatGPTCorrection with the corrected content from the Elsa server's correction
+        /// endpoint; without an answer the page is told that the correction is not available.
         /// </summary>
         private void SendResponseToGPT(string content)
         {
-            _ = _corExceptionCatcher.RunAsync(nameof(SendResponseToGPT), () => ShowMessageAsync(BoxTexts.CorrectionUnavailable), true, false);
+            _ = _corExceptionCatcher.RunAsync(nameof(SendResponseToGPT), async () =>
+            {
+                var answer = await ElsaServerJson.PostAsync<JObject>(Globals.ThisAddIn.GetElsaServerService(), CorrectionPath, new { content }, Logger, _cancellationTokenSource.Token);
+                if (answer?.Value<string>("content") is not { } corrected)
+                {
+                    await ShowMessageAsync(BoxTexts.CorrectionUnavailable);
+                    return;
+                }
+                await ExecuteScript(new { type = MessageTypes.ChatGPTCorrection, content = corrected });
+            }, true, false);
         }
 
         /// <summary>
-        /// Answers GarratiaNewSession. No Elsa server endpoint starts such a session, so the page
-        /// is told that it cannot be started.
+        /// Answers GarratiaNewSession with the id of the session the Elsa server started for the
+        /// value and file; without an answer the page is told that it cannot be started.
         /// </summary>
         private Task StartGarratiaSoftSessionAsync(string value, string fileName)
         {
-            return _corExceptionCatcher.RunAsync(nameof(StartGarratiaSoftSessionAsync), () => ShowMessageAsync(BoxTexts.GarratiaSessionUnavailable), true, false);
+            return _corExceptionCatcher.RunAsync(nameof(StartGarratiaSoftSessionAsync), async () =>
+            {
+                var answer = await ElsaServerJson.PostAsync<JObject>(Globals.ThisAddIn.GetElsaServerService(), GarratiaSessionPath, new { value, fileName }, Logger, _cancellationTokenSource.Token);
+                if (answer?.Value<string>("session_id") is not { } sessionId)
+                {
+                    await ShowMessageAsync(BoxTexts.GarratiaSessionUnavailable);
+                    return;
+                }
+                await ExecuteScript(new { type = MessageTypes.GarratiaNewSession, sessionId, fileName });
+            }, true, false);
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace Elsa.Forms.BoxForm
                     ? HttpUtility.HtmlEncode(getFilenameSuccess.ErrorMessage)
                     : $"{Resources.BoxIntegratePrefix}({_boxTokenStorage.GetRfcId()})";
 
-                var data = new {code = GetBoxCode(), state = GetBoxState(), rfcId = GetRfcUid(), parsedUid = GetBoxUid(), fileName = filename, accessToken = GetAccessToken(GetBoxCode()), isGarratiaInvitation = GetIsGarratiaInvitation()};
+                var data = new {code = GetBoxCode(), state = GetBoxState(), rfcId = GetRfcUid(), parsedUid = GetBoxUid(), fileName = filename, accessToken = await GetAccessToken(GetBoxCode()), isGarratiaInvitation = GetIsGarratiaInvitation()};
                 this._fileName = filename;
 
                 await GoWhiteboardView(Newtonsoft.Json.JsonConvert.SerializeObject(data));

@@ -21,6 +21,7 @@ namespace Elsa.Services.BoxIntegrationService
 		const string HeaderExpiresAt = "X-Box-Token-Expires-At";
 		const string HeaderClientId = "X-Box-Client-Id";
 		const string HeaderClientSecret = "X-Box-Client-Secret";
+		const string HeaderCode = "X-Box-Code";
 
 		readonly BoxCredentialsStorage m_Credentials;
 		readonly IElsaServerService m_ElsaServer;
@@ -65,6 +66,35 @@ namespace Elsa.Services.BoxIntegrationService
 			// On success this returns the token that RequestAccessTokenAsync just put in memory,
 			// not a value read back from storage. On any failure it returns null.
 			return result ? new BoxAccessTokenResponse { Status = "SUCCESS", AccessToken = ElsaPlugin.Instance.BoxAccessToken } : null;
+		}
+		/// <summary>
+		/// Exchanges the code of the Box sign-in redirect at the Elsa server's token endpoint, with the
+		/// app's client id and secret as Box takes a code. The answer carries the new refresh token;
+		/// the caller stores the tokens. Null when the server cannot be reached or refuses the code.
+		/// </summary>
+		public async Task<BoxAccessTokenResponse?> ExchangeCodeAsync(string code, CancellationToken cancellationToken = default)
+		{
+			var req = new HttpRequestMessage(HttpMethod.Get, Constants.Endpoints.GetBoxTokenUrl(m_ElsaServer.SelectedServer!));
+			req.Headers.Add(HeaderCode, code);
+			foreach (var (name, value) in BuildTokenHeaders(null))
+				req.Headers.Add(name, value);
+			try
+			{
+				var resp = await m_ElsaServer.CreateHttpClient().SendAsync(req, cancellationToken);
+				var body = await resp.Content.ReadAsStringAsync();
+				if (!resp.IsSuccessStatusCode)
+				{
+					Logger.LogWarning($"Box code exchange failed: {resp.StatusCode} {body}");
+					return null;
+				}
+				var status = JsonConvert.DeserializeObject<BoxTokenStatusResponse>(body);
+				return status is null ? null : new BoxAccessTokenResponse { Status = status.Status, AccessToken = status.AccessToken, RefreshToken = status.RefreshToken, ExpiresInSeconds = status.ExpiresIn, Message = status.Message };
+			}
+			catch (Exception ex)
+			{
+				Logger.LogError(ex, "Failed to exchange the Box sign-in code");
+				return null;
+			}
 		}
 		/// <summary>
 		/// Get items at Box root (status response format)

@@ -17,6 +17,11 @@ public interface IBoxIntegrationService : IDisposable
     Task<BoxAccessTokenResponse?> GetAccessTokenAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
+    /// Exchanges the code of a Box sign-in redirect for an access and a refresh token.
+    /// </summary>
+    Task<BoxAccessTokenResponse?> ExchangeCodeAsync(string code, CancellationToken cancellationToken = default);
+
+    /// <summary>
     /// Box のルートフォルダー（folder_id = "0"）配下のアイテム一覧を取得する。
     /// </summary>
     Task<List<BoxItemEntry>?> GetRootItemsAsync(string accessToken, CancellationToken cancellationToken = default);
