@@ -8,24 +8,17 @@ using Newtonsoft.Json.Linq;
 
 namespace Elsa.Servers;
 
-internal sealed class Box
+internal sealed class Box : FolderModule
 {
-    private const string Success = "SUCCESS";
     private const string AccessTokenHeader = "X-Box-Access-Token";
-    private const int TokenLifetimeSeconds = 3600;
-
-    private readonly StandInServer _server;
-    private readonly LocalFolder _folder;
 
     /// <summary>
     /// Sign-in codes already exchanged: Box takes each code once.
     /// </summary>
     private readonly System.Collections.Generic.HashSet<string> _usedCodes = new(StringComparer.Ordinal);
 
-    public Box(StandInServer server)
+    public Box(StandInServer server) : base(server, "box", "0")
     {
-        _server = server;
-        _folder = new LocalFolder(Path.Combine(server.DataFolder, "box"), server.StateFolder, "box", "0");
     }
 
     public void Register()

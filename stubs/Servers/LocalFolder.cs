@@ -11,6 +11,25 @@ using System.Xml.Linq;
 
 namespace Elsa.Servers;
 
+/// <summary>
+/// A module of the stand-in whose items are those of a local folder under its data folder (Box,
+/// SharePoint): the folder, and what both answer with.
+/// </summary>
+internal abstract class FolderModule
+{
+    protected const string Success = "SUCCESS";
+    protected const int TokenLifetimeSeconds = 3600;
+
+    protected readonly StandInServer _server;
+    protected readonly LocalFolder _folder;
+
+    protected FolderModule(StandInServer server, string name, string rootId)
+    {
+        _server = server;
+        _folder = new LocalFolder(Path.Combine(server.DataFolder, name), server.StateFolder, name, rootId);
+    }
+}
+
 internal sealed class LocalFolder
 {
     private readonly string _stateFile;

@@ -11,19 +11,12 @@ using Newtonsoft.Json.Linq;
 
 namespace Elsa.Servers;
 
-internal sealed class SharePoint
+internal sealed class SharePoint : FolderModule
 {
-    private const string Success = "SUCCESS";
     private const string AccessTokenHeader = "x-sharepoint-access-token";
-    private const int TokenLifetimeSeconds = 3600;
 
-    private readonly StandInServer _server;
-    private readonly LocalFolder _folder;
-
-    public SharePoint(StandInServer server)
+    public SharePoint(StandInServer server) : base(server, "sharepoint", "sites")
     {
-        _server = server;
-        _folder = new LocalFolder(Path.Combine(server.DataFolder, "sharepoint"), server.StateFolder, "sharepoint", "sites");
     }
 
     public void Register()

@@ -34,9 +34,6 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>The URI of the current page; "about:blank" after NavigateToString.</summary>
         public string Source { get; private set; } = "about:blank";
 
-        /// <summary>Stand-in only: the markup of the last NavigateToString, null after Navigate.</summary>
-        public string? NavigatedHtml { get; private set; }
-
         /// <summary>Stand-in only: what the host posted to the page, in order.</summary>
         public IReadOnlyList<string> PostedWebMessages => _postedWebMessages;
 
@@ -63,14 +60,12 @@ namespace Microsoft.Web.WebView2.Core
             if (string.IsNullOrEmpty(uri))
                 throw new ArgumentException("The URI is empty.", nameof(uri));
             Source = uri;
-            NavigatedHtml = null;
             CompleteNavigationLater();
         }
 
         public void NavigateToString(string htmlContent)
         {
             Source = "about:blank";
-            NavigatedHtml = htmlContent ?? string.Empty;
             CompleteNavigationLater();
         }
 
@@ -78,12 +73,6 @@ namespace Microsoft.Web.WebView2.Core
         public void PostWebMessageAsJson(string webMessageAsJson)
         {
             _postedWebMessages.Add(webMessageAsJson);
-        }
-
-        /// <summary>Posts a string message to the page; it is kept in <see cref="PostedWebMessages"/>.</summary>
-        public void PostWebMessageAsString(string webMessageAsString)
-        {
-            _postedWebMessages.Add(webMessageAsString);
         }
 
         /// <summary>Runs a script in the page. With no engine to run it, the result is JSON "null".</summary>

@@ -66,7 +66,6 @@ namespace Microsoft.Office.Interop.Word
         string Path { get; }
         Range Range([Optional] ref object Start, [Optional] ref object End);
         void Save();
-        void SaveAs2([Optional] ref object FileName);
         bool Saved { get; set; }
         bool TrackRevisions { get; set; }
         Windows Windows { get; }
@@ -107,7 +106,6 @@ namespace Microsoft.Office.Interop.Word
         void Select();
         void SetRange(int Start, int End);
         void Collapse([Optional] ref object Direction);
-        void InsertAfter(string Text);
         void InsertXML(string XML, [Optional] ref object Transform);
         void InsertFile(string FileName, [Optional] ref object Range, [Optional] ref object ConfirmConversions,
             [Optional] ref object Link, [Optional] ref object Attachment);

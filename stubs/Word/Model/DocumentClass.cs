@@ -89,21 +89,9 @@ namespace Microsoft.Office.Interop.Word
         public void Save()
         {
             _ = Live;
-            if (_fullName == null) throw Errors.Fail("This document has no file name yet: use SaveAs2.");
+            if (_fullName == null) throw Errors.Fail("This document has no file name yet.");
             if (_readOnly) throw Errors.Fail($"{Name} is read-only.");
             DocumentFile.Write(Model, _fullName);
-            Saved = true;
-        }
-
-        public void SaveAs2(ref object FileName)
-        {
-            _ = Live;
-            string path = Errors.IsMissing(FileName) ? _fullName : System.IO.Path.GetFullPath((string)FileName);
-            if (path == null) throw Errors.Fail("SaveAs2 needs a file name.");
-            DocumentFile.Write(Model, path);
-            if (DocumentFile.IsDocx(path)) Model.SourcePackage = DocumentFile.ToDocx(Model);
-            _fullName = path;
-            Window.UpdateTitle();
             Saved = true;
         }
 

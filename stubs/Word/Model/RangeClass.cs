@@ -75,16 +75,6 @@ namespace Microsoft.Office.Interop.Word
             else _span.End = _span.Start;
         }
 
-        /// <summary>Adds the text after the range, and the range grows to hold it.</summary>
-        public void InsertAfter(string Text)
-        {
-            int start = _span.Start;
-            int end = _span.End;
-            Model.Replace(end, end, Text);
-            _span.Start = start;
-            _span.End = end + (Text ?? string.Empty).Length;
-        }
-
         /// <summary>
         /// Puts Word's flat-OPC XML in place of the range (TrackedChanges.InsertXml); the range then holds
         /// what was put in. No XSL transform is applied here.
