@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Elsa.Authentication.Cognito;
@@ -25,6 +26,17 @@ public partial class ThisAddIn
     /// The file the licence key is stored in (LicenseKeyProvider reads the same file).
     /// </summary>
     private const string LicenseKeyFileName = "license_key_info.json";
+
+    private const string CognitoIssuerSettingKey = "CognitoIssuer";
+
+    /// <summary>
+    /// The appSettings key of the loopback ports (comma-separated) the sign-in's browser returns to.
+    /// </summary>
+    private const string CognitoRedirectPortsSettingKey = "CognitoRedirectPorts";
+
+    private const string ManagedLoginScopes = "openid email profile";
+
+    private static readonly TimeSpan ManagedLoginTimeout = TimeSpan.FromMinutes(5);
 
     /// <summary>
     /// The ribbon's add-in toggle: deactivates an active add-in, otherwise starts the activation
@@ -115,8 +127,12 @@ public partial class ThisAddIn
     {
         var appSettings = ConfigurationManager.AppSettings;
         var clientId = appSettings[CognitoClientIdSettingKey] ?? string.Empty;
-        var managedLoginSettings = new ManagedLoginSettings(false, appSettings[CognitoClient.DomainSettingKey] ?? string.Empty,
-            string.Empty, clientId, string.Empty, string.Empty, Array.Empty<int>(), TimeSpan.Zero);
+        // Managed Login (browser sign-in with PKCE) as the settings configure it; chosen where the
+        // edition signs in with Cognito and the settings are complete.
+        var managedLoginSettings = new ManagedLoginSettings(true, appSettings[CognitoClient.DomainSettingKey] ?? string.Empty,
+            appSettings[CognitoIssuerSettingKey] ?? string.Empty, clientId, string.Empty, ManagedLoginScopes,
+            (appSettings[CognitoRedirectPortsSettingKey] ?? string.Empty).Split(',').Select(port => int.TryParse(port, out var number) ? number : 0),
+            ManagedLoginTimeout);
         _authenticationService = AuthenticationServiceFactory.Create(
             clientId,
             appSettings[CognitoRegionSettingKey] ?? string.Empty,
