@@ -281,6 +281,7 @@ public partial class ThisAddIn
 
             var services = new DocumentServices(renderer, renderer.ViewPortDetectorService, renderer.DocumentDataService,
                 window.Document, null, null, verticalMenuWindow, horizontalMenuWindow, backstageObserver);
+            services.DocumentChunkService = StartDocumentChunkService(window, renderer);
             _ = _catcher.RunAsync(nameof(MellatiaRenderer.ReRenderTextAreaAsync),
                 () => renderer.ReRenderTextAreaAsync(CancellationToken.None));
             return services;

@@ -205,6 +205,7 @@ public partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
             _catcher.RunAsyncInBackground(nameof(ElsaServerService.StartAsync), () => _elsaServerService.StartAsync());
 
             _addinServices = CreateAddinServices();
+            StartMellatiaMode();
 
             StartPasswordManager();
             _officeThemeRegistryService = new OfficeThemeRegistryService(Application);

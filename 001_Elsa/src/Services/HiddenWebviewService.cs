@@ -299,6 +299,16 @@ namespace Elsa.Services
         }
 
         /// <summary>
+        /// Waits for the hidden form as the save and update do, then has its page chunk the OOXML.
+        /// A form that failed or was disposed throws here, which the chunk service reports.
+        /// </summary>
+        public async Task<ResponseDocumentChunkMessagePayload?> RequestDocumentChunk(RequestDocumentChunkMessagePayload payload)
+        {
+            var form = _mellatiaHiddenForm ?? await _formReady.Task.ConfigureAwait(false);
+            return await form.RequestDocumentChunk(payload).ConfigureAwait(false);
+        }
+
+        /// <summary>
         /// Targets the window of the service's current document, not a source hWnd. If there is no
         /// active window, nothing is shown. Exceptions are logged, never thrown.
         /// </summary>

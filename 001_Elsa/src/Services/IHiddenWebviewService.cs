@@ -17,4 +17,8 @@ public interface IHiddenWebviewService : IDisposable
     /// </summary>
     Task<bool> SaveNewDocumentInMellatia(RequestSaveDocumentInMellatiaMessagePayload payload, Document? sourceDocument = null, int? sourceHwnd = null);
     Task<bool> UpdateDocumentInMellatia(string projectId, string documentId, string documentName, Document? sourceDocument = null, int? sourceHwnd = null);
+    /// <summary>
+    /// The chunks the hidden page makes of a document's OOXML.
+    /// </summary>
+    Task<ResponseDocumentChunkMessagePayload?> RequestDocumentChunk(RequestDocumentChunkMessagePayload payload);
 }

@@ -35,6 +35,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
         /// </summary>
         private readonly AsyncLock nlSave = new AsyncLock();
         private readonly AsyncLock nlUpdate = new AsyncLock();
+        private readonly AsyncLock nlChunk = new AsyncLock();
         /// <summary>
         /// Completed once, when the page sends its first alive ping. Cancelled on dispose so that
         /// waiting callers stop instead of hanging.
@@ -46,6 +47,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
         /// </summary>
         private TaskCompletionSource<ResponseSaveDocumentInMellatiaMessagePayload?> saveResponsePromise = new TaskCompletionSource<ResponseSaveDocumentInMellatiaMessagePayload?>();
         private TaskCompletionSource<bool> updateResponsePromise = new TaskCompletionSource<bool>();
+        private TaskCompletionSource<ResponseDocumentChunkMessagePayload?> chunkResponsePromise = new TaskCompletionSource<ResponseDocumentChunkMessagePayload?>();
         /// <summary>
         /// This static instance, not the constructor argument, is what StartupListeners and
         /// MessageReceived use. The constructor argument only goes to the base form.
@@ -82,6 +84,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
                 aliveFlag.TrySetCanceled();
                 saveResponsePromise.TrySetCanceled();
                 updateResponsePromise.TrySetCanceled();
+                chunkResponsePromise.TrySetCanceled();
                 if (disposing && components != null)
                 {
                     components.Dispose();
@@ -365,6 +368,31 @@ namespace Elsa.Forms.MellatiaHiddenForm
             }
         }
 
+        /// <summary>
+        /// Request the react app to split a document's OOXML into chunks
+        /// </summary>
+        public async Task<ResponseDocumentChunkMessagePayload?> RequestDocumentChunk(RequestDocumentChunkMessagePayload payload)
+        {
+            if (isDisposed)
+            {
+                return null;
+            }
+
+            // One request at a time, as for the save and the update: a response completes the
+            // current promise.
+            using var u = await nlChunk.LockAsync();
+            await aliveFlag.Task.WaitAsync(ctsDispose.Token);
+            chunkResponsePromise = new TaskCompletionSource<ResponseDocumentChunkMessagePayload?>();
+
+            var json = JsonConvert.SerializeObject(new RequestDocumentChunkMessage(payload, MessageTypes.RequestDocumentChunk), SharedJsonSerializerSettings.CamelCaseIndented);
+            ExecuteScript($"document.dispatchEvent(new MessageEvent('message', {{ data: {json}}}))");
+
+            // The same 300s timeout as the save and the update.
+            using var ctsConnect = new CancellationTokenSource(TimeSpan.FromSeconds(300));
+            ctsConnect.Token.Register(() => chunkResponsePromise.TrySetCanceled());
+            return await chunkResponsePromise.Task;
+        }
+
         #endregion
 
         #region Message interface I'm receiving from the environment
@@ -486,6 +514,12 @@ namespace Elsa.Forms.MellatiaHiddenForm
                     }
                     
                     updateResponsePromise.TrySetResult(result);
+                }
+                // Receiving chunks
+                else if (obj.Type == MessageTypes.ResponseDocumentChunk)
+                {
+                    var responseMessage = JsonConvert.DeserializeObject<ResponseDocumentChunkMessage>(jsonString, SharedJsonSerializerSettings.UpperCaseIndented);
+                    chunkResponsePromise.TrySetResult(responseMessage?.Payload);
                 }
                 else
                 {

@@ -44,6 +44,11 @@ namespace Elsa.Forms.MellatiaSaveForm
 
         public override TaskPaneSettings TaskPaneSettings => _settings;
 
+        /// <summary>
+        /// The form the pane shows, whose save request the add-in handles.
+        /// </summary>
+        public MellatiaSaveForm? SaveForm => _subForm;
+
         protected override void InitializeTaskPaneComponent()
         {
             // TopLevel must be false: Windows Forms refuses to add a top-level Form to another

@@ -23,6 +23,8 @@ public static class MessageTypes
     public const string ResponseSaveDocument = "ResponseSaveDocument";
     public const string RequestUpdateDocument = "RequestUpdateDocument";
     public const string ResponseUpdateDocument = "ResponseUpdateDocument";
+    public const string RequestDocumentChunk = "RequestDocumentChunk";
+    public const string ResponseDocumentChunk = "ResponseDocumentChunk";
 
     // The license key form (LicenseKeyForm).
     public const string LicenseKeyMessage = "LicenseKeyMessage";

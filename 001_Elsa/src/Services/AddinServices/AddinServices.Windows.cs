@@ -14,6 +14,7 @@ using Elsa.Models;
 using Elsa.Renderer;
 using Elsa.Services.AppAdaptor;
 using Elsa.Services.SharePointIntegrationService;
+using Elsa.Services.SimilarArticleContextService;
 using Elsa.Services.TeamComments;
 using Elsa.Services.WebViewManager;
 using Elsa.Windows;
@@ -48,6 +49,8 @@ public partial class AddinServices : IDisposable
     private readonly HashSet<int> _uiSuppressedHwnds = new();
     private readonly Lazy<ISharePointIntegrationService> _sharePointIntegrationService;
     private readonly Subject<(int hwnd, bool visible)> _backstageSubject = new();
+    private readonly ISimilarArticleContextService _similarArticleContextService =
+        new SimilarArticleContextService.SimilarArticleContextService();
     private bool _similarArticleActionRunning;
     private bool _disposed;
 
@@ -89,8 +92,8 @@ public partial class AddinServices : IDisposable
     public bool GetSimilarArticleContextMenuEnabled() => !_similarArticleActionRunning;
 
     /// <summary>
-    /// Highlights the selected passage in the active window and opens the similar-article pane for
-    /// its text; the pane clears the highlight when it hides.
+    /// Highlights the passage of the selection in the active window (the document chunks it falls in)
+    /// and opens the similar-article pane for its text; the pane clears the highlight when it hides.
     /// </summary>
     public void OnSimilarArticleContextMenuAction()
     {
@@ -100,18 +103,21 @@ public partial class AddinServices : IDisposable
         try
         {
             var window = _appAdaptor.TryGetActiveWindow();
-            var renderer = GetDocumentServices(window)?.Renderer;
-            var range = window?.Selection?.Range;
-            if (window == null || renderer == null || range == null || range.Start == range.End)
+            var services = GetDocumentServices(window);
+            var renderer = services?.Renderer;
+            // The passage: the chunks of the window's document (its chunk service's) the selection falls in.
+            var context = services == null ? null : _similarArticleContextService.TryBuildContext(window!.Selection, services,
+                services.DocumentChunkService?.GetChunks(window.Hwnd) ?? new List<DocumentChunk>());
+            if (window == null || renderer == null || context == null)
             {
-                _logger.LogWarning("Similar articles: no passage is selected in a document window");
+                _logger.LogWarning("Similar articles: the selection falls in no chunk of a document window");
                 return;
             }
 
             renderer.DirectDecorationManager.ClearDecorations();
-            renderer.DirectDecorationManager.AddBlockHighlightDecoration(new OffsetRange(range.Start, range.End),
+            renderer.DirectDecorationManager.AddBlockHighlightDecoration(new OffsetRange(context.Start, context.End),
                 SimilarArticleHighlightColor);
-            WebViewManagerService.OpenSimilarArticleTaskPane(window, renderer.DocumentOperationService, range.Text);
+            WebViewManagerService.OpenSimilarArticleTaskPane(window, renderer.DocumentOperationService, context.Text);
         }
         finally
         {

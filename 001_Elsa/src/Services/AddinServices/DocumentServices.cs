@@ -3,6 +3,7 @@ using Elsa.Forms.HorizontalMenu;
 using Elsa.Forms.VerticalMenu;
 using Elsa.Renderer;
 using Elsa.Services.DocumentBackgroundDetectionService;
+using Elsa.Services.DocumentChunkService;
 using Elsa.Services.VirtualDocumentService;
 using JetBrains.Annotations;
 using Microsoft.Office.Interop.Word;
@@ -57,6 +58,7 @@ public class DocumentServices : IDisposable {
 			} catch { }
 		}
 
+		Dispose(() => DocumentChunkService?.Dispose());
 		Dispose(Renderer.Dispose);
 		Dispose(ViewPortDetectorService.Dispose);
 		// The menu windows and the background detection service are read with ?. so a null one is
@@ -82,6 +84,11 @@ public class DocumentServices : IDisposable {
 	}
 
 	internal MellatiaRenderer Renderer { get; }
+
+	/// <summary>
+	/// The chunks of the window's document (Mellatia mode); null in the other editions.
+	/// </summary>
+	internal IDocumentChunkService? DocumentChunkService { get; set; }
 
 	internal ViewPortDetectorService ViewPortDetectorService { get; }
 

@@ -48,6 +48,11 @@ public sealed class VirtualDocumentService : IVirtualDocumentService
 
     public IReadOnlyList<VirtualParagraph>? VirtualParagraphs => _virtualParagraphs;
 
+    /// <summary>
+    /// The reader of the document's OOXML; its XML subscribers get each flat XML it reads.
+    /// </summary>
+    public OOXmlService.OOXmlService OOXmlService => _ooxmlService;
+
     public int Version { get; private set; }
 
     /// <summary>

@@ -531,14 +531,40 @@ public sealed class WebViewManagerService : IWebViewManagerService
 
     /// <summary>
     /// The save pane goes to the window of that handle when a pane or form was opened for it
-    /// before, and to the active window otherwise.
+    /// before, and to the active window otherwise. Its page's save request goes to the hidden web
+    /// view service, which the add-in makes in Mellatia mode only (elsewhere the request is dropped).
     /// </summary>
     public void OpenMellatiaSaveTaskPane(int hwnd)
     {
         if (!HasMellatiaServices(nameof(MellatiaSaveTaskPane))) return;
         var window = _windows.TryGetValue(hwnd, out var entry) ? entry.Window : null;
-        ShowTaskPane(hwnd, window, nameof(MellatiaSaveTaskPane), _ => new MellatiaSaveTaskPane(_userId,
-            _exceptionCatcher, _messageDispatcher, _tokenProvider!, _mellatiaUserInfoService!), out _);
+        var pane = ShowTaskPane(hwnd, window, nameof(MellatiaSaveTaskPane), _ => new MellatiaSaveTaskPane(_userId,
+            _exceptionCatcher, _messageDispatcher, _tokenProvider!, _mellatiaUserInfoService!), out var created);
+        if (created && HiddenWebviewService.TryGetInstance() is { } hiddenWebviewService && pane.SaveForm is { } form)
+            form.OnSaveRequested += (_, payload) => _ = _exceptionCatcher.RunAsync(nameof(MellatiaSaveForm.OnSaveRequested),
+                () => SaveInMellatiaAsync(hiddenWebviewService, form, hwnd, window?.Document, payload));
+    }
+
+    /// <summary>
+    /// A document the window saved in Mellatia before (it has a saved context) is updated there;
+    /// any other is saved as a new one. The pane is told when it finished, whatever the outcome
+    /// (the service reports failures in a toast).
+    /// </summary>
+    private async System.Threading.Tasks.Task SaveInMellatiaAsync(IHiddenWebviewService hiddenWebviewService, MellatiaSaveForm form,
+        int hwnd, Document? document, RequestSaveDocumentInMellatiaMessagePayload payload)
+    {
+        try
+        {
+            var saved = _mellatiaSavedContextService?.GetMellatiaSavedContext(hwnd);
+            if (saved == null)
+                await hiddenWebviewService.SaveNewDocumentInMellatia(payload, document, hwnd);
+            else
+                await hiddenWebviewService.UpdateDocumentInMellatia(saved.ProjectId, saved.DocumentId, payload.DocumentName, document, hwnd);
+        }
+        finally
+        {
+            form.SendSaveFinishedMessage();
+        }
     }
 
     public MellatiaSaveForm? CreateMellatiaSaveForm()
