@@ -17,7 +17,6 @@ using Elsa.Services.WebViewManager;
 using Elsa.Tests.Integrations;
 using Elsa.Tests.Panes;
 using Elsa.Tests.WebView;
-using Microsoft.Office.Tools;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using WordApp = Microsoft.Office.Interop.Word;
@@ -34,14 +33,41 @@ public class LintRouteTests
     [Fact]
     public void LintRoutes_EachAnswerTheirOwnFindings_AndTheDefinitionRouteListsTheDefinitions()
     {
+        WithCheckPanes(new[]
+        {
+            "株式会社Ａ（以下「甲」という。）と株式会社Ｂ（以下「乙」という。）は、株式会社Ｃ（以下「丙」という。）の件で契約する。",
+            "甲は、子供の費用を負担する。", "乙は、子どもの養育をちゃんと行う。",
+        }, (manager, check) =>
+        {
+            Assert.Equal(new[] { "ちゃんと" }, check(manager.OpenMissedCorrectionTaskPane).Select(r => (string?)r["text"]));
+            Assert.Equal(new[] { "子供", "子ども" }, check(manager.OpenOrthographicVariationTaskPane).Select(r => (string?)r["text"]));
+            var definitions = check(manager.OpenDefinitionTaskPane);
+            Assert.Equal(new[] { "甲", "乙", "丙" }, definitions.Select(r => (string?)r["text"]));
+            Assert.Equal(new[] { "Definition:0", "Definition:1", "Definition:2" }, definitions.Select(r => (string?)r["popoverKey"]));
+            Assert.Equal(new[] { "丙" }, check(manager.OpenUnusedDefinitionTaskPane).Select(r => (string?)r["text"]));
+        });
+    }
+
+    [Fact]
+    public void UnlinkedNumberingAnchorsRoute_AnswersOnlyTheReferencesWhoseArticleIsMissing()
+    {
+        WithCheckPanes(new[] { "第1条　目的を定める。", "第2条　範囲を定める。", "第3条　期間を定める。", "第2条及び第9条を参照する。" },
+            (manager, check) => Assert.Equal(new[] { "第9条" },
+                check(manager.OpenUnlinkedNumberingAnchorsTaskPane).Select(r => (string?)r["text"])));
+    }
+
+    /// <summary>
+    /// Opens a .docx of the given paragraphs with the window's renderer, and hands the body a check
+    /// that opens a route's pane, sends it the page's check message and returns its results.
+    /// </summary>
+    private static void WithCheckPanes(string[] paragraphs,
+        Action<WebViewManagerService, Func<Action<WordApp.Window, LintPlugin, IDocumentOperationService, NumberingPlugin>, JToken[]>> body)
+    {
         string path = Path.Combine(TemporaryHome.Root, Guid.NewGuid().ToString("N") + ".docx");
         using (var package = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
         {
-            package.AddMainDocumentPart().Document = new Document(new Body(new[]
-            {
-                "株式会社Ａ（以下「甲」という。）と株式会社Ｂ（以下「乙」という。）は、株式会社Ｃ（以下「丙」という。）の件で契約する。",
-                "甲は、子供の費用を負担する。", "乙は、子どもの養育をちゃんと行う。",
-            }.Select(text => new Paragraph(new Run(new Text(text))))));
+            package.AddMainDocumentPart().Document = new Document(new Body(
+                paragraphs.Select(text => new Paragraph(new Run(new Text(text))))));
         }
 
         UiThread.Run(() =>
@@ -54,7 +80,7 @@ public class LintRouteTests
             var window = document.ActiveWindow;
             using var renderer = MellatiaRendererFactory.Create(window, server, overlay, []);
             _ = renderer.ReRenderTextAreaAsync(CancellationToken.None);
-            UiThread.PumpUntil(() => renderer.DocumentDataService.VirtualParagraphs?.Count == 3);
+            UiThread.PumpUntil(() => renderer.DocumentDataService.VirtualParagraphs?.Count == paragraphs.Length);
             var manager = new WebViewManagerService(addIn.CustomTaskPanes, new UserId.UserId("user"),
                 new FormSettings(), new ExceptionCatcher(), new MessageDispatcher(null, null));
 
@@ -70,19 +96,9 @@ public class LintRouteTests
                 return answer!["payload"]!["results"]!.ToArray();
             }
 
-            Assert.Equal(new[] { "ちゃんと" }, Check(manager.OpenMissedCorrectionTaskPane).Select(r => (string?)r["text"]));
-            Assert.Equal(new[] { "子供", "子ども" }, Check(manager.OpenOrthographicVariationTaskPane).Select(r => (string?)r["text"]));
-            var definitions = Check(manager.OpenDefinitionTaskPane);
-            Assert.Equal(new[] { "甲", "乙", "丙" }, definitions.Select(r => (string?)r["text"]));
-            Assert.Equal(new[] { "Definition:0", "Definition:1", "Definition:2" }, definitions.Select(r => (string?)r["popoverKey"]));
-            Assert.Equal(new[] { "丙" }, Check(manager.OpenUnusedDefinitionTaskPane).Select(r => (string?)r["text"]));
-
+            body(manager, Check);
             addIn.Stop();
             document.Close(WordApp.WdSaveOptions.wdDoNotSaveChanges);
         });
-    }
-
-    private sealed class WordAddIn : AddInBase
-    {
     }
 }

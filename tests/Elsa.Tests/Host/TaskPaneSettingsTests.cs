@@ -15,11 +15,6 @@ using Word = Microsoft.Office.Interop.Word;
 /// </summary>
 public class TaskPaneSettingsTests
 {
-    /// <summary>The add-in as the VSTO runtime starts it (ThisAddIn is not in the build yet).</summary>
-    private sealed class AddIn : AddInBase
-    {
-    }
-
     [Fact]
     public void ApplyToTaskPane_DocksThePaneRightOfTheWordWindowScaledForTheDpi()
     {
@@ -27,7 +22,7 @@ public class TaskPaneSettingsTests
         File.WriteAllText(path, "First paragraph\nSecond paragraph\n");
         Word.Application word = new Word.Application();
         Word.Document document = word.Documents.Open(path);
-        var addIn = new AddIn();
+        var addIn = new WordAddIn();
         addIn.Start(word);
         try
         {

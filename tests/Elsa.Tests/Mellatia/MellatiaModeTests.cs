@@ -25,7 +25,6 @@ using Elsa.Services.SimilarArticleContextService;
 using Elsa.Services.WebViewManager;
 using Elsa.Tests.Integrations;
 using Elsa.Tests.WebView;
-using Microsoft.Office.Tools;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Newtonsoft.Json;
@@ -179,9 +178,5 @@ public class MellatiaModeTests
                 document.Close();
             }
         });
-    }
-
-    private sealed class WordAddIn : AddInBase
-    {
     }
 }

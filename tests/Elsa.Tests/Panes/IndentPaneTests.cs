@@ -11,7 +11,6 @@ using Elsa.Services.DocumentOperationService;
 using Elsa.Services.IndentFormatterService;
 using Elsa.Services.WebViewManager;
 using Elsa.Tests.WebView;
-using Microsoft.Office.Tools;
 using Xunit;
 using WordApp = Microsoft.Office.Interop.Word;
 
@@ -88,9 +87,5 @@ public class IndentPaneTests
             Assert.All(Indents(document), indent => Assert.Equal((0f, 0f), indent));
             document.Close(WordApp.WdSaveOptions.wdDoNotSaveChanges);
         });
-    }
-
-    private sealed class WordAddIn : AddInBase
-    {
     }
 }

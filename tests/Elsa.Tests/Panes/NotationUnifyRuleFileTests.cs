@@ -18,7 +18,6 @@ using Elsa.Services.WebViewManager;
 using Elsa.Tests.Integrations;
 using Elsa.Tests.Renderer;
 using Elsa.Tests.WebView;
-using Microsoft.Office.Tools;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -115,9 +114,5 @@ public class NotationUnifyRuleFileTests
             Assert.NotNull((string?)Upload(page, Header + ",目標\r\n")["error"]);
             Assert.Empty(store.List());
         });
-    }
-
-    private sealed class WordAddIn : AddInBase
-    {
     }
 }

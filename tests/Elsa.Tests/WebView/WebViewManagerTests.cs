@@ -7,7 +7,6 @@ using Elsa.Forms.PasswordListForm;
 using Elsa.Lib;
 using Elsa.Services.WebViewManager;
 using Elsa.Tests.Panes;
-using Microsoft.Office.Tools;
 using Xunit;
 
 namespace Elsa.Tests.WebView;
@@ -65,9 +64,5 @@ public class WebViewManagerTests
                 document.Close();
             }
         });
-    }
-
-    private sealed class WordAddIn : AddInBase
-    {
     }
 }

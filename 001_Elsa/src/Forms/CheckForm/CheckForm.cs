@@ -4,6 +4,7 @@ using Elsa.Lib;
 using Elsa.Models;
 using Elsa.Plugins;
 using Elsa.Plugins.LintPlugin;
+using Elsa.Plugins.NumberingPlugin;
 using Elsa.Services.DocumentOperationService;
 using Elsa.Services.NotationUnifyService;
 using Newtonsoft.Json;
@@ -19,7 +20,8 @@ namespace Elsa.Forms.CheckForm
     /// messages it answers the page's "check" request: the plugins behind the route check the
     /// document again, and the page gets what they found (each finding's document range, text and
     /// popover key) under the request's message id. On a lint route the lint plugin answers only
-    /// the findings of that route's kinds.
+    /// the findings of that route's kinds; on the unlinked numbering anchors route the numbering
+    /// plugin answers only the references whose target is not found.
     /// With a rule file store (the notation unify route's) it also handles the page's rule file messages.
     /// </summary>
     public sealed partial class CheckForm : PageTaskPaneForm
@@ -109,9 +111,13 @@ namespace Elsa.Forms.CheckForm
 
             var wholeDocument = new OffsetRange(0, int.MaxValue);
             var results = _plugins
-                .SelectMany(plugin => plugin is LintPlugin lintPlugin && LintRouteKinds.TryGetValue(Route, out var kinds)
-                    ? lintPlugin.GetDecorationRanges(wholeDocument, kinds)
-                    : plugin.GetDecorationRanges(wholeDocument))
+                .SelectMany(plugin => plugin switch
+                {
+                    LintPlugin lintPlugin when LintRouteKinds.TryGetValue(Route, out var kinds) => lintPlugin.GetDecorationRanges(wholeDocument, kinds),
+                    NumberingPlugin numberingPlugin when Route == RouteType.UnlinkedNumberingAnchors
+                        => numberingPlugin.GetDecorationRanges(wholeDocument, unresolvedOnly: true),
+                    _ => plugin.GetDecorationRanges(wholeDocument)
+                })
                 .Select(decoration => new
                 {
                     start = decoration.Range.Start,

@@ -163,7 +163,13 @@ public class NumberingPlugin : IPlugin
     {
     }
 
-    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange)
+    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange) => GetDecorationRanges(visibleOffsetRange, false);
+
+    /// <summary>
+    /// The decorations of the references; with unresolvedOnly only of those whose target was not
+    /// found (the unlinked anchors route shows those).
+    /// </summary>
+    public List<DecorationRange> GetDecorationRanges(OffsetRange visibleOffsetRange, bool unresolvedOnly)
     {
         if (PluginDecorations.DocumentEnd(_wordDocument) is not { } documentEnd)
         {
@@ -178,6 +184,11 @@ public class NumberingPlugin : IPlugin
             var ranges = anchor.OffsetRange.Ranges.Select(r => new OffsetRange(paragraphStart + r.Start, paragraphStart + r.End));
             if (paragraphs.TryGetValue(anchor.TargetVirtualParagraphID, out var target))
             {
+                if (unresolvedOnly)
+                {
+                    continue;
+                }
+
                 decorations.AddRange(PluginDecorations.Create(_wordDocument, documentEnd, ranges, visibleOffsetRange,
                     PluginDecorations.TextPopover(anchor.DetectedText, target.ListString + target.RevisionAppliedText), ResolvedStyle));
             }
