@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Web.WebView2.Core.CoreWebView2 (WebView2 SDK). There is no browser engine
 // behind it: it records what the host asks of the page (navigation, posted messages, scripts, document
-// start scripts, virtual host folders, host objects), lets the caller raise WebMessageReceived as the
-// page would, and completes each navigation through NavigationCompleted.
+// start scripts, virtual host folders, host objects), lets the caller raise WebMessageReceived and a
+// navigation of the page's own (NavigationStarting) as the page would, and completes each navigation
+// through NavigationCompleted.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -51,6 +52,9 @@ namespace Microsoft.Web.WebView2.Core
 
         /// <summary>The page posted a message (window.chrome.webview.postMessage).</summary>
         public event EventHandler<CoreWebView2WebMessageReceivedEventArgs>? WebMessageReceived;
+
+        /// <summary>The page is about to go to another address; a handler may cancel it.</summary>
+        public event EventHandler<CoreWebView2NavigationStartingEventArgs>? NavigationStarting;
 
         /// <summary>A navigation finished; raised after Navigate / NavigateToString has returned.</summary>
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs>? NavigationCompleted;
@@ -148,6 +152,21 @@ namespace Microsoft.Web.WebView2.Core
         public void RaiseWebMessageReceivedFromString(string message)
         {
             WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs(Source, ToJsonString(message), message));
+        }
+
+        /// <summary>
+        /// Stand-in only: the page goes to <paramref name="uri"/> itself (a link, a form, a redirect),
+        /// as after the user acts in it: <see cref="NavigationStarting"/> is raised, and unless a
+        /// handler cancels it the page goes there.
+        /// </summary>
+        public void RaiseNavigationStarting(string uri)
+        {
+            var args = new CoreWebView2NavigationStartingEventArgs(uri);
+            NavigationStarting?.Invoke(this, args);
+            if (args.Cancel)
+                return;
+            Source = uri;
+            CompleteNavigationLater();
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the WebView2 SDK's event arguments Microsoft.Web.WebView2.Core.CoreWebView2WebMessageReceivedEventArgs
-// and CoreWebView2NavigationCompletedEventArgs.
+// CoreWebView2NavigationStartingEventArgs and CoreWebView2NavigationCompletedEventArgs.
 using System;
 
 namespace Microsoft.Web.WebView2.Core
@@ -27,6 +27,21 @@ namespace Microsoft.Web.WebView2.Core
         {
             return _webMessageAsString ?? throw new ArgumentException("The web message is not a string.");
         }
+    }
+
+    /// <summary>A navigation about to start.</summary>
+    public class CoreWebView2NavigationStartingEventArgs : EventArgs
+    {
+        internal CoreWebView2NavigationStartingEventArgs(string uri)
+        {
+            Uri = uri;
+        }
+
+        /// <summary>The address the page is going to.</summary>
+        public string Uri { get; }
+
+        /// <summary>Set by a handler to keep the page where it is.</summary>
+        public bool Cancel { get; set; }
     }
 
     /// <summary>A navigation finished.</summary>

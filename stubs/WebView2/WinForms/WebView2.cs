@@ -27,6 +27,9 @@ namespace Microsoft.Web.WebView2.WinForms
         /// <summary>Files dragged from outside may be dropped on the page.</summary>
         public bool AllowExternalDrop { get; set; } = true;
 
+        /// <summary>The page is about to go to another address; the sender is this control.</summary>
+        public event EventHandler<CoreWebView2NavigationStartingEventArgs>? NavigationStarting;
+
         /// <summary>A navigation of the page finished; the sender is this control.</summary>
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs>? NavigationCompleted;
 
@@ -38,6 +41,7 @@ namespace Microsoft.Web.WebView2.WinForms
             if (CoreWebView2 is null)
             {
                 var core = new CoreWebView2(this);
+                core.NavigationStarting += (_, e) => NavigationStarting?.Invoke(this, e);
                 core.NavigationCompleted += (_, e) => NavigationCompleted?.Invoke(this, e);
                 CoreWebView2 = core;
             }

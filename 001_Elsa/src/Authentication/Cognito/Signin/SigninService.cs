@@ -1,5 +1,9 @@
+using System;
+using System.Configuration;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Elsa.Forms.SigninForm;
 using Elsa.Lib;
 using Elsa.Logging;
 using Microsoft.Extensions.Logging;
@@ -7,12 +11,21 @@ using Microsoft.Extensions.Logging;
 namespace Elsa.Authentication.Cognito.Signin;
 
 /// <summary>
-/// The sign-in used when Managed Login is not configured. Its sign-in page is not part of this
-/// build, so it signs no one in: the caller gets no tokens and the user stays signed out.
+/// The sign-in used when Managed Login is off: the add-in's own sign-in window shows the user pool's
+/// sign-in page (authorization code with PKCE) at the app settings' <c>CognitoDomain</c> for
+/// <c>CognitoClientId</c>. The page sends the code to the redirect address, on 127.0.0.1 at the first
+/// of <c>CognitoRedirectPorts</c>, which the window takes without loading; the code is then exchanged
+/// at the domain's token endpoint. A window closed without a code, or a redirect with an error,
+/// signs no one in.
 /// </summary>
 public sealed class SigninService : ISigninService
 {
+    private const string ClientIdSettingKey = "CognitoClientId";
+    private const string RedirectPortsSettingKey = "CognitoRedirectPorts";
+    private const string Scopes = "openid email profile";
+
     private readonly ExceptionCatcher _exceptionCatcher;
+    private readonly ILogger _logger = ElsaLogger.Instance.CreateLogger(nameof(SigninService));
 
     public SigninService(ExceptionCatcher exceptionCatcher)
     {
@@ -20,11 +33,41 @@ public sealed class SigninService : ISigninService
     }
 
     /// <inheritdoc />
-    public Task<AuthTokenInfo?> SigninAsync(CancellationToken cancellationToken)
+    /// <remarks>Runs on the add-in's UI thread, which the window belongs to.</remarks>
+    public async Task<AuthTokenInfo?> SigninAsync(CancellationToken cancellationToken)
     {
+        var appSettings = ConfigurationManager.AppSettings;
+        var domain = (appSettings[CognitoClient.DomainSettingKey] ?? string.Empty).TrimEnd('/');
+        var clientId = appSettings[ClientIdSettingKey] ?? string.Empty;
+        var redirectUri = "http://127.0.0.1:" + (appSettings[RedirectPortsSettingKey] ?? string.Empty).Split(',')[0].Trim() + "/";
+        var (codeVerifier, codeChallenge) = PkceUtil.CreatePkcePair();
+        var state = PkceUtil.CreateRandomValue(32);
+        var authorizeUrl = domain + "/oauth2/authorize?response_type=code&client_id=" + Uri.EscapeDataString(clientId)
+                           + "&redirect_uri=" + Uri.EscapeDataString(redirectUri) + "&scope=" + Uri.EscapeDataString(Scopes)
+                           + "&state=" + state + "&code_challenge_method=S256&code_challenge=" + codeChallenge;
+
+        Uri? redirect;
+        using (var form = new SigninForm(_exceptionCatcher, authorizeUrl, redirectUri))
+        {
+            redirect = await form.GetRedirectAsync(cancellationToken);
+        }
+
         cancellationToken.ThrowIfCancellationRequested();
-        ElsaLogger.Instance.CreateLogger(nameof(SigninService))
-            .LogWarning("Sign-in without Managed Login has no sign-in page in this build; configure Managed Login to sign in");
-        return Task.FromResult<AuthTokenInfo?>(null);
+        // Read by hand: under Mono, System.Web's query parser swaps the add-in's settings for a web site's.
+        var query = (redirect?.Query ?? string.Empty).TrimStart('?').Split('&')
+            .Select(pair => pair.Split(new[] { '=' }, 2))
+            .Where(pair => pair.Length == 2)
+            .GroupBy(pair => Uri.UnescapeDataString(pair[0]), pair => Uri.UnescapeDataString(pair[1].Replace('+', ' ')))
+            .ToDictionary(group => group.Key, group => group.First());
+        if (!query.TryGetValue("code", out var code) || code.Length == 0
+            || !query.TryGetValue("state", out var returnedState) || returnedState != state)
+        {
+            _logger.LogInformation("Sign-in ended without a code of this sign-in: {Error}", query.TryGetValue("error", out var error) ? error : "none");
+            return null;
+        }
+
+        using var tokenClient = new OAuthTokenClient(domain, clientId);
+        var tokens = await tokenClient.ExchangeCodeAsync(code, redirectUri, codeVerifier, cancellationToken);
+        return new AuthTokenInfo(tokens.IdToken, tokens.AccessToken, tokens.RefreshToken ?? string.Empty);
     }
 }
