@@ -27,17 +27,6 @@ public partial class ThisAddIn
     /// </summary>
     private const string LicenseKeyFileName = "license_key_info.json";
 
-    private const string CognitoIssuerSettingKey = "CognitoIssuer";
-
-    /// <summary>
-    /// The appSettings key of the loopback ports (comma-separated) the sign-in's browser returns to.
-    /// </summary>
-    private const string CognitoRedirectPortsSettingKey = "CognitoRedirectPorts";
-
-    private const string ManagedLoginScopes = "openid email profile";
-
-    private static readonly TimeSpan ManagedLoginTimeout = TimeSpan.FromMinutes(5);
-
     /// <summary>
     /// The ribbon's add-in toggle: deactivates an active add-in, otherwise starts the activation
     /// (which may show the sign-in or the licence-key form and returns before the user answers).
@@ -126,15 +115,11 @@ public partial class ThisAddIn
     private void StartAuthentication()
     {
         var appSettings = ConfigurationManager.AppSettings;
-        var clientId = appSettings[CognitoClientIdSettingKey] ?? string.Empty;
         // Managed Login (browser sign-in with PKCE) as the settings configure it; chosen where the
         // edition signs in with Cognito and the settings are complete.
-        var managedLoginSettings = new ManagedLoginSettings(true, appSettings[CognitoClient.DomainSettingKey] ?? string.Empty,
-            appSettings[CognitoIssuerSettingKey] ?? string.Empty, clientId, string.Empty, ManagedLoginScopes,
-            (appSettings[CognitoRedirectPortsSettingKey] ?? string.Empty).Split(',').Select(port => int.TryParse(port, out var number) ? number : 0),
-            ManagedLoginTimeout);
+        var managedLoginSettings = ManagedLoginSettings.FromAppSettings(appSettings);
         _authenticationService = AuthenticationServiceFactory.Create(
-            clientId,
+            appSettings[ManagedLoginSettings.ClientIdSettingKey] ?? string.Empty,
             appSettings[CognitoRegionSettingKey] ?? string.Empty,
             _catcher,
             _addinDispatcherService,

@@ -48,8 +48,6 @@ public partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
 
     private const string LocalUpdateUrl = "http://127.0.0.1/";
 
-    private const string CognitoClientIdSettingKey = "CognitoClientId";
-
     private const string CognitoRegionSettingKey = "CognitoRegion";
 
     private readonly CompositeDisposable _subscriptions = new();

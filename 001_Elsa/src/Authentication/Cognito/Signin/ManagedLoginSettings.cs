@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 
 namespace Elsa.Authentication.Cognito.Signin;
@@ -9,6 +10,20 @@ namespace Elsa.Authentication.Cognito.Signin;
 /// </summary>
 public sealed class ManagedLoginSettings
 {
+    /// <summary>The appSettings key of the app client id.</summary>
+    public const string ClientIdSettingKey = "CognitoClientId";
+
+    private const string IssuerSettingKey = "CognitoIssuer";
+
+    /// <summary>
+    /// The appSettings key of the loopback ports (comma-separated) the sign-in's browser returns to.
+    /// </summary>
+    private const string RedirectPortsSettingKey = "CognitoRedirectPorts";
+
+    private const string AppScopes = "openid email profile";
+
+    private static readonly TimeSpan AppTimeout = TimeSpan.FromMinutes(5);
+
     /// <summary>
     /// Initializes a new <see cref="ManagedLoginSettings"/> instance.
     /// </summary>
@@ -71,6 +86,19 @@ public sealed class ManagedLoginSettings
         // pair. The priming URL builder itself checks only Language and falls back to Domain and
         // ClientId when the IdP pair is absent.
         LocaleCookiePrimingEnabled = localeCookiePrimingEnabled;
+    }
+
+    /// <summary>
+    /// The settings the add-in's app settings give (<c>CognitoDomain</c>, <c>CognitoIssuer</c>,
+    /// <c>CognitoClientId</c>, <c>CognitoRedirectPorts</c>), enabled, with the scopes
+    /// "openid email profile" and five minutes to wait for the browser.
+    /// </summary>
+    public static ManagedLoginSettings FromAppSettings(NameValueCollection appSettings)
+    {
+        return new ManagedLoginSettings(true, appSettings[CognitoClient.DomainSettingKey] ?? string.Empty,
+            appSettings[IssuerSettingKey] ?? string.Empty, appSettings[ClientIdSettingKey] ?? string.Empty, string.Empty, AppScopes,
+            (appSettings[RedirectPortsSettingKey] ?? string.Empty).Split(',').Select(port => int.TryParse(port, out var number) ? number : 0),
+            AppTimeout);
     }
 
     /// <summary>

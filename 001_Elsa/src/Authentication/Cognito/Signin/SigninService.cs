@@ -13,17 +13,13 @@ namespace Elsa.Authentication.Cognito.Signin;
 /// <summary>
 /// The sign-in used when Managed Login is off: the add-in's own sign-in window shows the user pool's
 /// sign-in page (authorization code with PKCE) at the app settings' <c>CognitoDomain</c> for
-/// <c>CognitoClientId</c>. The page sends the code to the redirect address, on 127.0.0.1 at the first
+/// <c>CognitoClientId</c>. The page sends the code to the redirect address, on 127.0.0.1 at the lowest
 /// of <c>CognitoRedirectPorts</c>, which the window takes without loading; the code is then exchanged
 /// at the domain's token endpoint. A window closed without a code, or a redirect with an error,
 /// signs no one in.
 /// </summary>
 public sealed class SigninService : ISigninService
 {
-    private const string ClientIdSettingKey = "CognitoClientId";
-    private const string RedirectPortsSettingKey = "CognitoRedirectPorts";
-    private const string Scopes = "openid email profile";
-
     private readonly ExceptionCatcher _exceptionCatcher;
     private readonly ILogger _logger = ElsaLogger.Instance.CreateLogger(nameof(SigninService));
 
@@ -36,15 +32,11 @@ public sealed class SigninService : ISigninService
     /// <remarks>Runs on the add-in's UI thread, which the window belongs to.</remarks>
     public async Task<AuthTokenInfo?> SigninAsync(CancellationToken cancellationToken)
     {
-        var appSettings = ConfigurationManager.AppSettings;
-        var domain = (appSettings[CognitoClient.DomainSettingKey] ?? string.Empty).TrimEnd('/');
-        var clientId = appSettings[ClientIdSettingKey] ?? string.Empty;
-        var redirectUri = "http://127.0.0.1:" + (appSettings[RedirectPortsSettingKey] ?? string.Empty).Split(',')[0].Trim() + "/";
+        var settings = ManagedLoginSettings.FromAppSettings(ConfigurationManager.AppSettings);
+        var redirectUri = "http://127.0.0.1:" + settings.RedirectPorts.FirstOrDefault() + "/";
         var (codeVerifier, codeChallenge) = PkceUtil.CreatePkcePair();
         var state = PkceUtil.CreateRandomValue(32);
-        var authorizeUrl = domain + "/oauth2/authorize?response_type=code&client_id=" + Uri.EscapeDataString(clientId)
-                           + "&redirect_uri=" + Uri.EscapeDataString(redirectUri) + "&scope=" + Uri.EscapeDataString(Scopes)
-                           + "&state=" + state + "&code_challenge_method=S256&code_challenge=" + codeChallenge;
+        var authorizeUrl = ManagedLoginAuthorizeUrlBuilder.Build(settings, redirectUri, state, PkceUtil.CreateRandomValue(32), codeChallenge);
 
         Uri? redirect;
         using (var form = new SigninForm(_exceptionCatcher, authorizeUrl, redirectUri))
@@ -66,7 +58,7 @@ public sealed class SigninService : ISigninService
             return null;
         }
 
-        using var tokenClient = new OAuthTokenClient(domain, clientId);
+        using var tokenClient = new OAuthTokenClient(settings.Domain, settings.ClientId);
         var tokens = await tokenClient.ExchangeCodeAsync(code, redirectUri, codeVerifier, cancellationToken);
         return new AuthTokenInfo(tokens.IdToken, tokens.AccessToken, tokens.RefreshToken ?? string.Empty);
     }
