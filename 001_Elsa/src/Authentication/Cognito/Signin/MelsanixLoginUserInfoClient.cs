@@ -41,7 +41,7 @@ public sealed class MelsanixLoginUserInfoClient : IMelsanixLoginUserInfoClient, 
         _userInfoUrl = trimmed + @"/oauth2/userInfo";
         _organizationsUrl = trimmed + @"/api/me/organizations";
         _httpClient = httpClient ?? MelsanixLoginUserInfoHttpClient.Instance;
-        _ownsHttpClient = httpClient is null;
+        _ownsHttpClient = false;
     }
 
     private ILogger Logger => _log ??= ElsaLogger.Instance.CreateLogger(@"[SIGNIN][UserInfo]");
