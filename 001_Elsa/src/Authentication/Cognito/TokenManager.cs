@@ -72,11 +72,18 @@ public class TokenManager(
     {
         var existingTokenInfo = tokenProvider.GetAuthTokenInfo();
 
-        // A silent refresh is tried first; interactive sign-in runs only when no token is stored
-        // or the refresh returns null.
+        // A silent refresh is tried first; interactive sign-in runs only when no token is stored,
+        // the refresh returns null, or the refresh token has expired.
         if (existingTokenInfo != null)
         {
-            AuthTokenInfo? updatedAuthInfo = await cognitoClient.RefreshTokenAsync(existingTokenInfo.RefreshToken, cancellationToken);
+            AuthTokenInfo? updatedAuthInfo = null;
+            try
+            {
+                updatedAuthInfo = await cognitoClient.RefreshTokenAsync(existingTokenInfo.RefreshToken, cancellationToken);
+            }
+            catch (RefreshTokenExpiredException)
+            {
+            }
             if (updatedAuthInfo != null)
             {
                 var updatedToken = updatedAuthInfo.ToString();
