@@ -26,13 +26,7 @@ public class TokenMonitorTests
             var body = System.Text.Encoding.UTF8.GetBytes("{\"error\":\"invalid_grant\"}");
             context.Response.OutputStream.Write(body, 0, body.Length);
         });
-        var storage = MellatiaTokenDpapiFileStorage.CreateForCurrentUser("token-monitor-test");
-        storage.StoreToken(new AuthTokenInfo("id-token", "access-token", "refresh-token").ToString());
-        var settings = new ManagedLoginSettings(true, tokenEndpoint.BaseUrl, tokenEndpoint.BaseUrl, "client-id", "", "", new[] { tokenEndpoint.Port + 1 }, TimeSpan.FromSeconds(5));
-        var provider = new TokenProvider(storage);
-        var manager = new TokenManager(new AutoUpdateClient(tokenEndpoint.BaseUrl, "1.0.0", false, () => false), storage, provider,
-            new CognitoClient(settings.ClientId, "local", settings.Domain), new ManagedLoginSigninService(settings));
-        var monitor = new TokenMonitor(provider, manager, TimeProvider.System, new ConstantMonitoringParameters());
+        var (monitor, manager, storage) = NewMonitor(tokenEndpoint);
         var signalled = false;
         monitor.NotAuthenticatedSubject.Subscribe(_ => signalled = true);
 
@@ -43,5 +37,34 @@ public class TokenMonitorTests
         Assert.Equal(TokenRefreshFailureReason.Expired, manager.LastRefreshFailureReason);
         Assert.Contains("grant_type=refresh_token", tokenEndpoint.Requests[0].Body);
         Assert.Contains("refresh_token=refresh-token", tokenEndpoint.Requests[0].Body);
+    }
+
+    [Fact]
+    public async Task UnreadableRefreshAnswer_IsTriedAgainOnlyAfterTheInterval()
+    {
+        using var tokenEndpoint = new LocalHttpServer((context, _) =>
+        {
+            var body = System.Text.Encoding.UTF8.GetBytes("Service Unavailable");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+        });
+        var (monitor, _, _) = NewMonitor(tokenEndpoint);
+
+        await monitor.StartMonitoringAsync(new CancellationTokenSource(TimeSpan.FromSeconds(2)).Token);
+
+        Assert.Single(tokenEndpoint.Requests);
+    }
+
+    /// <summary>
+    /// The monitor over a stored token, refreshing at the endpoint every hour.
+    /// </summary>
+    private static (TokenMonitor, TokenManager, MellatiaTokenDpapiFileStorage) NewMonitor(LocalHttpServer tokenEndpoint)
+    {
+        var storage = MellatiaTokenDpapiFileStorage.CreateForCurrentUser("token-monitor-test");
+        storage.StoreToken(new AuthTokenInfo("id-token", "access-token", "refresh-token").ToString());
+        var settings = new ManagedLoginSettings(true, tokenEndpoint.BaseUrl, tokenEndpoint.BaseUrl, "client-id", "", "", new[] { tokenEndpoint.Port + 1 }, TimeSpan.FromSeconds(5));
+        var provider = new TokenProvider(storage);
+        var manager = new TokenManager(new AutoUpdateClient(tokenEndpoint.BaseUrl, "1.0.0", false, () => false), storage, provider,
+            new CognitoClient(settings.ClientId, "local", settings.Domain), new ManagedLoginSigninService(settings));
+        return (new TokenMonitor(provider, manager, TimeProvider.System, new ConstantMonitoringParameters()), manager, storage);
     }
 }

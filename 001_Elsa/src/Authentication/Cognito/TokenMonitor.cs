@@ -115,8 +115,18 @@ public class TokenMonitor(
             }
             catch (Exception ex)
             {
-                // Any other exception is logged and the loop continues.
+                // Any other exception is logged and the loop waits for the interval before it
+                // tries again.
                 Logger?.LogDebug(ex, "Exception occurred while refreshing access token. {message}", ex.Message);
+                try
+                {
+                    await timeProvider.Delay(monitoringParameters.TokenRefreshInterval, cancellationToken).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    Logger?.LogDebug("Token Refresh Loop canceled");
+                    break;
+                }
             }
         }
     }
