@@ -17,6 +17,7 @@ namespace Elsa.AutoUpdate
       private readonly ExceptionCatcher _exceptionCatcher;
       private readonly IAutoUpdateClient _onlineUpdateClient;
       private IDisposable _updateDownload;
+      private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
 
       public AutoUpdateService(ExceptionCatcher exceptionCatcher, IAutoUpdateClient onlineUpdateClient)
       {
@@ -28,7 +29,13 @@ namespace Elsa.AutoUpdate
 
       public void Dispose()
       {
-         _updateDownload?.Dispose();
+         _cancellation.Cancel();
+         var download = _updateDownload;
+         if (download is Task task && !task.IsCompleted)
+         {
+            return;
+         }
+         download?.Dispose();
       }
 
       public async Task<PendingUpdate> CheckForUpdateAsync(string token, UpdateCategory category, string version)
@@ -43,7 +50,7 @@ namespace Elsa.AutoUpdate
             {
                // Task.Run keeps the network call off the calling thread; the task is kept in a
                // field so Dispose can reach it.
-               var updateDownload = Task.Run(() => CheckForUpdateImpl(token, category, version), CancellationToken.None);
+               var updateDownload = Task.Run(() => CheckForUpdateImpl(token, category, version), _cancellation.Token);
                _updateDownload = updateDownload;
                PendingUpdate result = await updateDownload;
                tcs.SetResult(result);
