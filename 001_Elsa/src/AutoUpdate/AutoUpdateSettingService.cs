@@ -163,7 +163,7 @@ namespace Elsa.AutoUpdate
 
       public void DisableAutoUpdate()
       {
-         if (IsFeatureEnabled.Value)
+         if (!IsFeatureEnabled.Value)
          {
             return;
          }
