@@ -73,9 +73,12 @@ namespace Elsa.ExternalCommand
 			semaphoreSlim?.Dispose();
 		}
 
-		public Task<O?> RunAsync(I input)
+		public async Task<O?> RunAsync(I input)
 		{
-			return DoWithRetry(async () =>
+			await semaphoreSlim.WaitAsync();
+			try
+			{
+			return await DoWithRetry(async () =>
 			{
 				if (pipeClient == null || process == null || pipeStream == null)
 				{
@@ -108,6 +111,11 @@ namespace Elsa.ExternalCommand
 					logger?.LogError(e, "Error during cleanup of external command process: {Message}", e.Message);
 				}
 			});
+			}
+			finally
+			{
+				semaphoreSlim.Release();
+			}
 		}
 
 		private async Task<T?> DoWithRetry<T>(Func<Task<T?>> func, Action cleanup)
