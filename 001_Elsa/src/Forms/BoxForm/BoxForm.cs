@@ -125,7 +125,14 @@ namespace Elsa.Forms.BoxForm
 
         private async void TaskPaneWebViewForm_Load()
         {
-            await InitializeAsync();
+            try
+            {
+                await InitializeAsync();
+            }
+            catch (Exception ex)
+            {
+                Logger?.LogError(ex, "BoxForm load failed.");
+            }
         }
 
         /// <summary>
