@@ -176,8 +176,9 @@ public partial class DiffViewerForm : BaseWebViewForm.BaseWebViewForm
                             """ );
         }
 
-        catch ( Exception )
+        catch ( Exception ex )
         {
+            _logger?.LogError( ex, "Failed to show the diff." );
         }
     }
 
