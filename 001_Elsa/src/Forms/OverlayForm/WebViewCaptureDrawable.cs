@@ -45,6 +45,7 @@ namespace Elsa.Forms.OverlayForm
 		public async Task InitializeAsync()
 		{
 			Id = Ulid.NewUlid();
+			_isNavigated = false;
 			WebView = new WebView2();
 
 			await WebView.EnsureCoreWebView2Async(null);
@@ -66,6 +67,7 @@ namespace Elsa.Forms.OverlayForm
 
 			using var memoryStream = new System.IO.MemoryStream();
 			await WebView.CoreWebView2.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, memoryStream);
+			memoryStream.Position = 0;
 
 			_bitmap = new Bitmap(memoryStream);
 
@@ -128,11 +130,11 @@ namespace Elsa.Forms.OverlayForm
 		}
 
 		/// <summary>
-		/// Compares the three bytes from i with R, G and B; the key's alpha plays no part.
+		/// Compares the three bytes from i with B, G and R; the key's alpha plays no part.
 		/// </summary>
 		private bool IsChromaKeyPixel(byte[] pixels, int i)
 		{
-			return pixels[i] == ChromaKey.R && pixels[i + 1] == ChromaKey.G && pixels[i + 2] == ChromaKey.B;
+			return pixels[i] == ChromaKey.B && pixels[i + 1] == ChromaKey.G && pixels[i + 2] == ChromaKey.R;
 		}
 
 		protected abstract string GetHtml();
