@@ -551,6 +551,8 @@ namespace Elsa.Forms.VerticalMenu
             OnPropertyChanged(nameof(CompareMenuVisibility));
             OnPropertyChanged(nameof(DocumentHistoryMenuVisibility));
             OnPropertyChanged(nameof(CommentMenuVisibility));
+            OnPropertyChanged(nameof(HlinkMenuVisibility));
+            OnPropertyChanged(nameof(ListMenuVisibility));
         }
 
         private void OnPropertyChanged([CallerMemberName] string? propertyName = null)
