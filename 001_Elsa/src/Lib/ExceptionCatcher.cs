@@ -40,17 +40,16 @@ public class ExceptionCatcher
         try
         {
             Activity? activity = null;
+            // Suppression applies only for root and disposal happens only when tracing; both end
+            // in the finally block, the activity first, so a failure is recorded on it before it
+            // stops and the suppressed activity is current again afterwards.
+            var suppression = root ? Instrumentation.Instance.SuppressCurrentActivity() : null;
             try
             {
-                // using on null does nothing, so suppression applies only for root and disposal
-                // happens only when tracing.
-                using (root ? Instrumentation.Instance.SuppressCurrentActivity() : null)
-                {
-                    // Without tracing, a failure is recorded on the ambient activity, which is
-                    // left undisposed.
-                    activity = trace ? Instrumentation.Instance.StartActivity(name) : Activity.Current;
-                    using (trace ? activity : null) { action(); }
-                }
+                // Without tracing, a failure is recorded on the ambient activity, which is
+                // left undisposed.
+                activity = trace ? Instrumentation.Instance.StartActivity(name) : Activity.Current;
+                action();
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)
@@ -59,6 +58,7 @@ public class ExceptionCatcher
                 Log()?.LogError(MessageFromException(ex));
                 Instrumentation.Instance.CaptureException(ex);
             }
+            finally { if (trace) activity?.Dispose(); suppression?.Dispose(); }
         }
         catch (OperationCanceledException) { }
         catch (Exception ex)
@@ -79,15 +79,13 @@ public class ExceptionCatcher
         try
         {
             Activity? activity = null;
+            var suppression = root ? Instrumentation.Instance.SuppressCurrentActivity() : null;
             try
             {
-                using (root ? Instrumentation.Instance.SuppressCurrentActivity() : null)
-                {
-                    // Unlike Run, no ambient activity is used when trace is false, so a failure is
-                    // only logged and captured.
-                    activity = trace ? Instrumentation.Instance.StartActivity(name) : null;
-                    using (trace ? activity : null) { await action(); }
-                }
+                // Unlike Run, no ambient activity is used when trace is false, so a failure is
+                // only logged and captured.
+                activity = trace ? Instrumentation.Instance.StartActivity(name) : null;
+                await action();
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)
@@ -98,6 +96,7 @@ public class ExceptionCatcher
                 activity?.SetStatus(ActivityStatusCode.Error, "Content inaccessible or invalid!");
                 Instrumentation.Instance.CaptureException(ex);
             }
+            finally { if (trace) activity?.Dispose(); suppression?.Dispose(); }
             activity = null;
         }
         catch (OperationCanceledException) { }
