@@ -145,7 +145,7 @@ namespace Elsa.Models
             if (other.Start <= Start && other.End >= End)
                 return null;
             if (other.Start <= Start)
-                return new OffsetRange(other.End, End);
+                return new OffsetRange(other.Start, End - other.Length);
             if (other.End >= End)
                 return new OffsetRange(Start, other.Start);
             var extendLength = other.End - other.Start;
