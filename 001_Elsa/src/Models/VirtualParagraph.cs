@@ -288,9 +288,9 @@ namespace Elsa.Models
             {
                 var range = deletedText.Range;
                 var rangeLength = range.End - range.Start;
-                // A range whose End is not strictly below the text length is left in place, so
+                // A range whose End is past the text length is left in place, so
                 // Remove is never called with an End past the text.
-                if (oldRevisionAppliedNullReplacedText.Length > range.End)
+                if (oldRevisionAppliedNullReplacedText.Length >= range.End)
                 {
                     oldRevisionAppliedNullReplacedText = oldRevisionAppliedNullReplacedText.Remove(range.Start, rangeLength);
                 }
