@@ -290,6 +290,7 @@ public sealed class Instrumentation : IInstrumentation, IDisposable
 
             SentrySdk.ConfigureScope(scope =>
             {
+                scope.ClearAttachments();
                 foreach (var logFile in logFiles)
                 {
                     byte[] lastBytes = ReadLastBytes(logFile, maxAttachmentSize);
