@@ -53,10 +53,9 @@ namespace Elsa.Parameters.Monitoring
         /// </summary>
         private void SetupInputAndUnit(TextBox textBox, ComboBox unitComboBox, double value, DurationUnit unit)
         {
-            // Seconds are shown as whole numbers and other units with one decimal: 90 seconds
-            // shows "90" and 1.5 hours shows "1.5".
-            var format = unit == DurationUnit.Seconds ? "F0" : "F1";
-            textBox.Text = value.ToString(format);
+            // Values are shown at full precision, so pressing OK without edits keeps them: 90
+            // seconds shows "90" and 1.5 hours shows "1.5".
+            textBox.Text = value.ToString("R");
             SetSelectedUnit(unitComboBox, unit);
         }
 
