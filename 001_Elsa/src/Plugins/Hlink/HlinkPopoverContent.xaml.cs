@@ -63,7 +63,7 @@ namespace Elsa.Plugins.Hlink
             try
             {
                 // A null email is passed as the empty string. If no URL results, nothing opens.
-                var url = D1FreeUrlHelper.CreateUrl(houCd, ichiKey, email ?? UnifiedTypingRuleSet.Empty);
+                var url = D1FreeUrlHelper.CreateUrl(houCd, ichiKey, email ?? string.Empty);
 
                 if (url is not null)
                 {
