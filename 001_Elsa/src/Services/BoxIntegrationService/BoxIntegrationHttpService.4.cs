@@ -63,7 +63,7 @@ namespace Elsa.Services.BoxIntegrationService
             {
                 // recursive=true asks the service to delete the folder together with everything
                 // inside it.
-                var url = isFolder ? $"/folders/{fileId}?recursive=true" : $"/folders/{fileId}";
+                var url = isFolder ? $"/folders/{fileId}?recursive=true" : $"/files/{fileId}";
                 using var response = await _boxHttpClient.CallAsync(url, null, HttpMethod.Delete, GetHeaders(accessToken), HttpCompletionOption.ResponseContentRead, cancellationToken);
                 return await CheckStatusCode(response, nameof(RemoveFolderOrFile));
             }
