@@ -52,7 +52,7 @@ namespace Elsa.Services.BoxIntegrationService
                 using (var content = CreateStreamContent(request))
                 {
                     // 發送請求到 /save_file 端點
-                    using (var response = await BoxIntegrationApplication.CallAsync("save_file?path=" + savePath + "&sha1=true", content, HttpMethod.Post, ResolveSessionKey(sessionKey), cancellationToken: cancellationToken))
+                    using (var response = await BoxIntegrationApplication.CallAsync("save_file?path=" + Uri.EscapeDataString(savePath) + "&sha1=true", content, HttpMethod.Post, ResolveSessionKey(sessionKey), cancellationToken: cancellationToken))
                     {
                         return await DecodeBoxFileDetailAsync(response, "[SaveFileToBoxAsync]");
                     }
