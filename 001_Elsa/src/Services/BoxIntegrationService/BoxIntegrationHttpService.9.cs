@@ -59,7 +59,7 @@ namespace Elsa.Services.BoxIntegrationService
                 var request = new SharedLinkRequest
                 {
                     Access = access,
-                    UnsharedAt = unsharedAt?.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+                    UnsharedAt = unsharedAt?.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
                     Password = password,
                     CanDownload = canDownload
                 };
