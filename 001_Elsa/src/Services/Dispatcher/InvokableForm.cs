@@ -109,7 +109,7 @@ namespace Elsa.Services.Dispatcher
             if (IsValidInvokable())
             {
                 var res = new TaskCompletionSource<T>();
-                TryInvoke(() =>
+                if (!TryInvoke(() =>
                               {
                                   scManager.EnsureSynchronizationContextIsValid();
                                   try
@@ -121,7 +121,10 @@ namespace Elsa.Services.Dispatcher
                                   {
                                       res.SetException(exception);
                                   }
-                              });
+                              }))
+                {
+                    return default;
+                }
 
                 return await res.Task.ConfigureAwait(false);
             }
