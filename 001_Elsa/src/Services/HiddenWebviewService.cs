@@ -385,10 +385,10 @@ namespace Elsa.Services
             // and the active doc may have changed (e.g. window switch) between frames.
             if (overrideDocument != null)
             {
-                // The captured handle is tried first. If it yields nothing, the service's current
-                // document is tried on the same attempt.
+                // Only the captured handle is tried. If it yields nothing, null is returned so the
+                // retry wrapper tries the same document again.
                 var content = TryGetSavedDocxFromDocument(overrideDocument, "override", attempt);
-                if (content != null) return content;
+                return content;
             }
 
             var documentOperationService = _documentOperationServiceFactory();
