@@ -47,6 +47,7 @@ namespace Elsa.Services.MellatiaSavedContextLoader
                 List<int> allHwndsForDocument = GetAllHwndsForDocument(doc);
                 if (projectIds.Count == 0)
                 {
+                    ClearMellatiaSavedContexts(service, allHwndsForDocument);
                     return;
                 }
 
