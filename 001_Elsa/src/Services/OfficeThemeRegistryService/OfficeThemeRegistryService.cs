@@ -86,6 +86,19 @@ namespace Elsa.Services.OfficeThemeRegistryService
 
         public void StartMonitoring()
         {
+            Thread previousThread;
+            lock (theLockObject)
+            {
+                previousThread = isMonitoring ? null : registryMonitoringThread;
+            }
+
+            // A stopped thread must finish before a new one shares the handle fields; a running
+            // one is left alone, as the check below returns.
+            if (previousThread != null && previousThread != Thread.CurrentThread)
+            {
+                previousThread.Join();
+            }
+
             lock (theLockObject)
             {
                 // After Dispose the service cannot be restarted.
@@ -150,14 +163,15 @@ namespace Elsa.Services.OfficeThemeRegistryService
         {
             try
             {
+                var token = theCancellationTokenSource.Token;
                 SetupRegistryListeners();
 
-                while (!theCancellationTokenSource.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     var events = new[] { eventHandleOffice, eventHandleSystem };
                     var result = WaitForMultipleRegistryEvents(events, false, 1000);
 
-                    if (theCancellationTokenSource.Token.IsCancellationRequested)
+                    if (token.IsCancellationRequested)
                     {
                         break;
                     }
@@ -181,6 +195,13 @@ namespace Elsa.Services.OfficeThemeRegistryService
             catch (Exception)
             {
                 // Monitoring thread terminated silently
+                lock (theLockObject)
+                {
+                    if (registryMonitoringThread == Thread.CurrentThread)
+                    {
+                        isMonitoring = false;
+                    }
+                }
             }
             finally
             {
