@@ -247,7 +247,17 @@ namespace Elsa.Services.SharePointIntegrationService
             }
 
             // 종료 시점(dispose)에는 실행 중인 요청도 취소합니다.
-            using var linkedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, this._shutdownCancellationTokenSource.Token);
+            CancellationTokenSource linkedCancellationTokenSource;
+            try
+            {
+                linkedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, this._shutdownCancellationTokenSource.Token);
+            }
+            catch (ObjectDisposedException)
+            {
+                // 대기 중에 종료된 경우에도 null 을 반환합니다.
+                return null;
+            }
+            using var linkedCancellationTokenScope = linkedCancellationTokenSource;
             try
             {
                 // Only cancellation caused by shutdown and HttpRequestException become null.
