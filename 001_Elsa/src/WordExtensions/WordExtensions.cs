@@ -66,6 +66,7 @@ namespace Elsa.WordExtensions
                 }
                 catch (COMException)
                 {
+                    throw;
                 }
             }
             finally
