@@ -7,17 +7,17 @@ namespace Elsa.Services.BoxIntegrationService;
 
 public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDisposable
 {
-	private partial class bns
+	private partial class ItemEntry
 	{
-		private string hby = string.Empty;
+		private string type = string.Empty;
 
-		private string hbz = string.Empty;
+		private string id = string.Empty;
 
 		private string name = string.Empty;
 
 		/// <summary>
 		/// Name is the only member here with a JSON key. With the default contract, the private
-		/// fields hby and hbz are neither read nor written.
+		/// fields type and id are neither read nor written.
 		/// </summary>
 		[JsonProperty("name")]
 		public string Name
@@ -621,7 +621,7 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 	{
 		private string status = string.Empty;
 
-		private List<bns>? items;
+		private List<ItemEntry>? items;
 
 		private long? totalCount;
 
@@ -641,7 +641,7 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 		}
 
 		[JsonProperty("items")]
-		public List<bns>? Items
+		public List<ItemEntry>? Items
 		{
 			get
 			{
@@ -896,7 +896,7 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 	{
 		private string status = string.Empty;
 
-		private l? entry;
+		private ItemDetail? entry;
 
 		private string? message;
 
@@ -914,7 +914,7 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 		}
 
 		[JsonProperty("entry")]
-		public l? Entry
+		public ItemDetail? Entry
 		{
 			get
 			{
@@ -977,7 +977,7 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 	{
 		private string status = string.Empty;
 
-		private P? user;
+		private CurrentUser? user;
 
 		private string? message;
 
@@ -995,7 +995,7 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 		}
 
 		[JsonProperty("user")]
-		public P? User
+		public CurrentUser? User
 		{
 			get
 			{
@@ -1021,34 +1021,34 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 		}
 	}
 
-	private partial class l
+	private partial class ItemDetail
 	{
 		private long? size;
 
-		private string? hem;
+		private string? sha1;
 
-		private M? heo;
+		private ItemFileVersion? fileVersion;
 
-		private string? hep;
+		private string? modifiedAt;
 
-		private N? heq;
+		private ItemUser? modifiedBy;
 
-		private m? her;
+		private ItemParent? parent;
 
-		private n? hes;
+		private ItemLock? itemLock;
 
-		private O? het;
+		private ItemSharedLink? sharedLink;
 
 		[JsonProperty("type")]
 		public string Type
 		{
 			get
 			{
-				return hei;
+				return type;
 			}
 			set
 			{
-				hei = value;
+				type = value;
 			}
 		}
 
@@ -1057,11 +1057,11 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 		{
 			get
 			{
-				return hej;
+				return id;
 			}
 			set
 			{
-				hej = value;
+				id = value;
 			}
 		}
 
@@ -1070,11 +1070,11 @@ public partial class BoxIntegrationHttpService : IBoxIntegrationService, IDispos
 		{
 			get
 			{
-				return hek;
+				return name;
 			}
 			set
 			{
-				hek = value;
+				name = value;
 			}
 		}
 

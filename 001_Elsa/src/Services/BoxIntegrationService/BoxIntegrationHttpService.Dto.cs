@@ -6,151 +6,138 @@ namespace Elsa.Services.BoxIntegrationService;
 public partial class BoxIntegrationHttpService
 {
 	/// <summary>
-	/// The Box item JSON (file or folder). The one-letter members are the names MapFileDetail
-	/// reads; A, a, B and b share their values with Type, Id, Name and Size and are not
-	/// serialized a second time.
+	/// The Box item JSON (file or folder), as MapFileDetail and ToFolderInfo read it. Its Type,
+	/// Id, Name and Size properties are in the other part of this class.
 	/// </summary>
-	private partial class l
+	private partial class ItemDetail
 	{
-		private string hei = string.Empty;
+		private string type = string.Empty;
 
-		private string hej = string.Empty;
+		private string id = string.Empty;
 
-		private string hek = string.Empty;
-
-		[JsonIgnore]
-		public string A { get => hei; set => hei = value; }
-
-		[JsonIgnore]
-		public string a { get => hej; set => hej = value; }
-
-		[JsonIgnore]
-		public string B { get => hek; set => hek = value; }
-
-		[JsonIgnore]
-		public long? b { get => size; set => size = value; }
+		private string name = string.Empty;
 
 		[JsonProperty("file_version")]
-		public M? c { get => heo; set => heo = value; }
+		public ItemFileVersion? FileVersion { get => fileVersion; set => fileVersion = value; }
 
 		[JsonProperty("sha1")]
-		public string? C { get => hem; set => hem = value; }
+		public string? Sha1 { get => sha1; set => sha1 = value; }
 
 		[JsonProperty("modified_at")]
-		public string? D { get => hep; set => hep = value; }
+		public string? ModifiedAt { get => modifiedAt; set => modifiedAt = value; }
 
 		[JsonProperty("modified_by")]
-		public N? d { get => heq; set => heq = value; }
+		public ItemUser? ModifiedBy { get => modifiedBy; set => modifiedBy = value; }
 
 		[JsonProperty("parent")]
-		public m? E { get => her; set => her = value; }
+		public ItemParent? Parent { get => parent; set => parent = value; }
 
 		[JsonProperty("lock")]
-		public n? e { get => hes; set => hes = value; }
+		public ItemLock? Lock { get => itemLock; set => itemLock = value; }
 
 		[JsonProperty("shared_link")]
-		public O? F { get => het; set => het = value; }
+		public ItemSharedLink? SharedLink { get => sharedLink; set => sharedLink = value; }
 	}
 
 	/// <summary>
 	/// file_version: the current version's id and SHA-1.
 	/// </summary>
-	private class M
+	private class ItemFileVersion
 	{
 		[JsonProperty("id")]
-		public string A { get; set; } = string.Empty;
+		public string Id { get; set; } = string.Empty;
 
 		[JsonProperty("sha1")]
-		public string? a { get; set; }
+		public string? Sha1 { get; set; }
 	}
 
 	/// <summary>
 	/// parent: the folder holding the item.
 	/// </summary>
-	private class m
+	private class ItemParent
 	{
 		[JsonProperty("id")]
-		public string A { get; set; } = string.Empty;
+		public string Id { get; set; } = string.Empty;
 	}
 
 	/// <summary>
 	/// A user as it appears in modified_by and lock.created_by.
 	/// </summary>
-	private class N
+	private class ItemUser
 	{
 		[JsonProperty("id")]
-		public string A { get; set; } = string.Empty;
+		public string Id { get; set; } = string.Empty;
 
 		[JsonProperty("name")]
-		public string? a { get; set; }
+		public string? Name { get; set; }
 
 		[JsonProperty("login")]
-		public string? B { get; set; }
+		public string? Login { get; set; }
 	}
 
 	/// <summary>
 	/// lock: who holds it, since and until when, and whether downloads are blocked.
 	/// </summary>
-	private class n
+	private class ItemLock
 	{
 		[JsonProperty("created_by")]
-		public N? A { get; set; }
+		public ItemUser? CreatedBy { get; set; }
 
 		[JsonProperty("created_at")]
-		public string? a { get; set; }
+		public string? CreatedAt { get; set; }
 
 		[JsonProperty("expired_at")]
-		public string? B { get; set; }
+		public string? ExpiredAt { get; set; }
 
 		[JsonProperty("is_download_prevented")]
-		public bool b { get; set; }
+		public bool IsDownloadPrevented { get; set; }
 	}
 
 	/// <summary>
 	/// shared_link: the link and its settings.
 	/// </summary>
-	private class O
+	private class ItemSharedLink
 	{
 		[JsonProperty("url")]
-		public string A { get; set; } = string.Empty;
+		public string Url { get; set; } = string.Empty;
 
 		[JsonProperty("access")]
-		public string? a { get; set; }
+		public string? Access { get; set; }
 
 		[JsonProperty("download_url")]
-		public string? B { get; set; }
+		public string? DownloadUrl { get; set; }
 
 		[JsonProperty("unshared_at")]
-		public string? b { get; set; }
+		public string? UnsharedAt { get; set; }
 
 		[JsonProperty("permissions")]
-		public o? C { get; set; }
+		public SharedLinkPermissions? Permissions { get; set; }
 	}
 
 	/// <summary>
 	/// shared_link.permissions.
 	/// </summary>
-	private class o
+	private class SharedLinkPermissions
 	{
 		[JsonProperty("can_download")]
-		public bool? A { get; set; }
+		public bool? CanDownload { get; set; }
 	}
 
 	/// <summary>
 	/// The user object of the current-user reply.
 	/// </summary>
-	private class P
+	private class CurrentUser
 	{
 		[JsonProperty("id")]
-		public string A { get; set; } = string.Empty;
+		public string Id { get; set; } = string.Empty;
 
 		[JsonProperty("name")]
-		public string? a { get; set; }
+		public string? Name { get; set; }
 
 		[JsonProperty("login")]
-		public string? B { get; set; }
+		public string? Login { get; set; }
 
 		[JsonProperty("avatar_url")]
-		public string? b { get; set; }
+		public string? AvatarUrl { get; set; }
 	}
 }

@@ -141,7 +141,7 @@ public partial class BoxIntegrationHttpService
 			var reply = await SendAsync<UserResponse>(server, HttpMethod.Get, Endpoints.BoxCurrentUser, accessToken, null, cancellationToken);
 			EnsureSuccess(reply.Status, reply.Message);
 			var user = reply.User ?? throw new HttpRequestException("The Elsa server sent no Box user");
-			return new BoxUserInfo { Id = user.A, Name = user.a, Login = user.B, AvatarUrl = user.b };
+			return new BoxUserInfo { Id = user.Id, Name = user.Name, Login = user.Login, AvatarUrl = user.AvatarUrl };
 		}
 
 		static string Escape(string id) => Uri.EscapeDataString(id);
@@ -169,9 +169,9 @@ public partial class BoxIntegrationHttpService
 		static string? ToWireTime(DateTimeOffset? time)
 			=> time?.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
 
-		static BoxItemEntry ToItemEntry(bns item) => new() { Type = item.Type, Id = item.Id, Name = item.Name };
+		static BoxItemEntry ToItemEntry(ItemEntry item) => new() { Type = item.Type, Id = item.Id, Name = item.Name };
 
-		static BoxFolderInfo ToFolderInfo(l detail) => new() { Id = detail.a, Name = detail.B, ParentId = detail.E?.A, ModifiedAt = detail.D };
+		static BoxFolderInfo ToFolderInfo(ItemDetail detail) => new() { Id = detail.Id, Name = detail.Name, ParentId = detail.Parent?.Id, ModifiedAt = detail.ModifiedAt };
 
 		static BoxPreflightCheckResponse ToPreflight(UploadResponse reply) => new()
 		{
@@ -180,7 +180,7 @@ public partial class BoxIntegrationHttpService
 			Conflict = reply.Conflict is null ? null : new BoxConflictInfo { ExistingFileId = reply.Conflict.ExistingFileId, Sha1 = reply.Conflict.Sha1, ErrorCode = reply.Conflict.ErrorCode }
 		};
 
-		static async Task<l> ItemAsync(IElsaServerService server, HttpMethod method, string path, string accessToken, object? body, CancellationToken cancellationToken)
+		static async Task<ItemDetail> ItemAsync(IElsaServerService server, HttpMethod method, string path, string accessToken, object? body, CancellationToken cancellationToken)
 		{
 			var reply = await SendAsync<ItemResponse>(server, method, path, accessToken, body, cancellationToken);
 			EnsureSuccess(reply.Status, reply.Message);

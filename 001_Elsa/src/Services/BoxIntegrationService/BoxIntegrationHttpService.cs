@@ -229,7 +229,7 @@ namespace Elsa.Services.BoxIntegrationService
 			}
 			try
 			{
-				var detail = JsonConvert.DeserializeObject<l>(body);
+				var detail = JsonConvert.DeserializeObject<ItemDetail>(body);
 				if (detail is null) return null;
 				return MapFileDetail(detail);
 			}
@@ -241,7 +241,7 @@ namespace Elsa.Services.BoxIntegrationService
 		}
 		/// <summary>
 		/// Follows the same null rules as ReadFileDetailAsync but keeps only four fields. ParentId
-		/// is null whenever detail.E is null.
+		/// is null whenever detail.Parent is null.
 		/// </summary>
 		async Task<BoxFolderInfo?> ReadFolderInfoAsync(HttpResponseMessage? response, string operation)
 		{
@@ -254,14 +254,14 @@ namespace Elsa.Services.BoxIntegrationService
 			}
 			try
 			{
-				var detail = JsonConvert.DeserializeObject<l>(body);
+				var detail = JsonConvert.DeserializeObject<ItemDetail>(body);
 				if (detail is null) return null;
 				return new BoxFolderInfo
 				{
-					Id = detail.a,
-					Name = detail.B,
-					ParentId = detail.E?.A,
-					ModifiedAt = detail.D
+					Id = detail.Id,
+					Name = detail.Name,
+					ParentId = detail.Parent?.Id,
+					ModifiedAt = detail.ModifiedAt
 				};
 			}
 			catch (Exception ex)
@@ -581,10 +581,11 @@ namespace Elsa.Services.BoxIntegrationService
 		}
 
 		/// <summary>
-		/// Sha1 takes detail.c?.a first and falls back to detail.C. ModifiedBy, Lock and SharedLink
-		/// stay null when their source member is null, instead of being filled with empty objects.
+		/// Sha1 takes detail.FileVersion?.Sha1 first and falls back to detail.Sha1. ModifiedBy, Lock
+		/// and SharedLink stay null when their source member is null, instead of being filled with
+		/// empty objects.
 		/// </summary>
-		static BoxFileDetail MapFileDetail(l detail) => new() { Type = detail.A, Id = detail.a, Name = detail.B, Size = detail.b, Sha1 = detail.c?.a ?? detail.C, ModifiedAt = detail.D, ModifiedBy = detail.d is null ? null : new BoxUserSummary { Id = detail.d.A, Name = detail.d.a, Login = detail.d.B }, ParentId = detail.E?.A, Lock = detail.e is null ? null : new BoxLockInfo { CreatedById = detail.e.A?.A, CreatedByName = detail.e.A?.a, CreatedAt = detail.e.a, ExpiredAt = detail.e.B, IsDownloadPrevented = detail.e.b }, SharedLink = detail.F is null ? null : new BoxSharedLinkInfo { Url = detail.F.A, Access = detail.F.a, DownloadUrl = detail.F.B, UnsharedAt = detail.F.b, CanDownload = detail.F.C?.A } };
+		static BoxFileDetail MapFileDetail(ItemDetail detail) => new() { Type = detail.Type, Id = detail.Id, Name = detail.Name, Size = detail.Size, Sha1 = detail.FileVersion?.Sha1 ?? detail.Sha1, ModifiedAt = detail.ModifiedAt, ModifiedBy = detail.ModifiedBy is null ? null : new BoxUserSummary { Id = detail.ModifiedBy.Id, Name = detail.ModifiedBy.Name, Login = detail.ModifiedBy.Login }, ParentId = detail.Parent?.Id, Lock = detail.Lock is null ? null : new BoxLockInfo { CreatedById = detail.Lock.CreatedBy?.Id, CreatedByName = detail.Lock.CreatedBy?.Name, CreatedAt = detail.Lock.CreatedAt, ExpiredAt = detail.Lock.ExpiredAt, IsDownloadPrevented = detail.Lock.IsDownloadPrevented }, SharedLink = detail.SharedLink is null ? null : new BoxSharedLinkInfo { Url = detail.SharedLink.Url, Access = detail.SharedLink.Access, DownloadUrl = detail.SharedLink.DownloadUrl, UnsharedAt = detail.SharedLink.UnsharedAt, CanDownload = detail.SharedLink.Permissions?.CanDownload } };
 		#endregion
 		#region Original Helper structures
 		private class BoxTokenStatusResponse
@@ -616,17 +617,17 @@ namespace Elsa.Services.BoxIntegrationService
 			[JsonProperty("status")]
 			public string Status { get; set; } = string.Empty;
 			[JsonProperty("items")]
-			public List<bns>? Items { get; set; }
+			public List<ItemEntry>? Items { get; set; }
 			[JsonProperty("message")]
 			public string? Message { get; set; }
 		}
 
-		private partial class bns
+		private partial class ItemEntry
 		{
 			[JsonProperty("type")]
-			public string Type { get => hby; set => hby = value; }
+			public string Type { get => type; set => type = value; }
 			[JsonProperty("id")]
-			public string Id { get => hbz; set => hbz = value; }
+			public string Id { get => id; set => id = value; }
 		}
 
 		#endregion
