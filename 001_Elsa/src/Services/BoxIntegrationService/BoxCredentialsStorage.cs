@@ -17,7 +17,7 @@ public class BoxCredentialsStorage {
 	const string CLIENT_SECRET_VALUE_NAME = "ClientSecret";
 	private readonly string _registryKeyPath;
 
-	public BoxCredentialsStorage() : this("Software\\Welrero\\Elsa\\Box") { }
+	public BoxCredentialsStorage() : this(REGISTRY_KEY_PATH) { }
 
 	public BoxCredentialsStorage(string registryKeyPath) {
 		_registryKeyPath = registryKeyPath;

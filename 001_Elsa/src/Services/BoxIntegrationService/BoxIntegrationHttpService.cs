@@ -61,8 +61,8 @@ namespace Elsa.Services.BoxIntegrationService
 		{
 			// When no refresh token is stored, RequestAccessTokenAsync logs the problem and
 			// returns false, so this method returns null.
-			var refreshToken = m_TokenStorage.GetStoredTokens();
-			var result = await RequestAccessTokenAsync(refreshToken.RefreshToken, cancellationToken);
+			var storedTokens = m_TokenStorage.GetStoredTokens();
+			var result = await RequestAccessTokenAsync(storedTokens.RefreshToken, cancellationToken);
 			// On success this returns the token that RequestAccessTokenAsync just put in memory,
 			// not a value read back from storage. On any failure it returns null.
 			return result ? new BoxAccessTokenResponse { Status = "SUCCESS", AccessToken = ElsaPlugin.Instance.BoxAccessToken } : null;
@@ -106,8 +106,7 @@ namespace Elsa.Services.BoxIntegrationService
 			// returns an empty or null result instead of throwing.
 			try
 			{
-				var list = await m_ElsaServer.GetRootItemsAsync(accessToken, cancellationToken);
-				return list;
+				return await m_ElsaServer.GetRootItemsAsync(accessToken, cancellationToken);
 			}
 			catch (Exception ex)
 			{
@@ -121,8 +120,7 @@ namespace Elsa.Services.BoxIntegrationService
 		{
 			try
 			{
-				var list = await m_ElsaServer.GetFolderItemsAsync(accessToken, folderId, cancellationToken);
-				return list;
+				return await m_ElsaServer.GetFolderItemsAsync(accessToken, folderId, cancellationToken);
 			}
 			catch (Exception ex)
 			{
@@ -210,8 +208,7 @@ namespace Elsa.Services.BoxIntegrationService
 		static ByteArrayContent BuildJsonContent<T>(T payload)
 		{
 			var json = JsonConvert.SerializeObject(payload, Lib.SharedJsonSerializerSettings.IgnoreNull);
-			var content = new ByteArrayContent(Encoding.UTF8.GetBytes(json)) { Headers = { ContentType = new MediaTypeHeaderValue("application/json") } };
-			return content;
+			return new ByteArrayContent(Encoding.UTF8.GetBytes(json)) { Headers = { ContentType = new MediaTypeHeaderValue("application/json") } };
 		}
 
 		/// <summary>
@@ -545,9 +542,7 @@ namespace Elsa.Services.BoxIntegrationService
 		{
 			try
 			{
-				var user = await m_ElsaServer.GetCurrentUserAsync(accessToken, cancellationToken);
-
-				return user;
+				return await m_ElsaServer.GetCurrentUserAsync(accessToken, cancellationToken);
 			}
 			catch (Exception ex)
 			{
