@@ -88,18 +88,18 @@ namespace Elsa.Forms.BoxForm
             {
                 try
                 {
-                    await LoginToBox(); var tokens = _oauthService.GetAccessToken();
+                    await LoginToBox(); var accessToken = _oauthService.GetAccessToken();
 
                     // A null result or a token set that is not logged in counts as failed or
                     // cancelled; nothing is sent, so the login view stays visible.
-                    if (string.IsNullOrEmpty(tokens))
+                    if (string.IsNullOrEmpty(accessToken))
                     {
                         Logger?.LogWarning("[BoxForm-OnBoxLoginClicked] Login fehlgeschlagen oder abgebrochen.");
                         return;
                     }
 
                     // Token cachen und Formular neu laden
-                    _cachedAccessToken = tokens;
+                    _cachedAccessToken = accessToken;
                     await LoadFormAsync();
                 }
                 catch (System.Exception ex)

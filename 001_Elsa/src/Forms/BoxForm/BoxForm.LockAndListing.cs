@@ -80,13 +80,13 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
 
         // A null lock result does not say why locking failed, so the file is read to check whether
         // another user already holds a lock.
-        var existingLock = await _boxIntegrationService.GetFileInfoAsync(accessToken, fileId, _httpRequestTimeoutCancellationTokenSource.Token);
-        if (existingLock?.Lock != null)
+        var file = await _boxIntegrationService.GetFileInfoAsync(accessToken, fileId, _httpRequestTimeoutCancellationTokenSource.Token);
+        if (file?.Lock != null)
         {
-            Logger?.LogInformation(Resources.box_file_already_locked, fileId, existingLock.Lock.CreatedByName);
+            Logger?.LogInformation(Resources.box_file_already_locked, fileId, file.Lock.CreatedByName);
             // Falls back to a placeholder so the stored name is never null. The log above still
             // records the raw value.
-            _lockerUserName = existingLock.Lock.CreatedByName ?? Resources.unknown_user;
+            _lockerUserName = file.Lock.CreatedByName ?? Resources.unknown_user;
             return FileLockResult.AlreadyLocked;
         }
 

@@ -166,19 +166,19 @@ namespace Elsa.Forms.BoxForm
                 try
                 {
             Microsoft.Office.Interop.Word.Documents openDocs = wordApp.Documents;
-            object _path     = capturedTempPath;
+            object path = capturedTempPath;
             // The value is boxed as object because Documents.Open takes every argument by ref.
-            object _readOnly = (readOnly ? (object)true : (object)false);
-            object _missingId = System.Type.Missing;
-            object _empty = System.Type.Missing;
-            object _false = System.Type.Missing;
+            object readOnlyArgument = readOnly;
+            object confirmConversions = System.Type.Missing;
+            object missing = System.Type.Missing;
+            object encoding = System.Type.Missing;
                     // The third argument of Documents.Open is ReadOnly. Every other argument is
                     // Type.Missing, so Word uses its defaults for them.
-                    openDocs.Open(ref _path, ref _missingId, ref _readOnly,
-                        ref _empty, ref _empty, ref _empty, ref _empty,
-                        ref _empty, ref _empty, ref _empty, ref _false,
-                        ref _empty, ref _empty, ref _empty, ref _empty,
-                        ref _empty);
+                    openDocs.Open(ref path, ref confirmConversions, ref readOnlyArgument,
+                        ref missing, ref missing, ref missing, ref missing,
+                        ref missing, ref missing, ref missing, ref encoding,
+                        ref missing, ref missing, ref missing, ref missing,
+                        ref missing);
             if (_logger is not null)
                 _logger.LogInformation(
                             "BoxOpenRequested: Word Open succeeded for {FileName}, readOnly={ReadOnly}",
@@ -356,18 +356,18 @@ namespace Elsa.Forms.BoxForm
                 try
                 {
             Microsoft.Office.Interop.Word.Documents openDocs = wordApp.Documents;
-            object _path = capturedTempPath;
-            object _missingId = System.Type.Missing;
-            object _false = System.Type.Missing;
-            object _empty = System.Type.Missing;
+            object path = capturedTempPath;
+            object confirmConversions = System.Type.Missing;
+            object wordDefault = System.Type.Missing;
+            object missing = System.Type.Missing;
                     // A version is opened with ReadOnly as Type.Missing, so Word's default
                     // applies. No lock is taken and the path is not recorded in
                     // _downloadedTempPaths.
-                    openDocs.Open(ref _path, ref _missingId, ref _false,
-                        ref _empty, ref _empty, ref _empty, ref _empty,
-                        ref _empty, ref _empty, ref _empty, ref _false,
-                        ref _empty, ref _empty, ref _empty, ref _empty,
-                        ref _empty);
+                    openDocs.Open(ref path, ref confirmConversions, ref wordDefault,
+                        ref missing, ref missing, ref missing, ref missing,
+                        ref missing, ref missing, ref missing, ref wordDefault,
+                        ref missing, ref missing, ref missing, ref missing,
+                        ref missing);
             if (_logger is not null)
                 _logger.LogInformation(
                             "BoxOpenVersionRequested: Word Open succeeded for {FileName}",

@@ -146,10 +146,10 @@ namespace Elsa.Forms.BoxForm
             
             try
             {
-                var requestLockFile = await CheckIfPathIsLockedFile();
-                if (!requestLockFile.Ok)
+                var lockCheck = await CheckIfPathIsLockedFile();
+                if (!lockCheck.Ok)
                 {
-                    var message = requestLockFile.Body<ErrorValuesTuple>()?.Message ??
+                    var message = lockCheck.Body<ErrorValuesTuple>()?.Message ??
                                    Resources.FileOpenFailed;
                     
                     Logger?.LogWarning("BoxForm load failed: {Message}", message);
@@ -161,14 +161,14 @@ namespace Elsa.Forms.BoxForm
                 
                 // A uid that is not a GUID yields no lookup result, so the fallback name is used
                 // below.
-                var getFilenameSuccess = Guid.TryParse(uid, out var orgUuid) 
+                var fileNameLookup = Guid.TryParse(uid, out var orgUuid) 
                     ? await GetFileNameByGuid(orgUuid)
                     : null;
                 
                 // When the integration folder is missing, the code tries to restore it and then
                 // repeats the lookup once. Only the explicit restoration-failure code aborts; a
                 // null result carries on to the retry.
-                if (getFilenameSuccess?.ErrorNum == ResponseCodes.IntegrationFolderDoseNotExist)
+                if (fileNameLookup?.ErrorNum == ResponseCodes.IntegrationFolderDoseNotExist)
                 {
                     var result = await RestorationIntegrationFolder(orgUuid);
                     if (result is {ErrorNum: ResponseCodes.IntegrationFolderRestorationFailed})
@@ -178,13 +178,13 @@ namespace Elsa.Forms.BoxForm
                         await GoWhiteboardView(string.Empty);
                         return;
                     }
-                    getFilenameSuccess = await GetFileNameByGuid(orgUuid);
+                    fileNameLookup = await GetFileNameByGuid(orgUuid);
                 }
                 
                 // The name is HTML-encoded because it is sent to the web page. The fallback is the
                 // prefix followed by the RFC id in parentheses, for example prefix "(42)".
-                var filename = getFilenameSuccess?.ErrorNum == ResponseCodes.Success
-                    ? HttpUtility.HtmlEncode(getFilenameSuccess.ErrorMessage)
+                var filename = fileNameLookup?.ErrorNum == ResponseCodes.Success
+                    ? HttpUtility.HtmlEncode(fileNameLookup.ErrorMessage)
                     : $"{Resources.BoxIntegratePrefix}({_boxTokenStorage.GetRfcId()})";
 
                 var data = new {code = GetBoxCode(), state = GetBoxState(), rfcId = GetRfcUid(), parsedUid = GetBoxUid(), fileName = filename, accessToken = await GetAccessToken(GetBoxCode()), isGarratiaInvitation = GetIsGarratiaInvitation()};
