@@ -1,11 +1,10 @@
 using System;
-using A;
 
 namespace Elsa.Services.BoxIntegrationService;
 
 /// <summary>
 /// Checks a Box file id from a page and builds the URL of the file on Box's web site, as
-/// A.BoxFileUrlBuilder does.
+/// BoxFileUrlBuilder does.
 /// </summary>
 public static class BoxWebUrlResolution
 {

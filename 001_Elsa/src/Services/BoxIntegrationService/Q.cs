@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 
-namespace A
+namespace Elsa.Services.BoxIntegrationService
 {
     /// <summary>
     /// Reads the Box tokens the Elsa server sends back on a reply after it refreshed them.

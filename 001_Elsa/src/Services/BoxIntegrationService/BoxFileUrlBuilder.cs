@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http;
 
-namespace A
+namespace Elsa.Services.BoxIntegrationService
 {
     internal static class BoxFileUrlBuilder
     {
