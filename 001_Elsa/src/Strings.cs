@@ -1,7 +1,7 @@
 namespace Elsa;
 
 /// <summary>
-/// Names and log texts of the settings file (Settings/Services/SettingsService, A/SettingsFileWriter).
+/// Names and log texts of the settings file (Settings/Services/SettingsService and SettingsFileWriter).
 /// </summary>
 internal static partial class Strings
 {

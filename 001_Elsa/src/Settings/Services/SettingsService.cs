@@ -6,7 +6,6 @@ using System.Text.Json.Serialization;
 using Elsa.Settings.Storage;
 using Microsoft.Extensions.Logging;
 using R3;
-using A;
 
 namespace Elsa.Settings.Services;
 

@@ -8,7 +8,7 @@ using Elsa.Settings.Storage;
 using Microsoft.Extensions.Logging;
 using R3;
 
-namespace A;
+namespace Elsa.Settings.Services;
 
 /// <summary>
 /// 設定ファイルをバックグラウンドで書き込むライター（最新の要求のみを処理）
