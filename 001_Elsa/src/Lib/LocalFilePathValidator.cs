@@ -1,7 +1,7 @@
 using System;
 using System.IO.Compression;
 
-namespace A
+namespace Elsa.Lib
 {
     internal static class LocalFilePathValidator
     {
