@@ -2,10 +2,10 @@ namespace Elsa;
 
 /// <summary>
 /// The add-in's global accessor, as the VSTO designer offers it to the add-in's code
-/// (<c>Globals.ThisAddIn</c>): the add-in that is running. The generated part (A/azh.g.cs) records
+/// (<c>Globals.ThisAddIn</c>): the add-in that is running. The generated part (Globals.Vsto.cs) records
 /// the add-in and its factory on the first start.
 /// </summary>
-internal static class Globals
+internal sealed partial class Globals
 {
     internal static ThisAddIn ThisAddIn => ThisAddIn.Instance!;
 }

@@ -180,8 +180,8 @@ public partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
         Instance = this;
         // The generated designer part keeps the add-in and its factory; it takes them once per
         // process, as the VSTO runtime sets them once per application domain.
-        A.Globals.Instance ??= this;
-        A.Globals.Factory ??= Factory;
+        Globals.Instance ??= this;
+        Globals.Factory ??= Factory;
 
         try
         {

@@ -1,4 +1,4 @@
-namespace A
+namespace Elsa
 {
     using System;
     using System.Diagnostics;
@@ -14,7 +14,7 @@ namespace A
     /// </summary>
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "17.0.0.0")]
-    internal sealed class Globals
+    internal sealed partial class Globals
     {
         
         private static Elsa.ThisAddIn _thisAddIn;
