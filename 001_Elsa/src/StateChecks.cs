@@ -1,4 +1,4 @@
-namespace A
+namespace Elsa
 {
     internal static class StateChecks
     {

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-namespace A
+namespace Elsa
 {
 	/// <summary>
 	/// The enums in this file share member names that differ only by case, such as A and a.
@@ -12,7 +12,7 @@ namespace A
 		b
 	}
 }
-namespace A
+namespace Elsa
 {
 	internal enum R
 	{
@@ -22,7 +22,7 @@ namespace A
 		b
 	}
 }
-namespace A
+namespace Elsa
 {
 	internal enum U
 	{
@@ -31,7 +31,7 @@ namespace A
 		B
 	}
 }
-namespace A
+namespace Elsa
 {
 	internal enum g
 	{
@@ -40,7 +40,7 @@ namespace A
 		B
 	}
 }
-namespace A
+namespace Elsa
 {
 	internal enum h
 	{
@@ -49,7 +49,7 @@ namespace A
 		B
 	}
 }
-namespace A
+namespace Elsa
 {
 	internal enum j
 	{
