@@ -292,7 +292,7 @@ namespace Elsa.Services.BoxIntegrationService
 		void StoreTokensFromResponse(HttpResponseMessage response)
 		{
 			// When this call returns false, the stored tokens are left exactly as they were.
-			if (!Q.A(response, out var accessToken, out var refreshToken, out var expiresAt))
+			if (!BoxRefreshedTokenHeaders.TryRead(response, out var accessToken, out var refreshToken, out var expiresAt))
 				return;
 
 			Logger?.LogInformation("Box tokens updated from response headers");

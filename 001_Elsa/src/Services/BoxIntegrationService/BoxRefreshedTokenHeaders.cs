@@ -8,7 +8,7 @@ namespace Elsa.Services.BoxIntegrationService
     /// <summary>
     /// Reads the Box tokens the Elsa server sends back on a reply after it refreshed them.
     /// </summary>
-    internal static class Q
+    internal static class BoxRefreshedTokenHeaders
     {
         private const string NewAccessTokenHeader = "X-Box-New-Access-Token";
 
@@ -20,7 +20,7 @@ namespace Elsa.Services.BoxIntegrationService
         /// False when the reply carries no new access token. The refresh token and the expiry
         /// (Unix seconds) are optional and come back null when absent or unreadable.
         /// </summary>
-        public static bool A(HttpResponseMessage response, out string accessToken, out string? refreshToken, out DateTimeOffset? expiresAt)
+        public static bool TryRead(HttpResponseMessage response, out string accessToken, out string? refreshToken, out DateTimeOffset? expiresAt)
         {
             accessToken = First(response, NewAccessTokenHeader) ?? string.Empty;
             refreshToken = First(response, NewRefreshTokenHeader);
