@@ -22,7 +22,7 @@ internal sealed class SettingsFileWriter
     /// BehaviorSubject replays its current value to a new subscriber, so the handler receives null
     /// once at subscription; OnSaveRequestedAsync skips it.
     /// </summary>
-    private readonly BehaviorSubject<SettingsStorage?> _saveRequests = new((SettingsStorage?)null);
+    private readonly BehaviorSubject<SettingsStorage?> _saveRequests = new(null);
 
     public SettingsFileWriter(string filePath, Func<JsonSerializerOptions> getSerializerOptions, Func<ILogger?> getLogger)
     {
