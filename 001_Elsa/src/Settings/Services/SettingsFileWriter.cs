@@ -49,8 +49,7 @@ internal sealed class SettingsFileWriter
                 Directory.CreateDirectory(directory);
             }
 
-            var options = _getSerializerOptions();
-            var json = JsonSerializer.Serialize(settings, options);
+            var json = JsonSerializer.Serialize(settings, _getSerializerOptions());
             // The file is created or overwritten in full on each write, never appended to.
             using (var writer = new StreamWriter(_filePath))
             {
