@@ -8,7 +8,7 @@ using Elsa.Settings.Storage;
 using Microsoft.Extensions.Logging;
 using R3;
 
-namespace A;
+namespace Elsa.Settings.Services;
 
 /// <summary>
 /// 設定ファイルをバックグラウンドで書き込むライター（最新の要求のみを処理）
@@ -22,7 +22,7 @@ internal sealed class SettingsFileWriter
     /// BehaviorSubject replays its current value to a new subscriber, so the handler receives null
     /// once at subscription; OnSaveRequestedAsync skips it.
     /// </summary>
-    private readonly BehaviorSubject<SettingsStorage?> _saveRequests = new((SettingsStorage?)null);
+    private readonly BehaviorSubject<SettingsStorage?> _saveRequests = new(null);
 
     public SettingsFileWriter(string filePath, Func<JsonSerializerOptions> getSerializerOptions, Func<ILogger?> getLogger)
     {
@@ -49,8 +49,7 @@ internal sealed class SettingsFileWriter
                 Directory.CreateDirectory(directory);
             }
 
-            var options = _getSerializerOptions();
-            var json = JsonSerializer.Serialize(settings, options);
+            var json = JsonSerializer.Serialize(settings, _getSerializerOptions());
             // The file is created or overwritten in full on each write, never appended to.
             using (var writer = new StreamWriter(_filePath))
             {
