@@ -83,10 +83,10 @@ namespace Elsa.Forms.StartupGuide {
             // Starts invisible and 12 DIP low so nothing shows before the fade-in in
             // FadeInAndClose.
             Opacity = 0;
-            if (Content is FrameworkElement _fe0) {
+            if (Content is FrameworkElement rootElement) {
                 _slideTransform = new TranslateTransform(0, 12);
-                _fe0.RenderTransform = _slideTransform;
-                _fe0.RenderTransformOrigin = new System.Windows.Point(0, 0);
+                rootElement.RenderTransform = _slideTransform;
+                rootElement.RenderTransformOrigin = new System.Windows.Point(0, 0);
             }
             this._wordApp = new AppAdaptor(wordApp);
             this._openProofPane = openProofPane;
@@ -190,9 +190,9 @@ namespace Elsa.Forms.StartupGuide {
             // Template parts exist only after the template is applied; without this FindName
             // returns null and the part keeps its XAML size.
             this.CloseButton.ApplyTemplate();
-            if (this.CloseButton.Template?.FindName("CloseGlyph", this.CloseButton) is System.Windows.Shapes.Path _pths1) {
-                _pths1.Width = Dip(16);
-                _pths1.Height = Dip(16);
+            if (this.CloseButton.Template?.FindName("CloseGlyph", this.CloseButton) is System.Windows.Shapes.Path closeGlyph) {
+                closeGlyph.Width = Dip(16);
+                closeGlyph.Height = Dip(16);
             }
 
             this.FooterGrid.Margin = new Thickness(0, Dip(10), 0, 0);
@@ -213,33 +213,33 @@ namespace Elsa.Forms.StartupGuide {
             this.ActionButtonText.LineHeight = Dip(GotItTextHeightDip);
             this.ActionButtonText.Height = Dip(GotItTextHeightDip);
             this.ActionButton.ApplyTemplate();
-            if (this.ActionButton.Template?.FindName("GotItShadowElsa", this.ActionButton) is Border _bds1) {
-                _bds1.CornerRadius = new CornerRadius(Dip(GotItCornerDip));
+            if (this.ActionButton.Template?.FindName("GotItShadowElsa", this.ActionButton) is Border shadowBorder) {
+                shadowBorder.CornerRadius = new CornerRadius(Dip(GotItCornerDip));
             }
 
             this.DontShowCheckBox.ApplyTemplate();
             var boxSize = Dip(DontShowBoxDip);
-            if (this.DontShowCheckBox.Template?.FindName("CheckBoxVisual", this.DontShowCheckBox) is FrameworkElement _elem && _elem != null) {
-                _elem.Width = boxSize;
-                _elem.Height = boxSize;
-                if (_elem is Border _elbrd && _elbrd != null) {
-                    _elbrd.CornerRadius = new CornerRadius(Dip(CheckCornerDip));
-                    _elbrd.BorderThickness = new Thickness(Dip(GuideBorderDip));
+            if (this.DontShowCheckBox.Template?.FindName("CheckBoxVisual", this.DontShowCheckBox) is FrameworkElement checkBoxVisual && checkBoxVisual != null) {
+                checkBoxVisual.Width = boxSize;
+                checkBoxVisual.Height = boxSize;
+                if (checkBoxVisual is Border checkBoxBorder && checkBoxBorder != null) {
+                    checkBoxBorder.CornerRadius = new CornerRadius(Dip(CheckCornerDip));
+                    checkBoxBorder.BorderThickness = new Thickness(Dip(GuideBorderDip));
                 }
             }
 
-            if (this.DontShowCheckBox.Template?.FindName("CheckBoxPanel", this.DontShowCheckBox) is Border _brdPanel && _brdPanel != null) {
-                _brdPanel.CornerRadius = new CornerRadius(Dip(CheckCornerDip));
+            if (this.DontShowCheckBox.Template?.FindName("CheckBoxPanel", this.DontShowCheckBox) is Border checkBoxPanel && checkBoxPanel != null) {
+                checkBoxPanel.CornerRadius = new CornerRadius(Dip(CheckCornerDip));
             }
 
-            if (this.DontShowCheckBox.Template?.FindName("CheckGlyph", this.DontShowCheckBox) is FrameworkElement _chdGl && _chdGl != null) {
+            if (this.DontShowCheckBox.Template?.FindName("CheckGlyph", this.DontShowCheckBox) is FrameworkElement checkGlyph && checkGlyph != null) {
                 // Twice the border width, 2 DIP, as in the XAML margin.
                 var glyphMargin = Dip(GuideBorderDip * 2);
-                _chdGl.Margin = new Thickness(glyphMargin);
+                checkGlyph.Margin = new Thickness(glyphMargin);
             }
 
-            if (this.DontShowCheckBox.Template?.FindName("LabelHost", this.DontShowCheckBox) is FrameworkElement _lblHost && _lblHost != null) {
-                _lblHost.Margin = new Thickness(Dip(DontShowGapDip), 0, 0, 0);
+            if (this.DontShowCheckBox.Template?.FindName("LabelHost", this.DontShowCheckBox) is FrameworkElement labelHost && labelHost != null) {
+                labelHost.Margin = new Thickness(Dip(DontShowGapDip), 0, 0, 0);
             }
         }
 
@@ -271,12 +271,12 @@ namespace Elsa.Forms.StartupGuide {
             // Without a handle from the caller, the WPF Owner is used; it can only be read once
             // the window has its own HWND.
             if (this._ownerHwnd == IntPtr.Zero) {
-                var ntPtr = new WindowInteropHelper(this).Owner;
-                if (ntPtr != IntPtr.Zero) {
-                    this._ownerHwnd = ntPtr;
-                    this._rootHwnd = Win32.GetAncestor(ntPtr, GaRoot);
+                var ownerHandle = new WindowInteropHelper(this).Owner;
+                if (ownerHandle != IntPtr.Zero) {
+                    this._ownerHwnd = ownerHandle;
+                    this._rootHwnd = Win32.GetAncestor(ownerHandle, GaRoot);
                     if (this._rootHwnd == IntPtr.Zero) {
-                        this._rootHwnd = ntPtr;
+                        this._rootHwnd = ownerHandle;
                     }
                     this._targetDpi = GetWindowDpi(this._rootHwnd);
                     _lastTargetRect = null;
@@ -574,18 +574,18 @@ namespace Elsa.Forms.StartupGuide {
         /// returns null otherwise.
         /// </summary>
         private TranslateTransform Transform() {
-            if (Content is not FrameworkElement _fe0) {
+            if (Content is not FrameworkElement rootElement) {
                 return null;
             }
 
-            if (_fe0.RenderTransform is TranslateTransform _tt0) {
-                return _tt0;
+            if (rootElement.RenderTransform is TranslateTransform translate) {
+                return translate;
             }
 
-            if (_fe0.RenderTransform is TransformGroup _tg0) {
-                foreach (var child in _tg0.Children) {
-                    if (child is TranslateTransform _tt1) {
-                        return _tt1;
+            if (rootElement.RenderTransform is TransformGroup group) {
+                foreach (var child in group.Children) {
+                    if (child is TranslateTransform groupedTranslate) {
+                        return groupedTranslate;
                     }
                 }
             }
