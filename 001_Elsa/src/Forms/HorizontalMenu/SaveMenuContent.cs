@@ -109,21 +109,21 @@ public sealed class SaveMenuContent : UserControl
             };
             orgProjectPanel.Paint += delegate (object _, PaintEventArgs e)
             {
-                using (Pen pen2 = new Pen(BorderColor))
+                using (Pen pen = new Pen(BorderColor))
                 {
-                    e.Graphics.DrawLine(pen2, 0, orgProjectPanel.Height - 1, orgProjectPanel.Width, orgProjectPanel.Height - 1);
+                    e.Graphics.DrawLine(pen, 0, orgProjectPanel.Height - 1, orgProjectPanel.Width, orgProjectPanel.Height - 1);
                 }
             };
             // Both lines stay empty when the service or saved context is missing, no organization
             // is selected, or no project matches.
-            string text = "";
-            string text2 = "";
+            string organizationName = "";
+            string projectName = "";
             if (userInfoService != null && mellatiaSavedContext != null)
             {
                 MellatiaOrganization currentSelectedOrganization = userInfoService.CurrentSelectedOrganization;
                 if (currentSelectedOrganization != null)
                 {
-                    text = currentSelectedOrganization.Name ?? "";
+                    organizationName = currentSelectedOrganization.Name ?? "";
                     if (currentSelectedOrganization.Projects?.Items != null)
                     {
                         // Find returns null when the saved ProjectId is not among the
@@ -131,7 +131,7 @@ public sealed class SaveMenuContent : UserControl
                         MellatiaProject mellatiaProject = currentSelectedOrganization.Projects.Items.Find((MellatiaProject p) => p.Id == mellatiaSavedContext.ProjectId);
                         if (mellatiaProject != null && !string.IsNullOrEmpty(mellatiaProject.Name))
                         {
-                            text2 = mellatiaProject.Name ?? "";
+                            projectName = mellatiaProject.Name ?? "";
                         }
                     }
                 }
@@ -139,9 +139,9 @@ public sealed class SaveMenuContent : UserControl
             // Controls[0] must stay the organization label and Controls[1] the project label,
             // because ApplyHeights and ApplyFontsForDpi find them by index. The two 29 px halves
             // fill the 58 px panel.
-            Label value = new Label
+            Label organizationLabel = new Label
             {
-                Text = text,
+                Text = organizationName,
                 AutoSize = false,
                 ForeColor = Color.FromArgb(102, 102, 102),
                 Font = new Font(BaseFont.FontFamily, 10.5f, FontStyle.Regular),
@@ -151,9 +151,9 @@ public sealed class SaveMenuContent : UserControl
                 Padding = new Padding(12, 0, 0, 0),
                 Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)
             };
-            Label value2 = new Label
+            Label projectLabel = new Label
             {
-                Text = text2,
+                Text = projectName,
                 AutoSize = false,
                 ForeColor = Color.FromArgb(102, 102, 102),
                 Font = new Font(BaseFont.FontFamily, 9f, FontStyle.Regular),
@@ -163,8 +163,8 @@ public sealed class SaveMenuContent : UserControl
                 Padding = new Padding(12, 0, 0, 0),
                 Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)
             };
-            orgProjectPanel.Controls.Add(value);
-            orgProjectPanel.Controls.Add(value2);
+            orgProjectPanel.Controls.Add(organizationLabel);
+            orgProjectPanel.Controls.Add(projectLabel);
             _orgProjectPanel = orgProjectPanel;
         }
         else
@@ -176,29 +176,29 @@ public sealed class SaveMenuContent : UserControl
         // row, the nY() row.
         if (isUpdate)
         {
-            Panel panel3 = CreateRow(asu.cfx.nx(), onOpenInMellatia);
-            Panel panel4 = CreateRow(asu.cfx.nY(), onSaveAs);
-            _rows.Add(panel4);
-            _rows.Add(panel3);
-            base.Controls.Add(panel4);
-            base.Controls.Add(panel3);
+            Panel openInMellatiaRow = CreateRow(asu.cfx.nx(), onOpenInMellatia);
+            Panel saveAsRow = CreateRow(asu.cfx.nY(), onSaveAs);
+            _rows.Add(saveAsRow);
+            _rows.Add(openInMellatiaRow);
+            base.Controls.Add(saveAsRow);
+            base.Controls.Add(openInMellatiaRow);
             base.Controls.Add(_orgProjectPanel);
             base.Controls.Add(panel);
         }
         else
         {
             // Top to bottom: header, the nY()-labelled save-as row, then the two inactive rows.
-            Panel panel5 = CreateRow(asu.cfx.ny(), onSaveAs);
+            Panel saveAsRow = CreateRow(asu.cfx.ny(), onSaveAs);
             // Rows built without an action use the inactive overload: grey text, default cursor,
             // no click.
-            Panel panel6 = CreateRow(asu.cfx.nx());
-            Panel panel7 = CreateRow(asu.cfx.nY());
-            _rows.Add(panel7);
-            _rows.Add(panel6);
-            _rows.Add(panel5);
-            base.Controls.Add(panel7);
-            base.Controls.Add(panel6);
-            base.Controls.Add(panel5);
+            Panel inactiveOpenInMellatiaRow = CreateRow(asu.cfx.nx());
+            Panel inactiveSaveAsRow = CreateRow(asu.cfx.nY());
+            _rows.Add(inactiveSaveAsRow);
+            _rows.Add(inactiveOpenInMellatiaRow);
+            _rows.Add(saveAsRow);
+            base.Controls.Add(inactiveSaveAsRow);
+            base.Controls.Add(inactiveOpenInMellatiaRow);
+            base.Controls.Add(saveAsRow);
             base.Controls.Add(panel);
         }
     }
@@ -218,9 +218,9 @@ public sealed class SaveMenuContent : UserControl
         };
         row.Paint += delegate (object _, PaintEventArgs e)
         {
-            using (Pen pen3 = new Pen(BorderColor))
+            using (Pen pen = new Pen(BorderColor))
             {
-                e.Graphics.DrawLine(pen3, 0, row.Height - 1, row.Width, row.Height - 1);
+                e.Graphics.DrawLine(pen, 0, row.Height - 1, row.Width, row.Height - 1);
             }
         };
         Label label = new Label
@@ -304,9 +304,9 @@ public sealed class SaveMenuContent : UserControl
     /// Pixel units keep the size computed in PointsToPixels from being scaled a second time by the
     /// system DPI.
     /// </summary>
-    private static Font CreatePixelFont(Font f, float g, FontStyle h)
+    private static Font CreatePixelFont(Font baseFont, float pixelSize, FontStyle style)
     {
-        return new Font(f.FontFamily, g, h, GraphicsUnit.Pixel);
+        return new Font(baseFont.FontFamily, pixelSize, style, GraphicsUnit.Pixel);
     }
 
     /// <summary>
@@ -321,20 +321,20 @@ public sealed class SaveMenuContent : UserControl
         {
             _orgProjectPanel.SuspendLayout();
             _orgProjectPanel.Height = (int)((double)rowH * 1.5);
-            int num = (int)Math.Round((double)rowH * 0.75);
+            int labelHeight = (int)Math.Round((double)rowH * 0.75);
             // Labels take the panel's current client width rather than the design width of 220.
             int clientSize = _orgProjectPanel.ClientSize.Width;
-            if (_orgProjectPanel.Controls.Count > 0 && _orgProjectPanel.Controls[0] is Label label)
+            if (_orgProjectPanel.Controls.Count > 0 && _orgProjectPanel.Controls[0] is Label organizationLabel)
             {
-                label.Location = new Point(0, 0);
-                label.Size = new Size(clientSize, num);
-                label.Padding = new Padding(12, 0, 0, 0);
+                organizationLabel.Location = new Point(0, 0);
+                organizationLabel.Size = new Size(clientSize, labelHeight);
+                organizationLabel.Padding = new Padding(12, 0, 0, 0);
             }
-            if (_orgProjectPanel.Controls.Count > 1 && _orgProjectPanel.Controls[1] is Label label2)
+            if (_orgProjectPanel.Controls.Count > 1 && _orgProjectPanel.Controls[1] is Label projectLabel)
             {
-                label2.Location = new Point(0, num);
-                label2.Size = new Size(clientSize, num);
-                label2.Padding = new Padding(12, 0, 0, 0);
+                projectLabel.Location = new Point(0, labelHeight);
+                projectLabel.Size = new Size(clientSize, labelHeight);
+                projectLabel.Padding = new Padding(12, 0, 0, 0);
             }
             _orgProjectPanel.ResumeLayout();
         }
@@ -346,42 +346,42 @@ public sealed class SaveMenuContent : UserControl
         PerformLayout();
     }
 
-    private static float PointsToPixels(float f, int g)
+    private static float PointsToPixels(float points, int dpi)
     {
         // 10.5 pt at 96 dpi gives 14 px; 9 pt at 144 dpi gives 18 px.
-        return f * (float)g / 72f;
+        return points * (float)dpi / 72f;
     }
 
     public void ApplyFontsForDpi(int dpi)
     {
-        float num = PointsToPixels(10.5f, dpi);
-        float num2 = PointsToPixels(10.5f, dpi);
-        float num3 = PointsToPixels(10.5f, dpi);
-        float num4 = PointsToPixels(9f, dpi);
+        float headerPixelSize = PointsToPixels(10.5f, dpi);
+        float itemPixelSize = PointsToPixels(10.5f, dpi);
+        float organizationPixelSize = PointsToPixels(10.5f, dpi);
+        float projectPixelSize = PointsToPixels(9f, dpi);
         // Each call creates new fonts, so the previous set is released first. The static
         // design-time fonts are never disposed here.
         _headerFont?.Dispose();
         _itemFont?.Dispose();
         _organizationFont?.Dispose();
         _projectFont?.Dispose();
-        _headerFont = CreatePixelFont(SystemFonts.MessageBoxFont, num, FontStyle.Bold);
-        _itemFont = CreatePixelFont(SystemFonts.MessageBoxFont, num2, FontStyle.Regular);
-        _organizationFont = CreatePixelFont(SystemFonts.MessageBoxFont, num3, FontStyle.Regular);
-        _projectFont = CreatePixelFont(SystemFonts.MessageBoxFont, num4, FontStyle.Regular);
+        _headerFont = CreatePixelFont(SystemFonts.MessageBoxFont, headerPixelSize, FontStyle.Bold);
+        _itemFont = CreatePixelFont(SystemFonts.MessageBoxFont, itemPixelSize, FontStyle.Regular);
+        _organizationFont = CreatePixelFont(SystemFonts.MessageBoxFont, organizationPixelSize, FontStyle.Regular);
+        _projectFont = CreatePixelFont(SystemFonts.MessageBoxFont, projectPixelSize, FontStyle.Regular);
         // The header's only child is its title label.
-        if (_header.Controls.Count > 0 && _header.Controls[0] is Label label)
+        if (_header.Controls.Count > 0 && _header.Controls[0] is Label titleLabel)
         {
-            label.Font = _headerFont;
+            titleLabel.Font = _headerFont;
         }
         if (_orgProjectPanel != null)
         {
-            if (_orgProjectPanel.Controls.Count > 0 && _orgProjectPanel.Controls[0] is Label label2)
+            if (_orgProjectPanel.Controls.Count > 0 && _orgProjectPanel.Controls[0] is Label organizationLabel)
             {
-                label2.Font = _organizationFont;
+                organizationLabel.Font = _organizationFont;
             }
-            if (_orgProjectPanel.Controls.Count > 1 && _orgProjectPanel.Controls[1] is Label label3)
+            if (_orgProjectPanel.Controls.Count > 1 && _orgProjectPanel.Controls[1] is Label projectLabel)
             {
-                label3.Font = _projectFont;
+                projectLabel.Font = _projectFont;
             }
         }
         foreach (Label item in _itemLabels)
