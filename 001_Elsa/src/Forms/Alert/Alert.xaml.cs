@@ -489,7 +489,7 @@ namespace Elsa.Forms.Alert
                 {
                     // With both Y control points at 1.0 the curve value is 1 - (1 - t)^3, which
                     // stays within 0..1 and is valid as an opacity.
-                    var progress = OutBack(Math.Min(1.0, elapsedMilliseconds / SlideInDurationMs));
+                    var progress = EaseOutExpo(Math.Min(1.0, elapsedMilliseconds / SlideInDurationMs));
                     Top = Lerp(offscreenTop_, visibleTop_, progress);
                     Opacity = progress;
                     return;
@@ -506,7 +506,7 @@ namespace Elsa.Forms.Alert
             {
                 // These control points give a slow start and a fast finish. Opacity reaches 0 when
                 // the 200 ms elapse, and then the window closes.
-                var progress = EaseOutCubicAmage(Math.Min(1.0, dismissElapsedMilliseconds / SlideOutLastingTimeMs));
+                var progress = EaseInExpo(Math.Min(1.0, dismissElapsedMilliseconds / SlideOutLastingTimeMs));
                 Top = Lerp(visibleTop_, dismissTargetTop_, progress);
                 Opacity = 1d - progress;
                 return;
@@ -579,7 +579,7 @@ namespace Elsa.Forms.Alert
             return start + (end - start) * progress;
         }
 
-        private static double OutBack(double progress)
+        private static double EaseOutExpo(double progress)
         {
             return CubicBezierApprox(
                 controlX1: 0.19, controlY1: 1.0,
@@ -587,7 +587,7 @@ namespace Elsa.Forms.Alert
                 progress);
         }
 
-        private static double EaseOutCubicAmage(double progress)
+        private static double EaseInExpo(double progress)
         {
             return CubicBezierApprox(
                 controlX1: 0.95, controlY1: 0.05,
