@@ -1540,7 +1540,7 @@ public class Ribbon : IRibbonExtensibility
             {
                 // The DPI scope ends when the lambda returns. Show is not modal, so the scope
                 // covers form creation and the first show, not the form's later life.
-                using var dpiScop = new DpiAwarenessContextScope(Win32.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE);
+                using var dpiScope = new DpiAwarenessContextScope(Win32.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE);
                 var welcomeForm = new WelcomeForm(new FormSettings
                 {
                     IsOtelEnabled = ThisAddIn.Instance.IsOtelEnabled,

@@ -101,9 +101,9 @@ namespace Elsa.AutoUpdate
 
          if (firstTime)
          {
-            bool wantsAu = AskUserIfEnable();
-            SaveAutoUpdateEnabled(wantsAu);
-            return wantsAu;
+            bool wantsAutoUpdate = AskUserIfEnable();
+            SaveAutoUpdateEnabled(wantsAutoUpdate);
+            return wantsAutoUpdate;
          }
 
          SaveAutoUpdateEnabled(true);
@@ -114,11 +114,11 @@ namespace Elsa.AutoUpdate
       /// A failed save is only logged; the in-memory value still changes, so the saved value can
       /// lag behind it.
       /// </summary>
-      private void SaveAutoUpdateEnabled(bool v)
+      private void SaveAutoUpdateEnabled(bool enabled)
       {
          try
          {
-            SettingsService.Instance.AutoUpdateEnabled = v;
+            SettingsService.Instance.AutoUpdateEnabled = enabled;
          }
          catch (Exception e)
          {

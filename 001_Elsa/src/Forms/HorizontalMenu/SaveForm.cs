@@ -306,7 +306,7 @@ public sealed class SaveForm : Form
         return final;
     }
 
-    private void ApplyBackIcon(System.Windows.Forms.Button b, int glyphPx, double dpi)
+    private void ApplyBackIcon(System.Windows.Forms.Button button, int glyphPx, double dpi)
     {
         var src = Icons.GetImage("back_24");
         if (src is null)
@@ -316,12 +316,12 @@ public sealed class SaveForm : Form
 
         using var bmp = RenderForDpi(src, glyphPx, dpi);
 
-        b.Image?.Dispose();
-        b.Image = new Bitmap(bmp);
-        b.ImageAlign = ContentAlignment.MiddleCenter;
-        b.Text = string.Empty;
-        b.FlatStyle = FlatStyle.Flat;
-        b.FlatAppearance.BorderSize = 0;
+        button.Image?.Dispose();
+        button.Image = new Bitmap(bmp);
+        button.ImageAlign = ContentAlignment.MiddleCenter;
+        button.Text = string.Empty;
+        button.FlatStyle = FlatStyle.Flat;
+        button.FlatAppearance.BorderSize = 0;
     }
 
     protected override void OnPaint(PaintEventArgs e)
@@ -370,8 +370,8 @@ public sealed class SaveForm : Form
         int initialDpi = DpiFallback;
         if (this.ownerWindow != IntPtr.Zero && Win32.IsWindow(this.ownerWindow))
         {
-            int d = Win32.GetDpiForWindow(this.ownerWindow);
-            if (d > 0) initialDpi = d;
+            int ownerDpi = Win32.GetDpiForWindow(this.ownerWindow);
+            if (ownerDpi > 0) initialDpi = ownerDpi;
         }
 
         ApplyPerMonitorUiMetrics(initialDpi);

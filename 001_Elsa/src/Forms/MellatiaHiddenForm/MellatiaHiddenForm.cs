@@ -33,9 +33,9 @@ namespace Elsa.Forms.MellatiaHiddenForm
         /// Separate locks let one save and one update run at the same time. Each lock allows only
         /// one request of its kind, since a second one would replace the shared promise field.
         /// </summary>
-        private readonly AsyncLock nlSave = new AsyncLock();
-        private readonly AsyncLock nlUpdate = new AsyncLock();
-        private readonly AsyncLock nlChunk = new AsyncLock();
+        private readonly AsyncLock saveLock = new AsyncLock();
+        private readonly AsyncLock updateLock = new AsyncLock();
+        private readonly AsyncLock chunkLock = new AsyncLock();
         /// <summary>
         /// Completed once, when the page sends its first alive ping. Cancelled on dispose so that
         /// waiting callers stop instead of hanging.
@@ -257,7 +257,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
 
             // The lock is held until a response arrives or the timeout fires, so updates run
             // strictly one after another.
-            using var u = await nlUpdate.LockAsync();
+            using var u = await updateLock.LockAsync();
             
             // The token is read after the lock is taken, so a dispose during the wait still
             // cancels the alive wait.
@@ -320,7 +320,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
 
             logger?.LogInformation("Save document requested");
 
-            using var u = await nlSave.LockAsync();
+            using var u = await saveLock.LockAsync();
             
             var ct = ctsDispose.Token;
 
@@ -380,7 +380,7 @@ namespace Elsa.Forms.MellatiaHiddenForm
 
             // One request at a time, as for the save and the update: a response completes the
             // current promise.
-            using var u = await nlChunk.LockAsync();
+            using var u = await chunkLock.LockAsync();
             await aliveFlag.Task.WaitAsync(ctsDispose.Token);
             chunkResponsePromise = new TaskCompletionSource<ResponseDocumentChunkMessagePayload?>();
 

@@ -37,7 +37,7 @@ public sealed class RevisionAuthorChangeForm : TaskPaneWebViewForm
     private readonly IContainer? components;
     private readonly RevisionAuthorChangeService _revisionAuthorChangeService = new();
 
-    private static readonly ExceptionCatcher _de = new();
+    private static readonly ExceptionCatcher _catcher = new();
 
     private ILogger? Logger => ElsaLogger.Instance.CreateLogger("RevisionAuthorChangeForm");
 
@@ -83,7 +83,7 @@ public sealed class RevisionAuthorChangeForm : TaskPaneWebViewForm
     {
         // Nothing can await this async void method, so exceptions are logged by the catcher and
         // not rethrown.
-        await _de.RunAsync(FormsConstants.exceptionCatcherName, async () =>
+        await _catcher.RunAsync(FormsConstants.exceptionCatcherName, async () =>
         {
             var relative = FeatureConfiguration.MellatiaAuthentication
                 ? FormsConstants.REVISION_AUTHOR_CHANGE_BUNDLE_ENTRY_REMOTE

@@ -9,7 +9,7 @@ internal static class StrConst
 {
     // The page, relative to the add-in's folder; with a debugger attached it is taken from
     // src/StyleProofreading in the source tree.
-    public const string CENTRAL_SYASISTANTWEBVIEWhtmlindexStyleProofreadingFormStyleProofreadingFormWebindexhtml = "StyleProofreadingForm/StyleProofreadingFormWeb/index.html";
+    public const string IndexPagePath = "StyleProofreadingForm/StyleProofreadingFormWeb/index.html";
     public const string src = "src";
     public const string StyleProofreading = "StyleProofreading";
 

@@ -108,7 +108,7 @@ namespace Elsa.Forms.StyleProofreadingForm
                 // The start script is registered before navigation so it is in place when the page
                 // first loads.
                 RegisterDocumentStartScript(BuildInitScript(_userId, _settings));
-                var path = StrConst.CENTRAL_SYASISTANTWEBVIEWhtmlindexStyleProofreadingFormStyleProofreadingFormWebindexhtml;
+                var path = StrConst.IndexPagePath;
                 // With a debugger attached, the page is loaded from the source tree instead of the
                 // deployed path.
                 var folderPath = Debugger.IsAttached ? Path.Combine(StrConst.src, StrConst.StyleProofreading, path) : path;

@@ -912,7 +912,7 @@ namespace Elsa.Services.SharePointIntegrationService
         private static DateTimeOffset? ParseDateTimeOffset(string? value)
         {
             if (string.IsNullOrEmpty(value)) return null;
-            return DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out var value_) ? value_ : (DateTimeOffset?)null;
+            return DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out var parsed) ? parsed : (DateTimeOffset?)null;
         }
     }
 }
