@@ -574,10 +574,10 @@ namespace Elsa.Models
                 // string, then to 0.
                 paragraph.ListType = Word.WdListType.wdListSimpleNumbering;
                 paragraph.ListLevelNumber = parsed.ListLevelNumber.HasValue
-                    ? (int)parsed.ListLevelNumber.Value + 1
+                    ? parsed.ListLevelNumber.Value + 1
                     : 1;
                 paragraph.ListValue = parsed.ListValue.HasValue
-                    ? (int)parsed.ListValue.Value
+                    ? parsed.ListValue.Value
                     : (parsed.NumberingDetection?.Number ?? ExtractLeadingNumber(paragraph.ListString) ?? 0);
             }
 

@@ -65,7 +65,7 @@ public sealed class SaveMenuContent : UserControl
     /// Counted in row units, with the organization/project panel as 1.5 rows to match ApplyHeights.
     /// Update mode gives 2 + 1.5 = 3.5; otherwise 3.
     /// </summary>
-    public float RowCount => (float)_rows.Count + ((_orgProjectPanel != null) ? 1.5f : 0f);
+    public float RowCount => _rows.Count + ((_orgProjectPanel != null) ? 1.5f : 0f);
 
     public SaveMenuContent(Action onSaveAs, Action onOpenInMellatia, bool isUpdate = false, IMellatiaUserInfoService? userInfoService = null, Services.MellatiaSavedContextService.MellatiaSavedContext? mellatiaSavedContext = null)
     {
@@ -320,8 +320,8 @@ public sealed class SaveMenuContent : UserControl
         if (_orgProjectPanel != null)
         {
             _orgProjectPanel.SuspendLayout();
-            _orgProjectPanel.Height = (int)((double)rowH * 1.5);
-            int labelHeight = (int)Math.Round((double)rowH * 0.75);
+            _orgProjectPanel.Height = (int)(rowH * 1.5);
+            int labelHeight = (int)Math.Round(rowH * 0.75);
             // Labels take the panel's current client width rather than the design width of 220.
             int clientSize = _orgProjectPanel.ClientSize.Width;
             if (_orgProjectPanel.Controls.Count > 0 && _orgProjectPanel.Controls[0] is Label organizationLabel)
@@ -349,7 +349,7 @@ public sealed class SaveMenuContent : UserControl
     private static float PointsToPixels(float points, int dpi)
     {
         // 10.5 pt at 96 dpi gives 14 px; 9 pt at 144 dpi gives 18 px.
-        return points * (float)dpi / 72f;
+        return points * dpi / 72f;
     }
 
     public void ApplyFontsForDpi(int dpi)
