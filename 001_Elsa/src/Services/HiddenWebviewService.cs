@@ -387,8 +387,7 @@ namespace Elsa.Services
             {
                 // Only the captured handle is tried. If it yields nothing, null is returned so the
                 // retry wrapper tries the same document again.
-                var content = TryGetSavedDocxFromDocument(overrideDocument, "override", attempt);
-                return content;
+                return TryGetSavedDocxFromDocument(overrideDocument, "override", attempt);
             }
 
             var documentOperationService = _documentOperationServiceFactory();

@@ -137,10 +137,9 @@ public class CognitoAuthenticationService : IAuthenticationService
                         throw new SigninException("Managed Login RP 会话登出 URL 为空。");
                     }
 
-                    var url2 = url;
                     Process.Start(new ProcessStartInfo
                     {
-                        FileName = url2,
+                        FileName = url,
                         UseShellExecute = true
                     });
                     browserOpened = true;
@@ -206,8 +205,7 @@ public class CognitoAuthenticationService : IAuthenticationService
                 throw ex;
             }
 
-            var u = idpUrl;
-            idpLogoutUrlReady.TrySetResult(u);
+            idpLogoutUrlReady.TrySetResult(idpUrl);
             return Task.CompletedTask;
         }
 

@@ -43,8 +43,7 @@ public class SwitchableTokenManager(ITokenManager inner, Func<bool> isOfflineMod
             return false;
         }
 
-        var result = await inner.SignIn(cancellationToken);
-        return result;
+        return await inner.SignIn(cancellationToken);
     }
 
     public void ClearToken()

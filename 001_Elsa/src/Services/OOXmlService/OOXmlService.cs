@@ -105,8 +105,7 @@ public class OOXmlService : IOOXmlService, IDisposable
     }
     // Reached whether or not the check passed, so a malformed string is still handed to the
     // parser.
-    var res = await _ooxmlParserService.ParseOOXmlAsync(parserXml, cancellationToken).ConfigureAwait(false);
-    return res;
+    return await _ooxmlParserService.ParseOOXmlAsync(parserXml, cancellationToken).ConfigureAwait(false);
   }
 
   private static void ReadXml(string xml)
