@@ -134,7 +134,7 @@ public sealed class SaveForm : Form
             // dpi: LOWORD(wParam)
             int newDpi = unchecked((int)(m.WParam.ToInt64() & 0xFFFF));
             if (newDpi <= 0)
-                newDpi = 96;
+                newDpi = DpiFallback;
 
             unsafe
             {
@@ -182,12 +182,12 @@ public sealed class SaveForm : Form
         }
 
         int fallback = Win32.GetDpiForWindow(Handle);
-        return fallback > 0 ? fallback : 96;
+        return fallback > 0 ? fallback : DpiFallback;
     }
 
     private void ApplyPerMonitorUiMetrics(int dpi)
     {
-        if (dpi <= 0) dpi = 96;
+        if (dpi <= 0) dpi = DpiFallback;
         // Returns early when the DPI is unchanged, so the 100 ms tracking tick costs little when
         // nothing moved.
         if (currentDpi == dpi) return;
@@ -272,7 +272,7 @@ public sealed class SaveForm : Form
     {
         if (dpi <= 0)
         {
-            dpi = 96;
+            dpi = DpiFallback;
         }
 
         // WPF works in DIPs, so scale down the layout size first.

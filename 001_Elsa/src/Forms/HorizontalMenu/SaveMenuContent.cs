@@ -73,11 +73,11 @@ public sealed class SaveMenuContent : UserControl
         BackColor = Color.White;
         // Matches the stacked children at design size. Update mode is header 39 + panel 58 + 2
         // rows × 39 = 175; otherwise 39 + 3 × 39 = 156.
-        base.Size = (isUpdate ? new Size(220, 175) : new Size(220, 156));
+        base.Size = (isUpdate ? new Size(MenuWidth, 175) : new Size(MenuWidth, 156));
         Panel panel = new Panel
         {
             BackColor = HeaderBackColor,
-            Height = 39,
+            Height = HeaderHeight,
             Dock = DockStyle.Top
         };
         panel.Paint += delegate (object _, PaintEventArgs e)
@@ -147,7 +147,7 @@ public sealed class SaveMenuContent : UserControl
                 Font = new Font(BaseFont.FontFamily, 10.5f, FontStyle.Regular),
                 TextAlign = ContentAlignment.MiddleLeft,
                 Location = new Point(0, 0),
-                Size = new Size(220, 29),
+                Size = new Size(MenuWidth, 29),
                 Padding = new Padding(12, 0, 0, 0),
                 Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)
             };
@@ -159,7 +159,7 @@ public sealed class SaveMenuContent : UserControl
                 Font = new Font(BaseFont.FontFamily, 9f, FontStyle.Regular),
                 TextAlign = ContentAlignment.MiddleLeft,
                 Location = new Point(0, 29),
-                Size = new Size(220, 29),
+                Size = new Size(MenuWidth, 29),
                 Padding = new Padding(12, 0, 0, 0),
                 Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)
             };
@@ -211,7 +211,7 @@ public sealed class SaveMenuContent : UserControl
     {
         Panel row = new Panel
         {
-            Height = 39,
+            Height = RowHeight,
             Dock = DockStyle.Top,
             BackColor = Color.White,
             Cursor = Cursors.Hand
@@ -273,7 +273,7 @@ public sealed class SaveMenuContent : UserControl
     {
         Panel panel = new Panel
         {
-            Height = 39,
+            Height = RowHeight,
             Dock = DockStyle.Top,
             BackColor = Color.White,
             Cursor = Cursors.Default,
