@@ -55,7 +55,7 @@ public class Ribbon : IRibbonExtensibility
     /// </summary>
     private const double InvokeGuardSeconds = 1.0;
 
-    // 例外集約ユーティリティ（Phase 1）
+    // 例外集約ユーティリティ
     private readonly Lib.ExceptionCatcher _catcher;
 
     // 自動更新フィーチャーのトグル状態
