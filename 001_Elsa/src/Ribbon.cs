@@ -1058,11 +1058,11 @@ public class Ribbon : IRibbonExtensibility
         return _autoUpdatedFeatureEnabled && !FeatureConfiguration.AlwaysEnableAutoUpdate;
     }
 
-    public void OnAutoUpdateFeatureEnableChanged(bool e)
+    public void OnAutoUpdateFeatureEnableChanged(bool enabled)
     {
         // The flag is stored before the invalidate, so GetCheckBoxAutoUpdateVisible reads the new
         // value.
-        _autoUpdatedFeatureEnabled = e;
+        _autoUpdatedFeatureEnabled = enabled;
         _ribbon?.InvalidateControl("autoUpdateToggleButton");
     }
 
