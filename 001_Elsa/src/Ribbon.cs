@@ -55,7 +55,7 @@ public class Ribbon : IRibbonExtensibility
     /// </summary>
     private const double InvokeGuardSeconds = 1.0;
 
-    // 例外集約ユーティリティ（Phase 1）
+    // 例外集約ユーティリティ
     private readonly Lib.ExceptionCatcher _catcher;
 
     // 自動更新フィーチャーのトグル状態
@@ -1058,11 +1058,11 @@ public class Ribbon : IRibbonExtensibility
         return _autoUpdatedFeatureEnabled && !FeatureConfiguration.AlwaysEnableAutoUpdate;
     }
 
-    public void OnAutoUpdateFeatureEnableChanged(bool e)
+    public void OnAutoUpdateFeatureEnableChanged(bool enabled)
     {
         // The flag is stored before the invalidate, so GetCheckBoxAutoUpdateVisible reads the new
         // value.
-        _autoUpdatedFeatureEnabled = e;
+        _autoUpdatedFeatureEnabled = enabled;
         _ribbon?.InvalidateControl("autoUpdateToggleButton");
     }
 
@@ -1540,7 +1540,7 @@ public class Ribbon : IRibbonExtensibility
             {
                 // The DPI scope ends when the lambda returns. Show is not modal, so the scope
                 // covers form creation and the first show, not the form's later life.
-                using var dpiScop = new DpiAwarenessContextScope(Win32.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE);
+                using var dpiScope = new DpiAwarenessContextScope(Win32.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE);
                 var welcomeForm = new WelcomeForm(new FormSettings
                 {
                     IsOtelEnabled = ThisAddIn.Instance.IsOtelEnabled,
