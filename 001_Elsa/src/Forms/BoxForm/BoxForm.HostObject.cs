@@ -28,13 +28,13 @@ public sealed partial class BoxForm : TaskPaneWebViewForm
     {
         public string Type
         {
-            get => jiy;
-            set => jiy = value;
+            get => type;
+            set => type = value;
         }
 
-        public string FolderId => jiz;
+        public string FolderId => folderId;
 
-        public string FolderName => jja;
+        public string FolderName => folderName;
     }
 
     private class BoxCredentialsMessage

@@ -75,7 +75,7 @@ namespace Elsa.Forms.BoxForm
         private ConcurrentDictionary<string, string> _downloadedTempPaths => _openDocumentFileIdsByFullName;
 
         /// <summary>
-        /// Replaced after each picked file (BoxForm.2.cs).
+        /// Replaced after each picked file (BoxForm.HostObject.cs).
         /// </summary>
         private CancellationTokenSource _tabCancellationTokenSource = new();
 
@@ -130,7 +130,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Texts the pane shows (BoxForm.2.cs). Success is the status the token request reports.
+        /// Texts the pane shows (BoxForm.HostObject.cs). Success is the status the token request reports.
         /// </summary>
         private static class BoxTexts
         {
@@ -175,7 +175,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Shapes of the messages BoxForm.5.cs posts: a payload alone, or a type with its payload.
+        /// Shapes of the messages BoxForm.Upload.cs posts: a payload alone, or a type with its payload.
         /// </summary>
         private sealed class PayloadMessage<T>
         {
@@ -193,13 +193,13 @@ namespace Elsa.Forms.BoxForm
         private partial class BoxFolderMessage
         {
             [JsonProperty("type")]
-            private string jiy = string.Empty;
+            private string type = string.Empty;
 
             [JsonProperty("folderId")]
-            private string jiz = string.Empty;
+            private string folderId = string.Empty;
 
             [JsonProperty("folderName")]
-            private string jja = string.Empty;
+            private string folderName = string.Empty;
         }
 
         private partial class OpenBoxFileMessage
@@ -465,7 +465,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Opens the locked file in Word under its Box name (BoxForm.3.cs does the download).
+        /// Opens the locked file in Word under its Box name (BoxForm.Open.cs does the download).
         /// </summary>
         private async Task DownloadBoxFile()
         {
@@ -478,7 +478,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Maps the lock attempt of BoxForm.8.cs onto the outcomes the open handler reads.
+        /// Maps the lock attempt of BoxForm.LockAndListing.cs onto the outcomes the open handler reads.
         /// </summary>
         private async Task<BoxFileLockOutcome> TryLockBoxFileAsync(string accessToken, string fileId, string fileName)
         {
@@ -606,7 +606,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Sends the page the current Box context (BoxForm.2.cs).
+        /// Sends the page the current Box context (BoxForm.HostObject.cs).
         /// </summary>
         private async Task PushBootstrapSettingsToSpaAsync()
         {
@@ -614,7 +614,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Opens the picked file (BoxForm.3.cs downloads, locks and opens it, and reports its own
+        /// Opens the picked file (BoxForm.Open.cs downloads, locks and opens it, and reports its own
         /// failures); returns the file id.
         /// </summary>
         private async Task<string?> DownloadFileFromRootAsync(string accessToken, string fileId, string fileName, IBoxIntegrationService service)
@@ -624,7 +624,7 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Shows a folder's items (BoxForm.8.cs); "0" or empty is the root.
+        /// Shows a folder's items (BoxForm.LockAndListing.cs); "0" or empty is the root.
         /// </summary>
         private async Task NavigateToFolderAsync(string folderId)
         {
