@@ -1,5 +1,5 @@
 // Stands in for the VSTO runtime's Microsoft.Office.Tools.Word and Microsoft.Office.Tools.Ribbon types that
-// the add-in's generated Globals class (A/azh.g.cs) and WordExtensions name: the Word factory, the
+// the add-in's generated Globals class (Globals.Vsto.cs) and WordExtensions name: the Word factory, the
 // ribbon factory and ribbon collection base, and the VSTO document host item.
 namespace Microsoft.Office.Tools.Word
 {

@@ -2,7 +2,7 @@ namespace asu
 {
     internal partial class cfx
     {
-        // Accessors that BoxForm.5.cs (upload and folder creation) uses and no cfx file holds;
+        // Accessors that BoxForm.Upload.cs (upload and folder creation) uses and no cfx file holds;
         // like the others they return an empty string.
         public static string aSn() => string.Empty;
         public static string aSO() => string.Empty;

@@ -37,7 +37,7 @@ public static class Resources
     public const string box_task_pane_title = "Box";
 
     /// <summary>
-    /// Log texts of the Box pane's lock and folder listing (BoxForm.8.cs).
+    /// Log texts of the Box pane's lock and folder listing (BoxForm.LockAndListing.cs).
     /// </summary>
     public const string successfully_locked_box_file = "Box file {FileId} locked for {UserName}";
 
