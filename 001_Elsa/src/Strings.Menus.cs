@@ -27,6 +27,14 @@ internal static partial class Strings
 
     public const string GetDiagnostics = "Diagnostics";
 
+    public const string GetDiagnosticsLogs = "Logs";
+
+    public const string GetDiagnosticsEnvironment = "Environment";
+
+    public const string GetDiagnosticsConnection = "Connection";
+
+    public const string GetDiagnosticsExport = "Export diagnostics";
+
     public const string GetCommunityWarmth = "Community";
 
     public const string GetWebsite = "Website";

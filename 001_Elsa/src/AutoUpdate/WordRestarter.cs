@@ -45,6 +45,8 @@ namespace Elsa.AutoUpdate
         {
             try
             {
+                if (!TryQuitWord(application)) return RestartResult.Canceled;
+
                 // The process id is read before Word quits, because the started script is given
                 // this id.
                 var processId = GetWordProcessId(application);
@@ -64,8 +66,6 @@ namespace Elsa.AutoUpdate
                 {
                     StartWaitScript(processId, wordExePath);
                 }
-
-                if (!TryQuitWord(application)) return RestartResult.Canceled;
 
                 // wdPromptToSaveChanges lets the user save unsaved documents. A null return means
                 // the restart has been handed off to the script.

@@ -149,8 +149,8 @@ namespace Elsa.Forms.BoxForm
         }
 
         /// <summary>
-        /// Returns the cache path for the item. Success is false only when no access token is
-        /// available, and ErrorMessage is set only in that case.
+        /// Downloads the item into its cache path and returns that path. Success is false when no
+        /// access token is available or the download fails, and ErrorMessage is set only then.
         /// </summary>
         private async Task<(bool Success, string FilePath, string ErrorMessage)>
             DownloadBoxFileToCacheAsync(string itemId)
@@ -166,9 +166,18 @@ namespace Elsa.Forms.BoxForm
 
             var localFilePath = await this.cacheService.GetCachedFilePathAsync("box", itemId, this.GetCacheContext());
 
-            // The name comes from the cache path, not from Box. It is stored as "itemId|fileName",
-            // e.g. "123|report.docx".
-            var fileName = System.IO.Path.GetFileName(localFilePath);
+            var content = await this.boxIntegrationService.DownloadFileAsync(accessToken, itemId, this.cancellationTokenSource.Token);
+            var fileInfo = await this.boxIntegrationService.GetFileInfoAsync(accessToken, itemId, this.cancellationTokenSource.Token);
+            if (content == null || fileInfo == null)
+            {
+                this.logger?.LogWarning("[Box] Download to local cache failed: {ItemId}", itemId);
+                return (false, null, "Failed to download the file from Box.");
+            }
+
+            System.IO.File.WriteAllBytes(localFilePath, content);
+
+            // The name comes from Box. It is stored as "itemId|fileName", e.g. "123|report.docx".
+            var fileName = fileInfo.Name;
 
             await this.RunOnActiveDocumentAsync(async document =>
             {

@@ -11,6 +11,7 @@ public static class EventMessageTypes
     public const string BridgeLoginCompleted = "BridgeLoginCompleted";
     public const string BridgeLoginFailed = "BridgeLoginFailed";
     public const string BridgeDocumentLibraryItemsRetrievalFailed = "BridgeDocumentLibraryItemsRetrievalFailed";
+    public const string BridgeDocumentLibraryItemsRetrievalCompleted = "BridgeDocumentLibraryItemsRetrievalCompleted";
     public const string BridgeFolderItemsRetrievalCompleted = "BridgeFolderItemsRetrievalCompleted";
     public const string BridgeFolderItemsRetrievalFailed = "BridgeFolderItemsRetrievalFailed";
     public const string BridgeFileDownloadFailed = "BridgeFileDownloadFailed";

@@ -305,7 +305,7 @@ namespace Elsa.Forms.SharePointForm
                 return;
             }
 
-            SendBridgeMessage(EventMessageTypes.BridgeFolderItemsRetrievalCompleted, new { siteId, items });
+            SendBridgeMessage(EventMessageTypes.BridgeDocumentLibraryItemsRetrievalCompleted, new { siteId, items });
         }
 
         private async Task GetFolderItemsCommandAsync(string jsonString)

@@ -97,16 +97,16 @@ namespace Elsa.Forms.VerticalMenu
                         new MenuSubItemData {Text = Strings.GetDiagnostics, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsOverview, ActionHandler = () =>
                         {
                         } },
-                        new MenuSubItemData {Text = Strings.GetDiagnostics, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsLogs, ActionHandler = () =>
+                        new MenuSubItemData {Text = Strings.GetDiagnosticsLogs, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsLogs, ActionHandler = () =>
                         {
                         } },
-                        new MenuSubItemData {Text = Strings.GetDiagnostics, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsEnvironment, ActionHandler = () =>
+                        new MenuSubItemData {Text = Strings.GetDiagnosticsEnvironment, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsEnvironment, ActionHandler = () =>
                         {
                         } },
-                        new MenuSubItemData {Text = Strings.GetDiagnostics, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsConnection, ActionHandler = () =>
+                        new MenuSubItemData {Text = Strings.GetDiagnosticsConnection, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsConnection, ActionHandler = () =>
                         {
                         } },
-                        new MenuSubItemData {Text = Strings.GetDiagnostics, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsExport, ActionHandler = () =>
+                        new MenuSubItemData {Text = Strings.GetDiagnosticsExport, ActionId = GaElementIds.MenuTroubleshootingDiagnosticsExport, ActionHandler = () =>
                         {
                         } }
                     }
